@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using BrareTro.Ui;
-using BrareTro.Ui.Theme;
+using static BrareTro.Ui.Theme;
 
 namespace BrareTro.Shell
 {

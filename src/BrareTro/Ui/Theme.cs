@@ -263,11 +263,10 @@ namespace BrareTro.Ui
                 pg.HelpForeColor = p.Sub;
                 pg.LineColor = p.Line;
                 pg.CategoryForeColor = p.Sub;
-                pg.CategorySplitterColor = p.Line;
-                pg.DisabledItemForeColor = p.Sub;
                 pg.CommandsBackColor = p.Tile;
                 pg.CommandsForeColor = p.Text;
-                pg.CommandsBorderColor = p.Line;
+                try { ApplyNewerGridColours(pg, p); }
+                catch (MissingMethodException) { /* Mono's PropertyGrid lacks these three colours */ }
                 Native(pg, p.Dark, "DarkMode_Explorer", a);
                 return;
             }
@@ -335,6 +334,15 @@ namespace BrareTro.Ui
                 if (c is SplitContainer sc) { sc.BackColor = p.Line; }
                 return;
             }
+        }
+
+        // Apart, so that a runtime without these members fails here and not in ApplyTo.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ApplyNewerGridColours(PropertyGrid pg, ThemePalette p)
+        {
+            pg.CategorySplitterColor = p.Line;
+            pg.DisabledItemForeColor = p.Sub;
+            pg.CommandsBorderColor = p.Line;
         }
 
         private static void Set(Control c, Color back, Color fore, Applied a)

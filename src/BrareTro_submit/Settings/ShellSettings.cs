@@ -35,6 +35,7 @@ namespace BrareTro.Settings {
         private const string SectionBom = "Bom";
         private const string SectionBomColumns = "Bom.Columns";
         private const string SectionTitleBlock = "TitleBlock";
+        private const string SectionLicence = "Licence";
 
         public const string RenameDestinationPart = "Part";
         public const string RenameDestinationStandard = "Standard";
@@ -48,6 +49,8 @@ namespace BrareTro.Settings {
         public const int DefaultHoleTableMinHoles = 5;
         public const int DefaultStockWidthMm = 2000;
         public const int DefaultStockHeightMm = 1000;
+        public const string DefaultLicenceServerUrl = "https://braretro.example/api/licence/check";
+        public const string DefaultUpdateUrl = "https://braretro.example/api/update/latest";
 
         /// <summary>Drawing section's <c>Rules</c> version; a file below it is re-saved on Load.</summary>
         public const int DrawingRules = 3;
@@ -145,6 +148,8 @@ namespace BrareTro.Settings {
             DashboardShowDxf = true;
             ReportLogoPath = string.Empty;
             ReportOutputFolder = string.Empty;
+            LicenceServerUrl = DefaultLicenceServerUrl;
+            UpdateUrl = DefaultUpdateUrl;
             _reportCategoryEnabled = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         }
 
@@ -258,6 +263,12 @@ namespace BrareTro.Settings {
         public string ReportOutputFolder { get; set; }
 
         public TitleBlockInfo TitleBlock { get; set; }
+
+        /// <summary>Licence tab's server, which "Check licence" posts the machine code to.</summary>
+        public string LicenceServerUrl { get; set; }
+
+        /// <summary>Licence tab's update address, which "Check for updates" reads the latest release from.</summary>
+        public string UpdateUrl { get; set; }
 
         /// <summary>
         /// Whether a given DesignReport category is enabled. Defaults to true.
@@ -401,6 +412,8 @@ namespace BrareTro.Settings {
             settings.DashboardShowDxf = ini.GetBool(SectionDashboard, "ShowDxf", true);
             settings.ReportLogoPath = ini.GetString(SectionReport, "LogoPath", string.Empty);
             settings.ReportOutputFolder = ini.GetString(SectionReport, "OutputFolder", string.Empty);
+            settings.LicenceServerUrl = ini.GetString(SectionLicence, "ServerUrl", DefaultLicenceServerUrl);
+            settings.UpdateUrl = ini.GetString(SectionLicence, "UpdateUrl", DefaultUpdateUrl);
             foreach (string key in ini.GetKeys(SectionReportCategories)) {
                 settings._reportCategoryEnabled[key] = ini.GetBool(SectionReportCategories, key, true);
             }
@@ -579,6 +592,8 @@ namespace BrareTro.Settings {
                 ini.SetBool(SectionDashboard, "ShowDxf", DashboardShowDxf);
                 ini.Set(SectionReport, "LogoPath", ReportLogoPath ?? string.Empty);
                 ini.Set(SectionReport, "OutputFolder", ReportOutputFolder ?? string.Empty);
+                ini.Set(SectionLicence, "ServerUrl", LicenceServerUrl ?? DefaultLicenceServerUrl);
+                ini.Set(SectionLicence, "UpdateUrl", UpdateUrl ?? DefaultUpdateUrl);
                 ini.ClearSection(SectionReportCategories);
                 foreach (KeyValuePair<string, bool> category in _reportCategoryEnabled) {
                     ini.SetBool(SectionReportCategories, category.Key, category.Value);
@@ -774,6 +789,8 @@ namespace BrareTro.Settings {
                 DashboardShowDxf = DashboardShowDxf,
                 ReportLogoPath = ReportLogoPath,
                 ReportOutputFolder = ReportOutputFolder,
+                LicenceServerUrl = LicenceServerUrl,
+                UpdateUrl = UpdateUrl,
                 RenameDestinationFolder = RenameDestinationFolder,
                 RenameCommonPartsFolder = RenameCommonPartsFolder,
                 RenameDynamic = RenameDynamic,
@@ -883,6 +900,8 @@ namespace BrareTro.Settings {
             DashboardShowDxf = other.DashboardShowDxf;
             ReportLogoPath = other.ReportLogoPath;
             ReportOutputFolder = other.ReportOutputFolder;
+            LicenceServerUrl = other.LicenceServerUrl;
+            UpdateUrl = other.UpdateUrl;
             _reportCategoryEnabled.Clear();
             foreach (KeyValuePair<string, bool> category in other._reportCategoryEnabled) {
                 _reportCategoryEnabled[category.Key] = category.Value;

@@ -1,0 +1,138 @@
+// Stand-in for Autodesk Inventor's API: iProperties, by property set and name.
+// A new document holds Inventor's standard sets with their common properties (empty); the file fills in values.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Inventor
+{
+    /// <summary>A document's property sets, 1-based, found by name or by internal name (the set's id).</summary>
+    public class PropertySets : IEnumerable
+    {
+        private readonly List<PropertySet> _sets = new List<PropertySet>();
+
+        internal PropertySets()
+        {
+            Add("Inventor Summary Information", "{F29F85E0-4FF9-1068-AB91-08002B27B3D9}",
+                "Title", "Subject", "Author", "Keywords", "Comments", "Revision Number");
+            Add("Inventor Document Summary Information", "{D5CDD502-2E9C-101B-9397-08002B2CF9AE}",
+                "Category", "Manager", "Company");
+            Add("Design Tracking Properties", "{32853F0F-3444-11D1-9E93-0060B03C1CA6}",
+                "Part Number", "Description", "Stock Number", "Project", "Designer", "Engineer", "Checked By",
+                "Material", "Vendor", "Cost Center");
+            Add("Inventor User Defined Properties", "{D5CDD505-2E9C-101B-9397-08002B2CF9AE}");
+        }
+
+        public int Count
+        {
+            get { return _sets.Count; }
+        }
+
+        /// <summary>The set of that name or internal name; throws when there is none.</summary>
+        public PropertySet this[string name]
+        {
+            get
+            {
+                PropertySet set = Find(name);
+                if (set == null)
+                {
+                    throw new ArgumentException("No property set named '" + name + "'.", "name");
+                }
+                return set;
+            }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _sets.GetEnumerator();
+        }
+
+        internal PropertySet Find(string name)
+        {
+            return _sets.Find(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)
+                                   || string.Equals(s.InternalName, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The set of that name, made when the file names a set Inventor does not have by default.</summary>
+        internal PropertySet FindOrAdd(string name)
+        {
+            return Find(name) ?? Add(name, "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}");
+        }
+
+        private PropertySet Add(string name, string internalName, params string[] propertyNames)
+        {
+            var set = new PropertySet(name, internalName);
+            foreach (string propertyName in propertyNames)
+            {
+                set.FindOrAdd(propertyName);
+            }
+            _sets.Add(set);
+            return set;
+        }
+    }
+
+    /// <summary>One property set, 1-based, its properties found by name.</summary>
+    public class PropertySet : IEnumerable
+    {
+        private readonly List<Property> _properties = new List<Property>();
+
+        internal PropertySet(string name, string internalName)
+        {
+            Name = name;
+            InternalName = internalName;
+        }
+
+        public string Name { get; }
+
+        internal string InternalName { get; }
+
+        public int Count
+        {
+            get { return _properties.Count; }
+        }
+
+        /// <summary>The property of that name; throws when there is none.</summary>
+        public Property this[string name]
+        {
+            get
+            {
+                Property property = _properties.Find(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+                if (property == null)
+                {
+                    throw new ArgumentException("No property named '" + name + "' in '" + Name + "'.", "name");
+                }
+                return property;
+            }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return _properties.GetEnumerator();
+        }
+
+        internal Property FindOrAdd(string name)
+        {
+            Property property = _properties.Find(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (property == null)
+            {
+                property = new Property(name);
+                _properties.Add(property);
+            }
+            return property;
+        }
+    }
+
+    /// <summary>One iProperty: its name and value.</summary>
+    public class Property
+    {
+        internal Property(string name)
+        {
+            Name = name;
+            Value = string.Empty;
+        }
+
+        public string Name { get; }
+
+        public object Value { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Builds everything (add-in, stand-ins, tests) and runs the tests under Mono in Xvfb,
+# with a fresh settings folder so that no run reads another's settings.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build BrareTro.slnx -nologo -v q
+scratch="$(mktemp -d)"
+trap 'rm -rf "$scratch"' EXIT
+runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+HOME="$scratch" XDG_CONFIG_HOME="$scratch/config" \
+    xvfb-run -a mono "$runner" tests/BrareTro.Tests/bin/Debug/net48/BrareTro.Tests.dll -noshadow "$@"
