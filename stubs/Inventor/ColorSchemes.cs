@@ -25,7 +25,7 @@ namespace Inventor
 
         internal ColorSchemes(Application application)
         {
-            foreach (string name in new[] { "Presentation", "Millennium", "Sky", "Deep Blue", "Winter Night" })
+            foreach (string name in new[] { "Light", "Dark", "Presentation", "Millennium", "Sky" })
             {
                 _schemes.Add(new ColorScheme(application, name));
             }

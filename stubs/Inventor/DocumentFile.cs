@@ -211,19 +211,30 @@ namespace Inventor
             return null;
         }
 
-        /// <summary>Replaces the value of the first line with that key, or adds a line at the end.</summary>
+        /// <summary>
+        /// Replaces the value of the first line with that key, or adds a line after the last one of its group
+        /// (the longest shared "a.b." start: occ.2.name goes after occ.2.file), else at the end.
+        /// </summary>
         private void Set(string key, string value)
         {
-            int index = _lines.FindIndex(l => l.Key == key);
             var line = new KeyValuePair<string, string>(key, value);
-            if (index < 0)
-            {
-                _lines.Add(line);
-            }
-            else
+            int index = _lines.FindIndex(l => l.Key == key);
+            if (index >= 0)
             {
                 _lines[index] = line;
+                return;
             }
+            for (int dot = key.LastIndexOf('.'); dot > 0; dot = key.LastIndexOf('.', dot - 1))
+            {
+                string group = key.Substring(0, dot + 1);
+                int last = _lines.FindLastIndex(l => l.Key != null && l.Key.StartsWith(group, StringComparison.Ordinal));
+                if (last >= 0)
+                {
+                    _lines.Insert(last + 1, line);
+                    return;
+                }
+            }
+            _lines.Add(line);
         }
 
         private static string KindFromExtension(string path)

@@ -15,25 +15,90 @@ namespace BrareTro.Tests
     /// </summary>
     internal sealed class AddInSession : IDisposable
     {
-        public AddInSession(bool automation = false, Action<string> prepareSettings = null)
+        public AddInSession(bool automation = false, Action<string> prepareSettings = null,
+            string folder = null, params string[] documents)
         {
-            Folder = Path.Combine(Path.GetTempPath(), "braretro-test-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Folder);
+            Folder = folder ?? NewFolder();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
             Environment.SetEnvironmentVariable(DocCapture.UiBridge.EnvironmentSwitch, automation ? "1" : null);
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsPath));
             if (prepareSettings != null)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(SettingsPath));
                 prepareSettings(SettingsPath);
-            }
+            else if (!File.Exists(SettingsPath))
+                File.WriteAllLines(SettingsPath, new[] { "[Licence]", "ServerUrl=", "UpdateUrl=" }); // no test asks the real servers
 
             App = new Inventor.Application();
+            foreach (string document in documents)
+                App.Documents.Open(document);
             Server = new StandardAddInServer();
             Server.Activate(new Inventor.ApplicationAddInSite(App), true);
             Pump();
         }
 
         public string Folder { get; private set; }
+
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "braretro-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>Writes a document in the stand-in's text format and returns its path.</summary>
+        public static string WriteDocument(string folder, string fileName, params string[] lines)
+        {
+            string path = Path.Combine(folder, fileName);
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        /// <summary>Pumps messages until <paramref name="done"/> holds, at most ten seconds.</summary>
+        public static bool WaitFor(Func<bool> done)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(10);
+            while (!done())
+            {
+                if (DateTime.UtcNow > until) return false;
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Runs <paramref name="act"/>, answering each modal window it opens with <paramref name="answer"/>
+        /// (from a timer, which ticks inside the modal loop).
+        /// </summary>
+        public static void AnsweringModals(Action act, Action<Form> answer)
+        {
+            Form[] before = Application.OpenForms.Cast<Form>().ToArray();
+            using (Timer timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += delegate
+                {
+                    Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && !before.Contains(f));
+                    if (modal != null) answer(modal);
+                };
+                timer.Start();
+                act();
+            }
+            Pump();
+        }
+
+        /// <summary>Presses the button of a modal window whose text is <paramref name="text"/>.</summary>
+        public static void Press(Form modal, string text)
+        {
+            AllControls(modal).OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();
+        }
+
+        public static System.Collections.Generic.IEnumerable<Control> AllControls(Control root)
+        {
+            foreach (Control child in root.Controls)
+            {
+                yield return child;
+                foreach (Control inner in AllControls(child)) yield return inner;
+            }
+        }
         public Inventor.Application App { get; private set; }
         public StandardAddInServer Server { get; private set; }
 

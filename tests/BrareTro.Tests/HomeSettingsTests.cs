@@ -1,0 +1,72 @@
+using System.Windows.Forms;
+using BrareTro.Diagnostics;
+using BrareTro.Settings;
+using BrareTro.Ui;
+using Xunit;
+
+namespace BrareTro.Tests
+{
+    public class HomeSettingsTests
+    {
+        private static T Control<T>(AddInSession session, string name) where T : Control
+        {
+            return (T)AddInSession.Named(session.Shell, name);
+        }
+
+        [Fact]
+        public void EachChange_IsWritten_TheShellFollows_AndTheNextStartReadsItBack()
+        {
+            string folder = AddInSession.NewFolder();
+            using (AddInSession session = new AddInSession(folder: folder))
+            {
+                session.OpenSubPage("home.settings");
+                Assert.False(Theme.IsDark);
+
+                Control<ComboBox>(session, "comboTheme").SelectedIndex = 2;
+                Assert.True(Theme.IsDark);
+                Assert.Equal(ThemePalette.DarkMode.Head, session.Shell.BackColor);
+
+                Control<NumericUpDown>(session, "numericTooltipDelay").Value = 800;
+                Assert.Equal(800, RichToolTip.HoverDelayMs);
+                Control<CheckBox>(session, "checkOn").Checked = true;
+                Control<NumericUpDown>(session, "numericMinutes").Value = 25;
+                Control<CheckBox>(session, "checkLogActivity").Checked = false;
+                Assert.False(ErrorLog.RecordActivity);
+                Control<TextBox>(session, "textMirrorSuffix").Text = "_M";
+                Control<NumericUpDown>(session, "numericWaste").Value = 40;
+
+                ComboBox scale = Control<ComboBox>(session, "comboUiScale");
+                scale.SelectedIndex = scale.Items.IndexOf("125 %");
+                AddInSession.Pump();
+                Assert.Equal(125, UiScale.Percent);
+                Assert.Equal(80, AddInSession.FindIn<VerticalIconBar>(session.Shell).Width);
+                Assert.Equal("home", session.Shell.ActivePageId);
+
+                ShellSettings written = ShellSettings.Load(session.SettingsPath);
+                Assert.Equal("dark", written.UiTheme);
+                Assert.Equal(125, written.UiScalePercent);
+                Assert.Equal(800, written.TooltipDelayMs);
+                Assert.True(written.AutoSaveReminderOn);
+                Assert.Equal(25, written.AutoSaveIntervalMinutes);
+                Assert.False(written.LogActivity);
+                Assert.Equal("_M", written.MirrorSuffix);
+                Assert.Equal(40, written.MachiningWastePercent);
+            }
+
+            using (AddInSession again = new AddInSession(folder: folder))
+            {
+                Assert.True(Theme.IsDark);
+                Assert.Equal(125, UiScale.Percent);
+                Assert.Equal(800, RichToolTip.HoverDelayMs);
+                again.OpenSubPage("home.settings");
+                Assert.Equal("_M", Control<TextBox>(again, "textMirrorSuffix").Text);
+            }
+
+            using (new AddInSession())
+            {
+                Assert.False(Theme.IsDark);
+                Assert.Equal(100, UiScale.Percent);
+            }
+        }
+    }
+}
