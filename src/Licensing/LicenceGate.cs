@@ -19,11 +19,10 @@ namespace BrareTro.Licensing
     public static class LicenceGate
     {
         private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
-        private static readonly object Gate = new object();
+        private static readonly SingleCheck Check = new SingleCheck(AskServerAsync, RaiseChanged);
         private static string _serverUrl = string.Empty;
         private static string _machineCode;
         private static LicenceStatus _current;
-        private static Task<string> _running;
 
         /// <summary>Raised, on any thread, when <see cref="Current"/> or <see cref="Checking"/> changes.</summary>
         public static event EventHandler Changed;
@@ -37,7 +36,7 @@ namespace BrareTro.Licensing
         /// <summary>Whether a check with the server is under way.</summary>
         public static bool Checking
         {
-            get { lock (Gate) return _running != null; }
+            get { return Check.Checking; }
         }
 
         /// <summary>The licence state; before <see cref="Start"/>, the one the stored envelope gives.</summary>
@@ -77,25 +76,7 @@ namespace BrareTro.Licensing
         /// when the server granted one, else the text to show the user.</summary>
         public static Task<string> CheckOnlineAsync()
         {
-            lock (Gate)
-            {
-                if (_running == null) _running = RunCheckAsync();
-                return _running;
-            }
-        }
-
-        private static async Task<string> RunCheckAsync()
-        {
-            await Task.Yield();
-            RaiseChanged();
-            string error;
-            try { error = await AskServerAsync().ConfigureAwait(false); }
-            finally
-            {
-                lock (Gate) _running = null;
-            }
-            RaiseChanged();
-            return error;
+            return Check.Run();
         }
 
         private static async Task<string> AskServerAsync()

@@ -11,9 +11,8 @@ namespace BrareTro.Licensing
     public static class UpdateCheck
     {
         private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
-        private static readonly object Gate = new object();
+        private static readonly SingleCheck Check = new SingleCheck(AskServerAsync, RaiseChanged);
         private static string _updateUrl = string.Empty;
-        private static Task<string> _running;
 
         /// <summary>Raised, on any thread, when <see cref="Latest"/> or <see cref="Checking"/> changes.</summary>
         public static event EventHandler Changed;
@@ -26,7 +25,7 @@ namespace BrareTro.Licensing
 
         public static bool Checking
         {
-            get { lock (Gate) return _running != null; }
+            get { return Check.Checking; }
         }
 
         /// <summary>Whether <see cref="Latest"/> is newer than the installed release.</summary>
@@ -73,25 +72,7 @@ namespace BrareTro.Licensing
         /// show the user.</summary>
         public static Task<string> CheckAsync()
         {
-            lock (Gate)
-            {
-                if (_running == null) _running = RunCheckAsync();
-                return _running;
-            }
-        }
-
-        private static async Task<string> RunCheckAsync()
-        {
-            await Task.Yield();
-            RaiseChanged();
-            string error;
-            try { error = await AskServerAsync().ConfigureAwait(false); }
-            finally
-            {
-                lock (Gate) _running = null;
-            }
-            RaiseChanged();
-            return error;
+            return Check.Run();
         }
 
         private static async Task<string> AskServerAsync()

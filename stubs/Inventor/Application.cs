@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 namespace Inventor
 {
     /// <summary>The running Inventor session: documents, views, colour schemes, events, dockable windows.</summary>
-    public class Application
+    public partial class Application
     {
         private Document _activeDocument;
 
@@ -78,7 +78,7 @@ namespace Inventor
     }
 
     /// <summary>What Inventor hands an add-in at activation.</summary>
-    public class ApplicationAddInSite
+    public partial class ApplicationAddInSite
     {
         public ApplicationAddInSite(Application application)
         {
@@ -89,7 +89,7 @@ namespace Inventor
     }
 
     /// <summary>File locations Inventor offers.</summary>
-    public class FileOptions
+    public partial class FileOptions
     {
         internal FileOptions() { }
 
@@ -97,7 +97,7 @@ namespace Inventor
         public string TemplatesPath { get; set; }
     }
 
-    public class DisplayOptions
+    public partial class DisplayOptions
     {
         internal DisplayOptions()
         {
@@ -118,7 +118,7 @@ namespace Inventor
     }
 
     /// <summary>Inventor's user-interface theme ("LightTheme" or "DarkTheme").</summary>
-    public class ThemeManager
+    public partial class ThemeManager
     {
         internal ThemeManager()
         {
@@ -129,7 +129,7 @@ namespace Inventor
     }
 
     /// <summary>One user-interface theme (Inventor's own type is named Theme; the add-in has a Theme class of its own).</summary>
-    public class InterfaceTheme
+    public partial class InterfaceTheme
     {
         internal InterfaceTheme(string name)
         {

@@ -19,7 +19,7 @@ namespace Inventor
     }
 
     /// <summary>The colour schemes Inventor offers (a few named ones), 1-based, found by name.</summary>
-    public class ColorSchemes : IEnumerable
+    public partial class ColorSchemes : IEnumerable
     {
         private readonly List<ColorScheme> _schemes = new List<ColorScheme>();
 
@@ -63,7 +63,7 @@ namespace Inventor
         }
     }
 
-    public class ColorScheme
+    public partial class ColorScheme
     {
         private readonly Application _application;
 

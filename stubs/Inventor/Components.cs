@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace Inventor
 {
     /// <summary>The model content of a part or an assembly.</summary>
-    public abstract class ComponentDefinition
+    public abstract partial class ComponentDefinition
     {
         internal ComponentDefinition(Document document)
         {
@@ -17,12 +17,12 @@ namespace Inventor
         public object Document { get; }
     }
 
-    public class PartComponentDefinition : ComponentDefinition
+    public partial class PartComponentDefinition : ComponentDefinition
     {
         internal PartComponentDefinition(PartDocument document) : base(document) { }
     }
 
-    public class AssemblyComponentDefinition : ComponentDefinition
+    public partial class AssemblyComponentDefinition : ComponentDefinition
     {
         internal AssemblyComponentDefinition(AssemblyDocument document) : base(document)
         {
@@ -33,7 +33,7 @@ namespace Inventor
     }
 
     /// <summary>The occurrences placed in an assembly, 1-based.</summary>
-    public class ComponentOccurrences : IEnumerable
+    public partial class ComponentOccurrences : IEnumerable
     {
         private readonly List<ComponentOccurrence> _occurrences = new List<ComponentOccurrence>();
 
@@ -68,7 +68,7 @@ namespace Inventor
     }
 
     /// <summary>One placed component of an assembly: a name and the document it places.</summary>
-    public class ComponentOccurrence
+    public partial class ComponentOccurrence
     {
         internal ComponentOccurrence(string id, string filePath, string fullPath, string name)
         {

@@ -17,7 +17,7 @@ namespace Inventor
         kDockLastKnown
     }
 
-    public class UserInterfaceManager
+    public partial class UserInterfaceManager
     {
         internal UserInterfaceManager()
         {
@@ -28,7 +28,7 @@ namespace Inventor
     }
 
     /// <summary>The dockable windows add-ins have made, 1-based, found by internal name.</summary>
-    public class DockableWindows : IEnumerable
+    public partial class DockableWindows : IEnumerable
     {
         private readonly List<DockableWindow> _windows = new List<DockableWindow>();
 
@@ -80,7 +80,7 @@ namespace Inventor
         }
     }
 
-    public class DockableWindow
+    public partial class DockableWindow
     {
         private readonly List<System.Windows.Forms.Control> _children = new List<System.Windows.Forms.Control>();
         private System.Windows.Forms.Form _form;

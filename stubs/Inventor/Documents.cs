@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace Inventor
 {
     /// <summary>The documents open in the session, 1-based.</summary>
-    public class Documents : IEnumerable
+    public partial class Documents : IEnumerable
     {
         private readonly Application _application;
         private readonly List<Document> _documents = new List<Document>();
@@ -82,7 +82,7 @@ namespace Inventor
     }
 
     /// <summary>What every document offers (Inventor's events hand documents over as _Document).</summary>
-    public abstract class _Document
+    public abstract partial class _Document
     {
         internal _Document(Application application, string fullFileName, DocumentFile file)
         {
@@ -136,7 +136,7 @@ namespace Inventor
         }
     }
 
-    public abstract class Document : _Document
+    public abstract partial class Document : _Document
     {
         internal Document(Application application, string fullFileName, DocumentFile file)
             : base(application, fullFileName, file)
@@ -144,7 +144,7 @@ namespace Inventor
         }
     }
 
-    public class PartDocument : Document
+    public partial class PartDocument : Document
     {
         internal PartDocument(Application application, string fullFileName, DocumentFile file)
             : base(application, fullFileName, file)
@@ -160,7 +160,7 @@ namespace Inventor
         public PartComponentDefinition ComponentDefinition { get; }
     }
 
-    public class AssemblyDocument : Document
+    public partial class AssemblyDocument : Document
     {
         internal AssemblyDocument(Application application, string fullFileName, DocumentFile file)
             : base(application, fullFileName, file)
@@ -176,7 +176,7 @@ namespace Inventor
         public AssemblyComponentDefinition ComponentDefinition { get; }
     }
 
-    public class DrawingDocument : Document
+    public partial class DrawingDocument : Document
     {
         internal DrawingDocument(Application application, string fullFileName, DocumentFile file)
             : base(application, fullFileName, file)
@@ -190,7 +190,7 @@ namespace Inventor
     }
 
     /// <summary>What is selected in a document, 1-based.</summary>
-    public class SelectSet : IEnumerable
+    public partial class SelectSet : IEnumerable
     {
         private readonly List<object> _items = new List<object>();
 

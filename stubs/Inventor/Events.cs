@@ -33,7 +33,7 @@ namespace Inventor
         ObjectsEnumerator UnSelectedEntities, SelectionDeviceEnum SelectionDevice,
         Point ModelPosition, Point2d ViewPosition, View View);
 
-    public class ApplicationEvents
+    public partial class ApplicationEvents
     {
         internal ApplicationEvents() { }
 
@@ -62,7 +62,7 @@ namespace Inventor
         }
     }
 
-    public class CommandManager
+    public partial class CommandManager
     {
         internal CommandManager(Application application)
         {
@@ -72,7 +72,7 @@ namespace Inventor
         public UserInputEvents UserInputEvents { get; }
     }
 
-    public class UserInputEvents
+    public partial class UserInputEvents
     {
         private readonly Application _application;
 

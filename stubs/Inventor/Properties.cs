@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace Inventor
 {
     /// <summary>A document's property sets, 1-based, found by name or by internal name (the set's id).</summary>
-    public class PropertySets : IEnumerable
+    public partial class PropertySets : IEnumerable
     {
         private readonly List<PropertySet> _sets = new List<PropertySet>();
 
@@ -72,7 +72,7 @@ namespace Inventor
     }
 
     /// <summary>One property set, 1-based, its properties found by name.</summary>
-    public class PropertySet : IEnumerable
+    public partial class PropertySet : IEnumerable
     {
         private readonly List<Property> _properties = new List<Property>();
 
@@ -123,7 +123,7 @@ namespace Inventor
     }
 
     /// <summary>One iProperty: its name and value.</summary>
-    public class Property
+    public partial class Property
     {
         internal Property(string name)
         {

@@ -4,7 +4,7 @@ using System;
 namespace Inventor
 {
     /// <summary>Makes geometry objects that belong to no document.</summary>
-    public class TransientGeometry
+    public partial class TransientGeometry
     {
         internal TransientGeometry() { }
 
@@ -31,7 +31,7 @@ namespace Inventor
         }
     }
 
-    public class Point
+    public partial class Point
     {
         internal Point(double x, double y, double z)
         {
@@ -55,7 +55,7 @@ namespace Inventor
     }
 
     /// <summary>A point in a 2D space (a position in a view).</summary>
-    public class Point2d
+    public partial class Point2d
     {
         internal Point2d(double x, double y)
         {
@@ -67,7 +67,7 @@ namespace Inventor
         public double Y { get; }
     }
 
-    public class Vector
+    public partial class Vector
     {
         internal Vector(double x, double y, double z)
         {
@@ -95,7 +95,7 @@ namespace Inventor
         }
     }
 
-    public class UnitVector
+    public partial class UnitVector
     {
         internal UnitVector(double x, double y, double z)
         {
@@ -115,7 +115,7 @@ namespace Inventor
     }
 
     /// <summary>A 4x4 transformation matrix, identity when made.</summary>
-    public class Matrix
+    public partial class Matrix
     {
         private readonly double[,] _cells = { { 1, 0, 0, 0 }, { 0, 1, 0, 0 }, { 0, 0, 1, 0 }, { 0, 0, 0, 1 } };
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Inventor
 {
-    public class TransientObjects
+    public partial class TransientObjects
     {
         internal TransientObjects() { }
 
@@ -16,7 +16,7 @@ namespace Inventor
     }
 
     /// <summary>Named values in the order added, 1-based.</summary>
-    public class NameValueMap
+    public partial class NameValueMap
     {
         private readonly List<KeyValuePair<string, object>> _entries = new List<KeyValuePair<string, object>>();
 
@@ -86,7 +86,7 @@ namespace Inventor
     }
 
     /// <summary>A read-only list of objects handed to event handlers, 1-based.</summary>
-    public class ObjectsEnumerator : IEnumerable
+    public partial class ObjectsEnumerator : IEnumerable
     {
         private readonly List<object> _items;
 
@@ -119,7 +119,7 @@ namespace Inventor
     }
 
     /// <summary>A list of objects (a selection handler gets one, empty), 1-based.</summary>
-    public class ObjectCollection : IEnumerable
+    public partial class ObjectCollection : IEnumerable
     {
         private readonly List<object> _items = new List<object>();
 

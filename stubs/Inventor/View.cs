@@ -24,7 +24,7 @@ namespace Inventor
     }
 
     /// <summary>A graphics view of a document.</summary>
-    public class View
+    public partial class View
     {
         private readonly Camera _camera;
 
@@ -91,7 +91,7 @@ namespace Inventor
     }
 
     /// <summary>Where a view looks from and to. A camera read from a view is a copy: Apply puts it back.</summary>
-    public class Camera
+    public partial class Camera
     {
         private readonly View _view;
         private double[] _eye = { 10, 10, 10 };
