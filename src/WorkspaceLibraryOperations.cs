@@ -6,6 +6,8 @@ using System.Linq;
 using Inventor;
 using BrareTro.Cad;
 using BrareTro.Ui;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace BrareTro.Backend
 {

@@ -4,19 +4,6 @@ using System.Collections.Generic;
 namespace BrareTro.Backend
 {
     /// <summary>
-    /// One part's place on the sheet, in centimetres (Inventor's internal unit).
-    /// The centre is the position given to the part's drawing view.
-    /// </summary>
-    public sealed class NestingPlacement
-    {
-        public int Index { get; set; }
-        public double WidthCm { get; set; }
-        public double HeightCm { get; set; }
-        public double CentreXCm { get; set; }
-        public double CentreYCm { get; set; }
-    }
-
-    /// <summary>
     /// The finished arrangement: every placement plus the extent of the sheet
     /// that must enclose them.
     /// </summary>

@@ -25,6 +25,9 @@ namespace Inventor
             TransientGeometry = new TransientGeometry();
             TransientObjects = new TransientObjects();
             FileOptions = new FileOptions();
+            ApplicationAddIns = new ApplicationAddIns(this);
+            DesignProjectManager = new DesignProjectManager();
+            FileManager = new FileManager(this);
         }
 
         public Documents Documents { get; }
@@ -35,10 +38,10 @@ namespace Inventor
             get { return _activeDocument; }
         }
 
-        /// <summary>The active document's view, or null when no document is open.</summary>
+        /// <summary>The active document's first window, or null when no document is open.</summary>
         public View ActiveView
         {
-            get { return _activeDocument == null ? null : _activeDocument.View; }
+            get { return _activeDocument == null || _activeDocument.Views.Count == 0 ? null : _activeDocument.Views[1]; }
         }
 
         public ApplicationEvents ApplicationEvents { get; }
@@ -52,6 +55,13 @@ namespace Inventor
         public TransientObjects TransientObjects { get; }
         public FileOptions FileOptions { get; }
 
+        /// <summary>The add-ins Inventor ships: the file translators and the 3D PDF publisher.</summary>
+        public ApplicationAddIns ApplicationAddIns { get; }
+
+        public DesignProjectManager DesignProjectManager { get; }
+
+        public FileManager FileManager { get; }
+
         /// <summary>When true Inventor shows no prompts.</summary>
         public bool SilentOperation { get; set; }
 
@@ -62,9 +72,36 @@ namespace Inventor
             {
                 return;
             }
+            document.Explicit = true;
+            if (document.Views.Count == 0)
+            {
+                document.Views.Add();
+            }
             ApplicationEvents.RaiseActivateDocument(document, EventTimingEnum.kBefore);
             _activeDocument = document;
             ApplicationEvents.RaiseActivateDocument(document, EventTimingEnum.kAfter);
+        }
+
+        /// <summary>After the active document lost its last window: the last one that has a window comes to the front.</summary>
+        internal void ActivateAnother(Document leaving)
+        {
+            if (!ReferenceEquals(leaving, _activeDocument))
+            {
+                return;
+            }
+            _activeDocument = null;
+            Document next = null;
+            foreach (Document document in Documents)
+            {
+                if (!ReferenceEquals(document, leaving) && document.Views.Count > 0)
+                {
+                    next = document;
+                }
+            }
+            if (next != null)
+            {
+                Activate(next);
+            }
         }
     }
 

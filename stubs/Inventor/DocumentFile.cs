@@ -3,19 +3,40 @@
 // Document format (UTF-8 text; Inventor's own binary files are not read):
 // - One key=value a line: the key ends at the first '=', the value runs to the end of the line
 //   (\n in a value is a line break, \\ a backslash). Blank lines and lines starting with # are skipped.
-// - kind=part | assembly | drawing: the document kind (when missing, taken from .ipt / .iam / .idw).
+// - kind=part | sheetmetal | assembly | weldment | drawing (when missing, taken from .ipt / .iam / .idw / .dwg).
+// - Lengths in mm, volumes in mm³, areas in mm², mass in kg, density in g/cm³, angles in degrees; numbers are
+//   separated by spaces; booleans are true/false; <id> is a word without a dot (1, 2, 3 ...).
 // - prop.<set>.<name>=value: an iProperty, its set named as in Inventor ("Design Tracking Properties",
 //   "Inventor Summary Information", "Inventor Document Summary Information", "Inventor User Defined
 //   Properties"); the set name holds no dot, the property name may. Part Number defaults to the file name.
-// - occ.<id>.file=<path> and occ.<id>.name=<name>: an assembly occurrence, the document it places (relative
-//   to this file, or absolute) and its name; <id> is a word without a dot, usually 1, 2, 3 ...
-// - Keys this version does not read are kept and written back by Save, so a file can carry what later
-//   versions read (parameters, occurrence transforms and flags, sheet metal, drawing sheets ...).
+// - param.<name>=<expression>|<unit>|<model|user|reference>: a parameter (unit defaults to mm, kind to user).
+// - ref.<id>=<path>: another file it reads (an imported STEP ...); interest.<id>=<client id>|<name>: an add-in's
+//   mark on a document it made (Frame Generator, Design Accelerator).
+// - Part: range.min=x y z, range.max=x y z, volume=, area=, mass=, center=x y z, bodies=, faces=, edges= (its
+//   solid; deleting every feature empties it); material=<name> (else the Material iProperty), material.density=;
+//   contentmember=true; feature.<id>=, sketch.<id>=, sketch3d.<id>=<name>; workplane.<name>=<normal>|<point>,
+//   workaxis.<name>=<direction>|<point>, either with .size=<x1 y1 z1 x2 y2 z2> and .autoresize=false;
+//   derived.<id>.file=<path>, .mirror=XY|XZ|YZ, .solids=false, .params=<name>,<name>: a derived component;
+//   block.<name>.<id>=line x1 y1 x2 y2 | circle x y r | arc x y r start end | text x1 y1 x2 y2 <text> (a curve
+//   may end in " construction"): a sketch block.
+// - Sheet metal part: sheetmetal.thickness=<expression>, sheetmetal.style=<name>|<thickness>,
+//   sheetmetal.usestylethickness=false; flat.width=, flat.length= (the flat pattern; none without them).
+// - Assembly: occ.<id>.file=<path> (relative to this file, or absolute), .name=, .transform=x y z (or the 12
+//   numbers of a 3x4 matrix by rows), .visible=, .suppressed=, .grounded=, .bom=normal|phantom|reference|
+//   purchased|inseparable, .dof=<translations> <rotations>: an occurrence; constraint.<id>=flush|mate|<entity>|
+//   <entity>|<offset> with entities "/XY Plane" (the assembly's own), "Sub:1/Plate:1/XZ Plane", "Plate:1/face 3";
+//   posrep.<id>=<name>, posrep.active=<name>; interference.<id>=<occurrence>|<occurrence>|<volume>.
+// - Drawing: sheet.<id>.name=, .size=A0..A4 | <width> x <height>; sheetformat.<id>=<name>|<size>;
+//   view.<id>.sheet=<sheet id>, .file=<model>, .name=, .position=x y, .scale=, .size=w h, .flat=true;
+//   note.<id>.sheet=, .text=, .position=x y; dim.<id>.sheet=, .text=, .attached=false; dimstyle.precision=0..4.
+// - Keys this version does not read are kept and written back by Save.
 // Example, Frame.iam:
 //   kind=assembly
 //   prop.Design Tracking Properties.Part Number=FR-100
 //   occ.1.file=Plate.ipt
 //   occ.1.name=Plate:1
+//   occ.2.file=Bracket.ipt
+//   occ.2.transform=0 0 10
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,12 +46,16 @@ using System.Text;
 namespace Inventor
 {
     /// <summary>The lines of one document file, in order; reads them into a document and writes a document back.</summary>
-    internal sealed class DocumentFile
+    internal sealed partial class DocumentFile
     {
         private const string UserDefinedSet = "Inventor User Defined Properties";
+        private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
         // Key null: a comment or blank line, written back as it was.
         private readonly List<KeyValuePair<string, string>> _lines = new List<KeyValuePair<string, string>>();
+
+        // The keys the stand-in reads (and writes): one of them that the document no longer produces is removed.
+        private readonly HashSet<string> _managed = new HashSet<string>(StringComparer.Ordinal);
 
         private DocumentFile() { }
 
@@ -39,141 +64,137 @@ namespace Inventor
         {
             DocumentFile file = Parse(System.IO.File.ReadAllLines(path, Encoding.UTF8), path);
             string kind = (file.Get("kind") ?? KindFromExtension(path) ?? string.Empty).Trim().ToLowerInvariant();
-            Document document;
-            switch (kind)
-            {
-                case "part": document = new PartDocument(application, path, file); break;
-                case "assembly": document = new AssemblyDocument(application, path, file); break;
-                case "drawing": document = new DrawingDocument(application, path, file); break;
-                default:
-                    throw new InvalidDataException(path + ": unknown document kind '" + kind
-                                                   + "' (expected kind=part, assembly or drawing).");
-            }
-
+            Document document = New(application, path, file, kind, path);
             document.PropertySets["Design Tracking Properties"]["Part Number"].Value =
                 System.IO.Path.GetFileNameWithoutExtension(path);
-
-            var occurrences = new List<string>();
-            var files = new Dictionary<string, string>();
-            var names = new Dictionary<string, string>();
-            foreach (KeyValuePair<string, string> line in file._lines)
-            {
-                if (line.Key == null)
-                {
-                    continue;
-                }
-                if (line.Key.StartsWith("prop.", StringComparison.Ordinal))
-                {
-                    string rest = line.Key.Substring(5);
-                    int dot = rest.IndexOf('.');
-                    if (dot > 0 && dot < rest.Length - 1)
-                    {
-                        document.PropertySets.FindOrAdd(rest.Substring(0, dot))
-                            .FindOrAdd(rest.Substring(dot + 1)).Value = line.Value;
-                    }
-                }
-                else if (line.Key.StartsWith("occ.", StringComparison.Ordinal))
-                {
-                    string[] parts = line.Key.Split('.');
-                    if (parts.Length != 3 || (parts[2] != "file" && parts[2] != "name"))
-                    {
-                        continue;
-                    }
-                    if (!occurrences.Contains(parts[1]))
-                    {
-                        occurrences.Add(parts[1]);
-                    }
-                    (parts[2] == "file" ? files : names)[parts[1]] = line.Value.Trim();
-                }
-            }
-
-            var assembly = document as AssemblyDocument;
-            if (assembly != null)
-            {
-                var counts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-                foreach (string id in occurrences)
-                {
-                    string placed;
-                    if (!files.TryGetValue(id, out placed) || placed.Length == 0)
-                    {
-                        throw new InvalidDataException(path + ": occurrence '" + id + "' has no occ." + id + ".file line.");
-                    }
-                    string stem = System.IO.Path.GetFileNameWithoutExtension(placed);
-                    int count;
-                    counts[stem] = count = (counts.TryGetValue(stem, out count) ? count : 0) + 1;
-                    string name;
-                    if (!names.TryGetValue(id, out name) || name.Length == 0)
-                    {
-                        name = stem + ":" + count.ToString(CultureInfo.InvariantCulture);
-                    }
-                    assembly.ComponentDefinition.Occurrences.Add(new ComponentOccurrence(id, placed, Resolve(path, placed), name));
-                }
-            }
+            file.Load(document, path);
             return document;
         }
 
-        /// <summary>Opens (invisibly) the documents an assembly places; a file that cannot be found stays unresolved.</summary>
-        internal static void OpenReferences(Document document)
+        /// <summary>A new, unsaved document of a kind, holding what its template holds (if any).</summary>
+        internal static Document Create(Application application, DocumentTypeEnum type, string template, int number)
         {
-            var assembly = document as AssemblyDocument;
-            if (assembly == null)
+            DocumentFile file = template == null
+                ? new DocumentFile()
+                : Parse(System.IO.File.ReadAllLines(template, Encoding.UTF8), template);
+            string kind = (file.Get("kind") ?? string.Empty).Trim().ToLowerInvariant();
+            string name;
+            switch (type)
             {
-                return;
+                case DocumentTypeEnum.kPartDocumentObject:
+                    kind = kind == "sheetmetal" ? kind : "part";
+                    name = "Part";
+                    break;
+                case DocumentTypeEnum.kAssemblyDocumentObject:
+                    kind = kind == "weldment" ? kind : "assembly";
+                    name = "Assembly";
+                    break;
+                case DocumentTypeEnum.kDrawingDocumentObject:
+                    kind = "drawing";
+                    name = "Drawing";
+                    break;
+                default:
+                    throw new ArgumentException("The stand-in makes parts, assemblies and drawings.", "DocumentType");
             }
-            foreach (ComponentOccurrence occurrence in assembly.ComponentDefinition.Occurrences)
+            Document document = New(application, string.Empty, file, kind, template ?? "new document");
+            file.Load(document, template ?? System.IO.Path.Combine(Environment.CurrentDirectory, "new"));
+            document.UntitledName = name + number.ToString(Invariant);
+            return document;
+        }
+
+        private static Document New(Application application, string path, DocumentFile file, string kind, string where)
+        {
+            switch (kind)
             {
-                if (System.IO.File.Exists(occurrence.FullPath))
-                {
-                    occurrence.PlacedDocument = document.Application.Documents.Open(occurrence.FullPath, false);
-                }
+                case "part": return new PartDocument(application, path, file, false);
+                case "sheetmetal": return new PartDocument(application, path, file, true);
+                case "assembly": return new AssemblyDocument(application, path, file, false);
+                case "weldment": return new AssemblyDocument(application, path, file, true);
+                case "drawing": return new DrawingDocument(application, path, file);
+                default:
+                    throw new InvalidDataException(where + ": unknown document kind '" + kind
+                                                   + "' (expected kind=part, sheetmetal, assembly, weldment or drawing).");
             }
         }
+
+        /// <summary>The key=value pairs of a file in this format (for the stand-in's project files).</summary>
+        internal static List<KeyValuePair<string, string>> ReadPairs(string path)
+        {
+            var pairs = new List<KeyValuePair<string, string>>();
+            foreach (KeyValuePair<string, string> line in Parse(System.IO.File.ReadAllLines(path, Encoding.UTF8), path)._lines)
+            {
+                if (line.Key != null)
+                {
+                    pairs.Add(line);
+                }
+            }
+            return pairs;
+        }
+
+        /// <summary>A path as written in a file, made full against the folder of that file.</summary>
+        internal static string Resolve(string documentPath, string placed)
+        {
+            if (string.IsNullOrWhiteSpace(placed))
+            {
+                return string.Empty;
+            }
+            return System.IO.Path.GetFullPath(System.IO.Path.IsPathRooted(placed)
+                ? placed
+                : System.IO.Path.Combine(System.IO.Path.GetDirectoryName(documentPath) ?? string.Empty, placed));
+        }
+
+        // ------------------------------------------------------------------ reading
+
+        private void Load(Document document, string path)
+        {
+            document.Loading = true;
+            try
+            {
+                var reader = new Reader(this, document, path);
+                foreach (KeyValuePair<string, string> line in _lines)
+                {
+                    if (line.Key != null && reader.Take(line.Key, line.Value))
+                    {
+                        _managed.Add(line.Key);
+                    }
+                }
+                reader.Finish();
+            }
+            finally
+            {
+                document.Loading = false;
+                document.Dirty = false;
+            }
+        }
+
+        // ------------------------------------------------------------------ writing
 
         /// <summary>Writes a document: the lines it was read from, with what the document now holds.</summary>
         internal static void Write(Document document, string path)
         {
             DocumentFile file = document.Stored;
-            string kind = document is AssemblyDocument ? "assembly" : document is DrawingDocument ? "drawing" : "part";
-            if (file.Get("kind") == null)
-            {
-                file._lines.Insert(0, new KeyValuePair<string, string>("kind", kind));
-            }
-            else
-            {
-                file.Set("kind", kind);
-            }
+            var writer = new Writer(file, document, path);
+            writer.Produce();
 
-            foreach (PropertySet set in document.PropertySets)
+            var produced = new HashSet<string>(StringComparer.Ordinal);
+            foreach (KeyValuePair<string, string> entry in writer.Entries)
             {
-                foreach (Property property in set)
-                {
-                    string key = "prop." + set.Name + "." + property.Name;
-                    string value = property.Value == null ? string.Empty : Convert.ToString(property.Value, CultureInfo.InvariantCulture);
-                    if (value.Length > 0 || set.Name == UserDefinedSet || file.Get(key) != null)
-                    {
-                        file.Set(key, value);
-                    }
-                }
+                produced.Add(entry.Key);
+                file.Set(entry.Key, entry.Value);
             }
-
-            var assembly = document as AssemblyDocument;
-            if (assembly != null)
-            {
-                foreach (ComponentOccurrence occurrence in assembly.ComponentDefinition.Occurrences)
-                {
-                    // The path as written while it still leads to the placed file from where this one is saved.
-                    string placed = string.Equals(Resolve(path, occurrence.FilePath), occurrence.FullPath, StringComparison.OrdinalIgnoreCase)
-                        ? occurrence.FilePath
-                        : occurrence.FullPath;
-                    file.Set("occ." + occurrence.Id + ".file", placed);
-                    file.Set("occ." + occurrence.Id + ".name", occurrence.Name);
-                }
-            }
+            file._lines.RemoveAll(l => l.Key != null && file._managed.Contains(l.Key) && !produced.Contains(l.Key));
+            file._managed.Clear();
+            file._managed.UnionWith(produced);
 
             var text = new List<string>();
             foreach (KeyValuePair<string, string> line in file._lines)
             {
                 text.Add(line.Key == null ? line.Value : line.Key + "=" + Escape(line.Value));
+            }
+            string folder = System.IO.Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
+            {
+                throw new DirectoryNotFoundException("The folder does not exist: " + folder);
             }
             System.IO.File.WriteAllLines(path, text, new UTF8Encoding(false));
         }
@@ -199,7 +220,7 @@ namespace Inventor
             return file;
         }
 
-        private string Get(string key)
+        internal string Get(string key)
         {
             foreach (KeyValuePair<string, string> line in _lines)
             {
@@ -212,8 +233,9 @@ namespace Inventor
         }
 
         /// <summary>
-        /// Replaces the value of the first line with that key, or adds a line after the last one of its group
-        /// (the longest shared "a.b." start: occ.2.name goes after occ.2.file), else at the end.
+        /// Replaces the value of the first line with that key (unless it says the same: "10.0" stays for 10), or adds
+        /// a line after the last one of its group (the longest shared "a.b." start: occ.2.name goes after
+        /// occ.2.file), else at the end.
         /// </summary>
         private void Set(string key, string value)
         {
@@ -221,7 +243,10 @@ namespace Inventor
             int index = _lines.FindIndex(l => l.Key == key);
             if (index >= 0)
             {
-                _lines[index] = line;
+                if (!SameMeaning(_lines[index].Value, value))
+                {
+                    _lines[index] = line;
+                }
                 return;
             }
             for (int dot = key.LastIndexOf('.'); dot > 0; dot = key.LastIndexOf('.', dot - 1))
@@ -237,6 +262,38 @@ namespace Inventor
             _lines.Add(line);
         }
 
+        /// <summary>Equal text, or the same words and numbers (10 and 10.0, True and true).</summary>
+        private static bool SameMeaning(string a, string b)
+        {
+            if (string.Equals(a, b, StringComparison.Ordinal))
+            {
+                return true;
+            }
+            char[] separators = { ' ', '\t', '|', ',' };
+            string[] x = (a ?? string.Empty).Split(separators, StringSplitOptions.RemoveEmptyEntries);
+            string[] y = (b ?? string.Empty).Split(separators, StringSplitOptions.RemoveEmptyEntries);
+            if (x.Length != y.Length || (a ?? string.Empty).Split('|').Length != (b ?? string.Empty).Split('|').Length)
+            {
+                return false;
+            }
+            for (int i = 0; i < x.Length; i++)
+            {
+                double p, q;
+                if (double.TryParse(x[i], NumberStyles.Float, Invariant, out p) && double.TryParse(y[i], NumberStyles.Float, Invariant, out q))
+                {
+                    if (Math.Abs(p - q) > 1e-9 * Math.Max(1, Math.Abs(p)))
+                    {
+                        return false;
+                    }
+                }
+                else if (!string.Equals(x[i], y[i], StringComparison.OrdinalIgnoreCase))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
         private static string KindFromExtension(string path)
         {
             switch ((System.IO.Path.GetExtension(path) ?? string.Empty).ToLowerInvariant())
@@ -244,15 +301,9 @@ namespace Inventor
                 case ".ipt": return "part";
                 case ".iam": return "assembly";
                 case ".idw": return "drawing";
+                case ".dwg": return "drawing";
                 default: return null;
             }
-        }
-
-        private static string Resolve(string documentPath, string placed)
-        {
-            return System.IO.Path.GetFullPath(System.IO.Path.IsPathRooted(placed)
-                ? placed
-                : System.IO.Path.Combine(System.IO.Path.GetDirectoryName(documentPath), placed));
         }
 
         private static string Escape(string value)

@@ -6,11 +6,16 @@ using System.Collections.Generic;
 
 namespace Inventor
 {
-    /// <summary>The documents open in the session, 1-based.</summary>
+    /// <summary>
+    /// The documents open in the session, 1-based. Besides the documents opened on request it holds, invisibly,
+    /// the documents those refer to (placed parts, the models a drawing shows, derived sources); such a
+    /// document leaves again when nothing open refers to it any more.
+    /// </summary>
     public partial class Documents : IEnumerable
     {
         private readonly Application _application;
         private readonly List<Document> _documents = new List<Document>();
+        private int _untitled;
 
         internal Documents(Application application)
         {
@@ -36,15 +41,93 @@ namespace Inventor
 
         /// <summary>
         /// Opens a document file (or returns it when it is open already). A visible open brings it to the front,
-        /// raising OnActivateDocument; the documents an assembly places are opened invisibly with it.
+        /// raising OnActivateDocument; the documents it refers to are opened invisibly with it.
         /// </summary>
         public Document Open(string FullDocumentName, bool OpenVisible = true)
         {
-            if (string.IsNullOrWhiteSpace(FullDocumentName))
+            Document document = Load(FullDocumentName);
+            document.Explicit = true;
+            if (OpenVisible)
+            {
+                _application.Activate(document);
+            }
+            return document;
+        }
+
+        /// <summary>Opens with options (such as ExpressModeBehavior); the stand-in always opens a document in full.</summary>
+        public Document OpenWithOptions(string FullDocumentName, NameValueMap Options, bool OpenVisible = true)
+        {
+            return Open(FullDocumentName, OpenVisible);
+        }
+
+        /// <summary>
+        /// A new, unsaved document of that kind, made from the template file when one is given (for a drawing
+        /// without one, Standard.idw of the templates folder when there is one).
+        /// </summary>
+        public Document Add(DocumentTypeEnum DocumentType, string TemplateFileName = "", bool CreateVisible = true)
+        {
+            string template = TemplateFileName;
+            if (string.IsNullOrWhiteSpace(template) && DocumentType == DocumentTypeEnum.kDrawingDocumentObject
+                && !string.IsNullOrEmpty(_application.FileOptions.TemplatesPath))
+            {
+                string standard = System.IO.Path.Combine(_application.FileOptions.TemplatesPath, "Standard.idw");
+                template = System.IO.File.Exists(standard) ? standard : null;
+            }
+            else if (!string.IsNullOrWhiteSpace(template) && !System.IO.File.Exists(template))
+            {
+                throw new System.IO.FileNotFoundException("The template does not exist: " + template, template);
+            }
+
+            _untitled++;
+            Document document = DocumentFile.Create(_application, DocumentType, string.IsNullOrWhiteSpace(template) ? null : template, _untitled);
+            document.Explicit = true;
+            _documents.Add(document);
+            document.ResolveLinks();
+            if (CreateVisible)
+            {
+                _application.Activate(document);
+            }
+            return document;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return new List<Document>(_documents).GetEnumerator();
+        }
+
+        internal Document Find(string fullPath)
+        {
+            if (string.IsNullOrEmpty(fullPath))
+            {
+                return null;
+            }
+            return _documents.Find(d => string.Equals(d.FullFileName, fullPath, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>An open document of that file name (in any folder), the last one opened.</summary>
+        internal Document FindByName(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return null;
+            }
+            return _documents.FindLast(d => !string.IsNullOrEmpty(d.FullFileName)
+                && string.Equals(System.IO.Path.GetFileName(d.FullFileName), fileName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Opens a document another one refers to, invisibly, unless it is open already.</summary>
+        internal Document OpenReferenced(string fullPath)
+        {
+            return Load(fullPath);
+        }
+
+        private Document Load(string fileName)
+        {
+            if (string.IsNullOrWhiteSpace(fileName))
             {
                 throw new ArgumentException("No file name given.", "FullDocumentName");
             }
-            string path = System.IO.Path.GetFullPath(FullDocumentName);
+            string path = System.IO.Path.GetFullPath(fileName);
             Document document = Find(path);
             if (document == null)
             {
@@ -54,23 +137,78 @@ namespace Inventor
                 }
                 document = DocumentFile.Read(_application, path);
                 _documents.Add(document);
-                DocumentFile.OpenReferences(document);
-            }
-            if (OpenVisible)
-            {
-                _application.Activate(document);
+                document.ResolveLinks();
             }
             return document;
         }
 
-        public IEnumerator GetEnumerator()
+        /// <summary>
+        /// Closes a document: it loses its windows and leaves the session, unless an open document refers to it
+        /// (then it stays, invisibly, for that one). Documents only it referred to leave with it.
+        /// </summary>
+        internal void Close(Document document)
         {
-            return _documents.GetEnumerator();
+            document.Explicit = false;
+            document.Views.Clear();
+            _application.ActivateAnother(document);
+            Sweep();
         }
 
-        internal Document Find(string fullPath)
+        /// <summary>Removes every document that was not opened on request and that nothing open refers to.</summary>
+        internal void Sweep()
         {
-            return _documents.Find(d => string.Equals(d.FullFileName, fullPath, StringComparison.OrdinalIgnoreCase));
+            bool removed = true;
+            while (removed)
+            {
+                removed = false;
+                foreach (Document document in new List<Document>(_documents))
+                {
+                    if (document.Explicit || IsReferenced(document))
+                    {
+                        continue;
+                    }
+                    _documents.Remove(document);
+                    document.SelectSet.Clear();
+                    removed = true;
+                }
+            }
+        }
+
+        /// <summary>How many open documents refer to the file.</summary>
+        internal int CountReferencing(string fullPath)
+        {
+            int count = 0;
+            foreach (Document document in _documents)
+            {
+                foreach (FileLink link in document.Links())
+                {
+                    if (string.Equals(link.FullFileName, fullPath, StringComparison.OrdinalIgnoreCase))
+                    {
+                        count++;
+                        break;
+                    }
+                }
+            }
+            return count;
+        }
+
+        private bool IsReferenced(Document target)
+        {
+            foreach (Document document in _documents)
+            {
+                if (ReferenceEquals(document, target))
+                {
+                    continue;
+                }
+                foreach (FileLink link in document.Links())
+                {
+                    if (ReferenceEquals(link.Target, target))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
     }
 
@@ -78,20 +216,27 @@ namespace Inventor
     {
         kPartDocumentObject,
         kAssemblyDocumentObject,
-        kDrawingDocumentObject
+        kDrawingDocumentObject,
+        kPresentationDocumentObject
     }
 
     /// <summary>What every document offers (Inventor's events hand documents over as _Document).</summary>
     public abstract partial class _Document
     {
+        private readonly List<FileLink> _importedFiles = new List<FileLink>();
+        private bool _loading;
+
         internal _Document(Application application, string fullFileName, DocumentFile file)
         {
             Application = application;
             FullFileName = fullFileName;
             Stored = file;
-            PropertySets = new PropertySets();
+            PropertySets = new PropertySets(this);
             SelectSet = new SelectSet();
-            View = new View();
+            Views = new Views(this);
+            File = new DiskFile(this);
+            UnitsOfMeasure = new UnitsOfMeasure(this);
+            DocumentInterests = new DocumentInterests();
         }
 
         internal Application Application { get; }
@@ -99,7 +244,17 @@ namespace Inventor
         /// <summary>The lines read from the file, kept so that keys this stand-in does not read are written back.</summary>
         internal DocumentFile Stored { get; }
 
-        internal View View { get; }
+        /// <summary>Opened on request (not only because another document refers to it).</summary>
+        internal bool Explicit { get; set; }
+
+        /// <summary>The name an unsaved document shows ("Part1", ...).</summary>
+        internal string UntitledName { get; set; }
+
+        /// <summary>Files the document reads besides models (imported STEP files, spreadsheets ...): ref.&lt;id&gt;.</summary>
+        internal List<FileLink> ImportedFiles
+        {
+            get { return _importedFiles; }
+        }
 
         public string FullFileName { get; internal set; }
 
@@ -109,10 +264,75 @@ namespace Inventor
 
         public SelectSet SelectSet { get; }
 
-        /// <summary>Brings the document to the front, raising OnActivateDocument.</summary>
+        /// <summary>The document's windows: one when it was opened visibly, none when opened invisibly.</summary>
+        public Views Views { get; }
+
+        /// <summary>The file on disk behind the document, with the files it refers to.</summary>
+        public DiskFile File { get; }
+
+        public UnitsOfMeasure UnitsOfMeasure { get; }
+
+        public DocumentInterests DocumentInterests { get; }
+
+        /// <summary>The file name with its extension; "Part1", "Assembly1" ... while the document is unsaved.</summary>
+        public string DisplayName
+        {
+            get
+            {
+                return string.IsNullOrEmpty(FullFileName)
+                    ? UntitledName ?? string.Empty
+                    : System.IO.Path.GetFileName(FullFileName);
+            }
+        }
+
+        /// <summary>True when the document holds changes not saved yet.</summary>
+        public bool Dirty { get; set; }
+
+        /// <summary>The files this document refers to directly, each once.</summary>
+        public ReferencedFileDescriptors ReferencedFileDescriptors
+        {
+            get { return new ReferencedFileDescriptors(this); }
+        }
+
+        /// <summary>The open documents this one refers to directly.</summary>
+        public DocumentsEnumerator ReferencedDocuments
+        {
+            get { return new DocumentsEnumerator(DirectReferences()); }
+        }
+
+        /// <summary>Every open document this one refers to, directly or through others, each once.</summary>
+        public DocumentsEnumerator AllReferencedDocuments
+        {
+            get
+            {
+                var all = new List<Document>();
+                var pending = new Queue<Document>(DirectReferences());
+                while (pending.Count > 0)
+                {
+                    Document next = pending.Dequeue();
+                    if (ReferenceEquals(next, this) || all.Contains(next))
+                    {
+                        continue;
+                    }
+                    all.Add(next);
+                    foreach (Document further in next.DirectReferences())
+                    {
+                        pending.Enqueue(further);
+                    }
+                }
+                return new DocumentsEnumerator(all);
+            }
+        }
+
+        /// <summary>Brings the document to the front (giving it a window), raising OnActivateDocument.</summary>
         public void Activate()
         {
             Application.Activate((Document)this);
+        }
+
+        /// <summary>Brings the document up to date. The stand-in computes nothing, so there is nothing to do.</summary>
+        public void Update()
+        {
         }
 
         public void Save()
@@ -122,17 +342,90 @@ namespace Inventor
                 throw new InvalidOperationException("The document has no file name yet: use SaveAs.");
             }
             DocumentFile.Write((Document)this, FullFileName);
+            Dirty = false;
         }
 
         /// <summary>Writes the document to another file; unless it is a copy, the document then is that file.</summary>
         public void SaveAs(string FileName, bool SaveCopyAs)
         {
             string path = System.IO.Path.GetFullPath(FileName);
+            Document other = Application.Documents.Find(path);
+            if (!SaveCopyAs && other != null && !ReferenceEquals(other, this))
+            {
+                throw new InvalidOperationException("Another open document already is " + path + ".");
+            }
             DocumentFile.Write((Document)this, path);
             if (!SaveCopyAs)
             {
                 FullFileName = path;
+                Dirty = false;
             }
+        }
+
+        /// <summary>Closes the document; unless SkipSave, changes are saved first.</summary>
+        public void Close(bool SkipSave = false)
+        {
+            if (!SkipSave && Dirty && !string.IsNullOrEmpty(FullFileName))
+            {
+                Save();
+            }
+            Application.Documents.Close((Document)this);
+        }
+
+        /// <summary>Every file reference the document holds (occurrences, views, derived sources, other files).</summary>
+        internal virtual IEnumerable<FileLink> Links()
+        {
+            return _importedFiles;
+        }
+
+        /// <summary>Opens, invisibly, the documents this one refers to; a file that cannot be found stays unresolved.</summary>
+        internal void ResolveLinks()
+        {
+            foreach (FileLink link in new List<FileLink>(Links()))
+            {
+                link.Resolve();
+            }
+        }
+
+        /// <summary>Points every reference to one file at another (ReplaceReference).</summary>
+        internal void ReplaceLinks(string oldFullPath, string newFullPath)
+        {
+            foreach (FileLink link in new List<FileLink>(Links()))
+            {
+                if (string.Equals(link.FullFileName, oldFullPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    link.Repoint(newFullPath);
+                }
+            }
+            Application.Documents.Sweep();
+        }
+
+        internal void MarkDirty()
+        {
+            if (!_loading)
+            {
+                Dirty = true;
+            }
+        }
+
+        /// <summary>While the file is read, changes do not make the document dirty.</summary>
+        internal bool Loading
+        {
+            get { return _loading; }
+            set { _loading = value; }
+        }
+
+        private List<Document> DirectReferences()
+        {
+            var result = new List<Document>();
+            foreach (FileLink link in Links())
+            {
+                if (link.Target != null && !result.Contains(link.Target))
+                {
+                    result.Add(link.Target);
+                }
+            }
+            return result;
         }
     }
 
@@ -146,10 +439,12 @@ namespace Inventor
 
     public partial class PartDocument : Document
     {
-        internal PartDocument(Application application, string fullFileName, DocumentFile file)
+        internal PartDocument(Application application, string fullFileName, DocumentFile file, bool sheetMetal)
             : base(application, fullFileName, file)
         {
-            ComponentDefinition = new PartComponentDefinition(this);
+            ComponentDefinition = sheetMetal
+                ? new SheetMetalComponentDefinition(this)
+                : new PartComponentDefinition(this);
         }
 
         public override DocumentTypeEnum DocumentType
@@ -157,15 +452,33 @@ namespace Inventor
             get { return DocumentTypeEnum.kPartDocumentObject; }
         }
 
+        /// <summary>A SheetMetalComponentDefinition for a sheet metal part.</summary>
         public PartComponentDefinition ComponentDefinition { get; }
+
+        /// <summary>What is being edited inside the part: the flat pattern after Unfold, else null.</summary>
+        public object ActivatedObject { get; internal set; }
+
+        internal override IEnumerable<FileLink> Links()
+        {
+            foreach (FileLink link in ComponentDefinition.ReferenceComponents.Links())
+            {
+                yield return link;
+            }
+            foreach (FileLink link in base.Links())
+            {
+                yield return link;
+            }
+        }
     }
 
     public partial class AssemblyDocument : Document
     {
-        internal AssemblyDocument(Application application, string fullFileName, DocumentFile file)
+        internal AssemblyDocument(Application application, string fullFileName, DocumentFile file, bool weldment)
             : base(application, fullFileName, file)
         {
-            ComponentDefinition = new AssemblyComponentDefinition(this);
+            ComponentDefinition = weldment
+                ? new WeldmentComponentDefinition(this)
+                : new AssemblyComponentDefinition(this);
         }
 
         public override DocumentTypeEnum DocumentType
@@ -173,7 +486,26 @@ namespace Inventor
             get { return DocumentTypeEnum.kAssemblyDocumentObject; }
         }
 
+        /// <summary>A WeldmentComponentDefinition for a weldment.</summary>
         public AssemblyComponentDefinition ComponentDefinition { get; }
+
+        /// <summary>The stand-in opens every assembly in full, never in Express mode.</summary>
+        public bool IsOpenExpress
+        {
+            get { return false; }
+        }
+
+        internal override IEnumerable<FileLink> Links()
+        {
+            foreach (ComponentOccurrence occurrence in ComponentDefinition.Occurrences.Natives)
+            {
+                yield return occurrence.Link;
+            }
+            foreach (FileLink link in base.Links())
+            {
+                yield return link;
+            }
+        }
     }
 
     public partial class DrawingDocument : Document
@@ -181,11 +513,40 @@ namespace Inventor
         internal DrawingDocument(Application application, string fullFileName, DocumentFile file)
             : base(application, fullFileName, file)
         {
+            Sheets = new Sheets(this);
+            SheetFormats = new SheetFormats();
+            StylesManager = new DrawingStylesManager(this);
         }
 
         public override DocumentTypeEnum DocumentType
         {
             get { return DocumentTypeEnum.kDrawingDocumentObject; }
+        }
+
+        public Sheets Sheets { get; }
+
+        public SheetFormats SheetFormats { get; }
+
+        public Sheet ActiveSheet
+        {
+            get { return Sheets.Active; }
+        }
+
+        public DrawingStylesManager StylesManager { get; }
+
+        internal override IEnumerable<FileLink> Links()
+        {
+            foreach (Sheet sheet in Sheets)
+            {
+                foreach (DrawingView view in sheet.DrawingViews)
+                {
+                    yield return view.Link;
+                }
+            }
+            foreach (FileLink link in base.Links())
+            {
+                yield return link;
+            }
         }
     }
 
@@ -235,6 +596,57 @@ namespace Inventor
         internal List<object> ToList()
         {
             return new List<object>(_items);
+        }
+    }
+
+    /// <summary>A document's windows, 1-based.</summary>
+    public partial class Views : IEnumerable
+    {
+        private readonly _Document _document;
+        private readonly List<View> _views = new List<View>();
+
+        internal Views(_Document document)
+        {
+            _document = document;
+        }
+
+        public int Count
+        {
+            get { return _views.Count; }
+        }
+
+        public View this[int index]
+        {
+            get
+            {
+                if (index < 1 || index > _views.Count)
+                {
+                    throw new ArgumentOutOfRangeException("index", "The document has " + _views.Count + " window(s).");
+                }
+                return _views[index - 1];
+            }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return new List<View>(_views).GetEnumerator();
+        }
+
+        internal View Add()
+        {
+            var view = new View(_document);
+            _views.Add(view);
+            return view;
+        }
+
+        internal void Remove(View view)
+        {
+            _views.Remove(view);
+        }
+
+        internal void Clear()
+        {
+            _views.Clear();
         }
     }
 }

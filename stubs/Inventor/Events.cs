@@ -66,6 +66,7 @@ namespace Inventor
     {
         internal CommandManager(Application application)
         {
+            Application = application;
             UserInputEvents = new UserInputEvents(application);
         }
 

@@ -11,8 +11,9 @@ namespace Inventor
     {
         private readonly List<PropertySet> _sets = new List<PropertySet>();
 
-        internal PropertySets()
+        internal PropertySets(_Document document)
         {
+            Document = document;
             Add("Inventor Summary Information", "{F29F85E0-4FF9-1068-AB91-08002B27B3D9}",
                 "Title", "Subject", "Author", "Keywords", "Comments", "Revision Number");
             Add("Inventor Document Summary Information", "{D5CDD502-2E9C-101B-9397-08002B2CF9AE}",
@@ -47,6 +48,9 @@ namespace Inventor
             return _sets.GetEnumerator();
         }
 
+        /// <summary>The document the sets belong to (a change of a value makes it dirty).</summary>
+        internal _Document Document { get; }
+
         internal PropertySet Find(string name)
         {
             return _sets.Find(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)
@@ -61,7 +65,7 @@ namespace Inventor
 
         private PropertySet Add(string name, string internalName, params string[] propertyNames)
         {
-            var set = new PropertySet(name, internalName);
+            var set = new PropertySet(name, internalName) { Sets = this };
             foreach (string propertyName in propertyNames)
             {
                 set.FindOrAdd(propertyName);
@@ -85,6 +89,8 @@ namespace Inventor
         public string Name { get; }
 
         internal string InternalName { get; }
+
+        internal PropertySets Sets { get; set; }
 
         public int Count
         {
@@ -115,7 +121,7 @@ namespace Inventor
             Property property = _properties.Find(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
             if (property == null)
             {
-                property = new Property(name);
+                property = new Property(name) { Set = this };
                 _properties.Add(property);
             }
             return property;
@@ -128,11 +134,26 @@ namespace Inventor
         internal Property(string name)
         {
             Name = name;
-            Value = string.Empty;
+            _value = string.Empty;
         }
+
+        private object _value;
 
         public string Name { get; }
 
-        public object Value { get; set; }
+        public object Value
+        {
+            get { return _value; }
+            set
+            {
+                _value = value;
+                if (Set != null && Set.Sets != null && Set.Sets.Document != null)
+                {
+                    Set.Sets.Document.MarkDirty();
+                }
+            }
+        }
+
+        internal PropertySet Set { get; set; }
     }
 }

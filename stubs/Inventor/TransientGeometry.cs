@@ -29,6 +29,11 @@ namespace Inventor
         {
             return new Matrix();
         }
+
+        public Point2d CreatePoint2d(double XCoord = 0, double YCoord = 0)
+        {
+            return new Point2d(XCoord, YCoord);
+        }
     }
 
     public partial class Point
@@ -151,6 +156,56 @@ namespace Inventor
             }
             _cells[3, 0] = _cells[3, 1] = _cells[3, 2] = 0;
             _cells[3, 3] = 1;
+        }
+
+        internal double this[int row, int column]
+        {
+            get { return _cells[row, column]; }
+            set { _cells[row, column] = value; }
+        }
+
+        internal Matrix Clone()
+        {
+            var copy = new Matrix();
+            Array.Copy(_cells, copy._cells, 16);
+            return copy;
+        }
+
+        /// <summary>first * second: what second does, then what first does.</summary>
+        internal static Matrix Product(Matrix first, Matrix second)
+        {
+            var result = new Matrix();
+            for (int row = 0; row < 4; row++)
+            {
+                for (int col = 0; col < 4; col++)
+                {
+                    double sum = 0;
+                    for (int k = 0; k < 4; k++)
+                    {
+                        sum += first._cells[row, k] * second._cells[k, col];
+                    }
+                    result._cells[row, col] = sum;
+                }
+            }
+            return result;
+        }
+
+        internal bool HasRotation
+        {
+            get
+            {
+                for (int row = 0; row < 3; row++)
+                {
+                    for (int col = 0; col < 3; col++)
+                    {
+                        if (Math.Abs(_cells[row, col] - (row == col ? 1 : 0)) > 1e-12)
+                        {
+                            return true;
+                        }
+                    }
+                }
+                return false;
+            }
         }
 
         internal double[] Apply(double x, double y, double z, double w)

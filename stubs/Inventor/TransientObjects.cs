@@ -13,6 +13,50 @@ namespace Inventor
         {
             return new NameValueMap();
         }
+
+        public ObjectCollection CreateObjectCollection()
+        {
+            return new ObjectCollection();
+        }
+
+        public TranslationContext CreateTranslationContext()
+        {
+            return new TranslationContext();
+        }
+
+        public DataMedium CreateDataMedium()
+        {
+            return new DataMedium();
+        }
+
+        /// <summary>A camera that belongs to no window (it can look at a SceneObject and save a picture).</summary>
+        public Camera CreateCamera()
+        {
+            return new Camera(null);
+        }
+
+        /// <summary>A colour, 0-255 per channel, opacity 0-1.</summary>
+        public RgbaColor CreateColor(byte Red, byte Green, byte Blue, double Opacity = 1)
+        {
+            return new RgbaColor(Red, Green, Blue, Opacity);
+        }
+    }
+
+    /// <summary>A colour value (Inventor's own type is named Color; System.Drawing.Color is used beside using Inventor).</summary>
+    public partial class RgbaColor
+    {
+        internal RgbaColor(byte red, byte green, byte blue, double opacity)
+        {
+            Red = red;
+            Green = green;
+            Blue = blue;
+            Opacity = opacity;
+        }
+
+        public byte Red { get; }
+        public byte Green { get; }
+        public byte Blue { get; }
+        public double Opacity { get; }
     }
 
     /// <summary>Named values in the order added, 1-based.</summary>
@@ -54,6 +98,16 @@ namespace Inventor
             _entries.Add(new KeyValuePair<string, object>(Name, Value));
         }
 
+        /// <summary>The name at a 1-based position.</summary>
+        public string get_Name(int Index)
+        {
+            if (Index < 1 || Index > _entries.Count)
+            {
+                throw new ArgumentOutOfRangeException("Index", "The map holds " + _entries.Count + " value(s).");
+            }
+            return _entries[Index - 1].Key;
+        }
+
         /// <summary>The value of a name; throws when there is none.</summary>
         public object get_Value(string Name)
         {
@@ -77,6 +131,11 @@ namespace Inventor
             {
                 _entries[index] = new KeyValuePair<string, object>(Name, value);
             }
+        }
+
+        internal bool Has(string name)
+        {
+            return FindIndex(name) >= 0;
         }
 
         private int FindIndex(string name)
@@ -118,7 +177,7 @@ namespace Inventor
         }
     }
 
-    /// <summary>A list of objects (a selection handler gets one, empty), 1-based.</summary>
+    /// <summary>A list of objects (a selection handler gets one, empty; TransientObjects makes them), 1-based.</summary>
     public partial class ObjectCollection : IEnumerable
     {
         private readonly List<object> _items = new List<object>();
@@ -128,6 +187,28 @@ namespace Inventor
         public int Count
         {
             get { return _items.Count; }
+        }
+
+        public object this[int index]
+        {
+            get
+            {
+                if (index < 1 || index > _items.Count)
+                {
+                    throw new ArgumentOutOfRangeException("index", "The collection holds " + _items.Count + " item(s).");
+                }
+                return _items[index - 1];
+            }
+        }
+
+        public void Add(object Object)
+        {
+            _items.Add(Object);
+        }
+
+        internal bool Contains(object item)
+        {
+            return _items.Contains(item);
         }
 
         public IEnumerator GetEnumerator()

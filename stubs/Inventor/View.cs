@@ -20,18 +20,40 @@ namespace Inventor
     public enum ViewOrientationTypeEnum
     {
         kIsoTopRightViewOrientation,
-        kIsoTopLeftViewOrientation
+        kIsoTopLeftViewOrientation,
+        kDefaultViewOrientation
     }
 
     /// <summary>A graphics view of a document.</summary>
     public partial class View
     {
         private readonly Camera _camera;
+        private readonly _Document _document;
 
-        internal View()
+        internal View(_Document document)
         {
+            _document = document;
             _camera = new Camera(this);
             DisplayMode = DisplayModeEnum.kShadedRendering;
+        }
+
+        /// <summary>Closes the window; the document stays open.</summary>
+        public void Close()
+        {
+            _document.Views.Remove(this);
+            if (_document.Views.Count == 0)
+            {
+                _document.Application.ActivateAnother((Document)_document);
+            }
+        }
+
+        /// <summary>Brings the window, and with it its document, to the front.</summary>
+        public void Activate()
+        {
+            if (_document.Views.Count > 0)
+            {
+                _document.Activate();
+            }
         }
 
         /// <summary>A copy of the view's camera: changes take effect with Apply.</summary>
@@ -67,13 +89,23 @@ namespace Inventor
                 throw new ArgumentException("The picture size must be positive.");
             }
 
+            object transparent = Options == null ? null : Options.get_Value("TransparentBackground");
+            Placeholder.Write(FullFileName, Width, Height, transparent is bool && (bool)transparent);
+        }
+    }
+
+    /// <summary>The plain picture written wherever Inventor would render one.</summary>
+    internal static class Placeholder
+    {
+        /// <summary>PNG for .png (transparent when asked), JPEG for .jpg/.jpeg, BMP for .bmp.</summary>
+        internal static void Write(string FullFileName, int Width, int Height, bool transparentIfPng)
+        {
             string extension = (System.IO.Path.GetExtension(FullFileName) ?? string.Empty).ToLowerInvariant();
             System.Drawing.Imaging.ImageFormat format =
                 extension == ".jpg" || extension == ".jpeg" ? System.Drawing.Imaging.ImageFormat.Jpeg
                 : extension == ".bmp" ? System.Drawing.Imaging.ImageFormat.Bmp
                 : System.Drawing.Imaging.ImageFormat.Png;
-            object transparent = Options == null ? null : Options.get_Value("TransparentBackground");
-            bool clear = format == System.Drawing.Imaging.ImageFormat.Png && transparent is bool && (bool)transparent;
+            bool clear = format == System.Drawing.Imaging.ImageFormat.Png && transparentIfPng;
 
             using (var bitmap = new System.Drawing.Bitmap(Width, Height))
             using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
@@ -90,7 +122,10 @@ namespace Inventor
         }
     }
 
-    /// <summary>Where a view looks from and to. A camera read from a view is a copy: Apply puts it back.</summary>
+    /// <summary>
+    /// Where a view looks from and to. A camera read from a view is a copy: Apply puts it back. A camera made by
+    /// TransientObjects belongs to no window: it looks at its SceneObject and can only save a picture.
+    /// </summary>
     public partial class Camera
     {
         private readonly View _view;
@@ -124,6 +159,9 @@ namespace Inventor
 
         public bool Perspective { get; set; }
 
+        /// <summary>What a camera that belongs to no window looks at (a component definition).</summary>
+        public object SceneObject { get; set; }
+
         /// <summary>Setting a standard orientation moves the eye around the target, at the same distance.</summary>
         public ViewOrientationTypeEnum ViewOrientationType
         {
@@ -151,12 +189,29 @@ namespace Inventor
 
         public void Apply()
         {
-            _view.TakeCamera(this);
+            if (_view != null)
+            {
+                _view.TakeCamera(this);
+            }
         }
 
         public void ApplyWithoutTransition()
         {
-            _view.TakeCamera(this);
+            Apply();
+        }
+
+        /// <summary>Writes a placeholder picture of the requested size (nothing is rendered); the colours are not used.</summary>
+        public void SaveAsBitmap(string FullFileName, int Width, int Height, object TopColor = null, object BottomColor = null)
+        {
+            if (string.IsNullOrWhiteSpace(FullFileName))
+            {
+                throw new ArgumentException("No file name given.", "FullFileName");
+            }
+            if (Width <= 0 || Height <= 0)
+            {
+                throw new ArgumentException("The picture size must be positive.");
+            }
+            Placeholder.Write(FullFileName, Width, Height, false);
         }
 
         internal void CopyFrom(Camera other)

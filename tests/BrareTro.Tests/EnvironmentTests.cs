@@ -3,7 +3,10 @@ using System.Linq;
 using System.Windows.Forms;
 using BrareTro.Panels.WorkMode;
 using BrareTro.Settings;
-using Inventor;
+using ApplicationFrameColorTypeEnum = Inventor.ApplicationFrameColorTypeEnum;
+using BackgroundTypeEnum = Inventor.BackgroundTypeEnum;
+using DisplayModeEnum = Inventor.DisplayModeEnum;
+using DisplayQualityEnum = Inventor.DisplayQualityEnum;
 using Xunit;
 
 namespace BrareTro.Tests

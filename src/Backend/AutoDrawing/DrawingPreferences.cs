@@ -3,6 +3,7 @@ using System.Linq;
 using System.Security;
 using System;
 using Inventor;
+using BrareTro.Ui;
 
 namespace BrareTro.Backend.AutoDrawing
 {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Inventor;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace BrareTro.Backend
 {

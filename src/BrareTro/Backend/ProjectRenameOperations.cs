@@ -135,7 +135,7 @@ namespace BrareTro.Backend
                     bool framedSubAssembly = false;
                     if (isAssembly)
                     {
-                        try { framedSubAssembly = GeneratedComponents.FrameRole(occ.Definition.Document) == "FrameDoc"; }
+                        try { framedSubAssembly = GeneratedComponents.FrameRole((Inventor.Document)occ.Definition.Document) == "FrameDoc"; }
                         catch (Exception) { }
                     }
 

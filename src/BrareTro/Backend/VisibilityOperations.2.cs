@@ -278,7 +278,7 @@ namespace BrareTro.Backend
         ///  A face of a selected component counts as the component: picking on a part
         ///  may select the face under the cursor, and isolating has to honour both.
         /// </summary>
-        private static ComponentOccurrence AsOccurrence(object selected)
+        internal static ComponentOccurrence AsOccurrence(object selected)
         {
             var occurrence = selected as ComponentOccurrence;
             if (occurrence != null) return occurrence;

@@ -179,7 +179,7 @@ namespace BrareTro.Panels.Rename
 
         private void buttonAdd_Click(object sender, EventArgs e)
         {
-            using (var dialog = new NamingProfileEditorDialog(_settings, null, creating: true))
+            using (var dialog = new NamingProfileEditorDialog(_settings, null, createNew: true))
             {
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {
@@ -197,7 +197,7 @@ namespace BrareTro.Panels.Rename
         private void EditSelectedProfile()
         {
             var profile = SelectedProfile;
-            using (var dialog = new NamingProfileEditorDialog(_settings, profile?.Id, creating: false))
+            using (var dialog = new NamingProfileEditorDialog(_settings, profile?.Id, createNew: false))
             {
                 if (dialog.ShowDialog(this) == DialogResult.OK)
                 {

@@ -263,7 +263,7 @@ namespace BrareTro.Panels.Selection
             }
 
             OperationResult result = e.Kind == CompanionKind.Drawing
-                ? new InventorBackend(_application).Documents.Open(e.Path, asReadOnly: true)
+                ? new InventorBackend(_application).Documents.Open(e.Path)
                 : CompanionFileLookup.OpenWithShell(e.Path);
 
             status.ForeColor = result.Ok ? Theme.Sub : Theme.Bad;
@@ -725,7 +725,7 @@ namespace BrareTro.Panels.Selection
                 Value = value;
             }
             public INV.BOMStructureEnum Value { get; }
-            public override string ToString() => BomStructureOperations.Describe(Value);
+            public override string ToString() => BrareTro.Backend.AutoDrawing.BatchDrawingFilter.Describe(Value);
         }
     }
 }
