@@ -208,7 +208,7 @@ namespace Inventor
     }
 
     /// <summary>What the 3D PDF add-in offers: Publish(document, options) with FileOutputLocation.</summary>
-    internal sealed class Publisher3dPdf
+    internal sealed partial class Publisher3dPdf
     {
         public void Publish(object Document, NameValueMap Options)
         {

@@ -59,7 +59,7 @@ namespace Inventor
     }
 
     /// <summary>One line of a block in the file: a curve or a text box, numbers in cm.</summary>
-    internal sealed class BlockItem
+    internal sealed partial class BlockItem
     {
         internal string Id { get; set; }
         internal BlockItemKind Kind { get; set; }

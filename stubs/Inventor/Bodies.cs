@@ -93,7 +93,7 @@ namespace Inventor
     }
 
     /// <summary>What the file says about a part's solid: range (cm), volume (cm³), area (cm²), mass, counts.</summary>
-    internal sealed class SolidData
+    internal sealed partial class SolidData
     {
         internal double[] Min { get; set; }
         internal double[] Max { get; set; }
@@ -378,7 +378,7 @@ namespace Inventor
     }
 
     /// <summary>One overlap the assembly file lists.</summary>
-    internal sealed class InterferenceEntry
+    internal sealed partial class InterferenceEntry
     {
         internal string Id { get; set; }
         internal string One { get; set; }

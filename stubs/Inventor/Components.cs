@@ -192,6 +192,9 @@ namespace Inventor
 
     public partial class AssemblyComponentDefinition : ComponentDefinition
     {
+        // How deep a sum over sub-assemblies has gone: a file that places itself (through others) stops there.
+        [ThreadStatic] private static int _depth;
+
         internal AssemblyComponentDefinition(AssemblyDocument document) : base(document)
         {
             Occurrences = new ComponentOccurrences(this);
@@ -214,14 +217,26 @@ namespace Inventor
             get
             {
                 Box box = null;
-                foreach (ComponentOccurrence occurrence in Occurrences.Natives)
+                if (_depth > 32)
                 {
-                    if (occurrence.Suppressed || !occurrence.Visible || occurrence.Definition == null)
+                    return new Box(new double[3], new double[3]);
+                }
+                _depth++;
+                try
+                {
+                    foreach (ComponentOccurrence occurrence in Occurrences.Natives)
                     {
-                        continue;
+                        if (occurrence.Suppressed || !occurrence.Visible || occurrence.Definition == null)
+                        {
+                            continue;
+                        }
+                        Box placed = occurrence.Definition.RangeBox.Transformed(occurrence.Transformation);
+                        box = box == null ? placed : box.Union(placed.Min, placed.Max);
                     }
-                    Box placed = occurrence.Definition.RangeBox.Transformed(occurrence.Transformation);
-                    box = box == null ? placed : box.Union(placed.Min, placed.Max);
+                }
+                finally
+                {
+                    _depth--;
                 }
                 return box ?? new Box(new double[3], new double[3]);
             }
@@ -234,14 +249,29 @@ namespace Inventor
             {
                 double mass = 0, volume = 0, area = 0;
                 double[] moment = new double[3];
-                foreach (ComponentOccurrence occurrence in Occurrences.Natives)
+                var counted = new List<ComponentOccurrence>();
+                if (_depth <= 32)
                 {
-                    if (occurrence.Suppressed || occurrence.BOMStructure == BOMStructureEnum.kReferenceBOMStructure
-                        || occurrence.Definition == null)
+                    counted = Occurrences.Natives.FindAll(o => !o.Suppressed
+                        && o.BOMStructure != BOMStructureEnum.kReferenceBOMStructure && o.Definition != null);
+                }
+                _depth++;
+                var masses = new List<MassProperties>();
+                try
+                {
+                    foreach (ComponentOccurrence occurrence in counted)
                     {
-                        continue;
+                        masses.Add(occurrence.Definition.MassProperties);
                     }
-                    MassProperties own = occurrence.Definition.MassProperties;
+                }
+                finally
+                {
+                    _depth--;
+                }
+                for (int i = 0; i < counted.Count; i++)
+                {
+                    ComponentOccurrence occurrence = counted[i];
+                    MassProperties own = masses[i];
                     Point centre = own.CenterOfMass;
                     centre.TransformBy(occurrence.Transformation);
                     mass += own.Mass;
@@ -561,7 +591,7 @@ namespace Inventor
             link.Resolve();
             if (link.Target == null)
             {
-                throw new ArgumentException("Not a part or an assembly: " + path, "FullDocumentName");
+                throw new ArgumentException("Not a part or an assembly, or one that places this assembly: " + path, "FullDocumentName");
             }
             if (link.Target is DrawingDocument)
             {
@@ -601,12 +631,16 @@ namespace Inventor
             }
         }
 
-        private static IEnumerable<ComponentOccurrence> WalkFrom(ComponentOccurrence occurrence)
+        private static IEnumerable<ComponentOccurrence> WalkFrom(ComponentOccurrence occurrence, int depth = 0)
         {
             yield return occurrence;
+            if (depth > 32)
+            {
+                yield break;   // a file that places itself, through others
+            }
             foreach (ComponentOccurrence sub in occurrence.SubOccurrences)
             {
-                foreach (ComponentOccurrence inner in WalkFrom(sub))
+                foreach (ComponentOccurrence inner in WalkFrom(sub, depth + 1))
                 {
                     yield return inner;
                 }
@@ -1090,7 +1124,7 @@ namespace Inventor
     }
 
     /// <summary>1-based access shared by the collections.</summary>
-    internal static class Lists
+    internal static partial class Lists
     {
         internal static T Item<T>(IList<T> items, int index, string what)
         {

@@ -218,7 +218,7 @@ namespace Inventor
     }
 
     /// <summary>What a derived component brings in: solids or not, which parameters, mirrored or not.</summary>
-    internal sealed class DerivedState
+    internal sealed partial class DerivedState
     {
         internal bool Solids { get; set; }
         internal HashSet<string> Parameters { get; } = new HashSet<string>(StringComparer.Ordinal);

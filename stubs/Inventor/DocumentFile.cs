@@ -29,6 +29,9 @@
 // - Drawing: sheet.<id>.name=, .size=A0..A4 | <width> x <height>; sheetformat.<id>=<name>|<size>;
 //   view.<id>.sheet=<sheet id>, .file=<model>, .name=, .position=x y, .scale=, .size=w h, .flat=true;
 //   note.<id>.sheet=, .text=, .position=x y; dim.<id>.sheet=, .text=, .attached=false; dimstyle.precision=0..4.
+// - A path that leads to no file is looked for by file name among the open documents, then in the active
+//   project's folders. A project file (.ipj) uses this format too: workspace=, library.<id>=<name>|<path>,
+//   workgroup.<id>=<name>|<path>, contentcenter=.
 // - Keys this version does not read are kept and written back by Save.
 // Example, Frame.iam:
 //   kind=assembly

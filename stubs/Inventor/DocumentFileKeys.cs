@@ -11,7 +11,7 @@ namespace Inventor
     internal sealed partial class DocumentFile
     {
         /// <summary>The ids of one kind of group (occ.&lt;id&gt;.*) in file order, with their attributes.</summary>
-        private sealed class Groups
+        private sealed partial class Groups
         {
             private readonly List<string> _ids = new List<string>();
             private readonly Dictionary<string, Dictionary<string, string>> _values = new Dictionary<string, Dictionary<string, string>>();
@@ -38,7 +38,7 @@ namespace Inventor
         }
 
         /// <summary>Reads the keys of a file into a document.</summary>
-        private sealed class Reader
+        private sealed partial class Reader
         {
             private static readonly string[] OccurrenceKeys = { "file", "name", "transform", "visible", "suppressed", "grounded", "bom", "dof" };
             private static readonly string[] DerivedKeys = { "file", "mirror", "solids", "params" };
@@ -828,7 +828,7 @@ namespace Inventor
         }
 
         /// <summary>The keys a document writes, in order.</summary>
-        private sealed class Writer
+        private sealed partial class Writer
         {
             private readonly DocumentFile _file;
             private readonly Document _document;

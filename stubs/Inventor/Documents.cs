@@ -61,17 +61,19 @@ namespace Inventor
         }
 
         /// <summary>
-        /// A new, unsaved document of that kind, made from the template file when one is given (for a drawing
-        /// without one, Standard.idw of the templates folder when there is one).
+        /// A new, unsaved document of that kind, made from the template file when one is given (else from
+        /// Standard.ipt, .iam or .idw of the templates folder when there is one).
         /// </summary>
         public Document Add(DocumentTypeEnum DocumentType, string TemplateFileName = "", bool CreateVisible = true)
         {
             string template = TemplateFileName;
-            if (string.IsNullOrWhiteSpace(template) && DocumentType == DocumentTypeEnum.kDrawingDocumentObject
-                && !string.IsNullOrEmpty(_application.FileOptions.TemplatesPath))
+            if (string.IsNullOrWhiteSpace(template))
             {
-                string standard = System.IO.Path.Combine(_application.FileOptions.TemplatesPath, "Standard.idw");
-                template = System.IO.File.Exists(standard) ? standard : null;
+                string extension = DocumentType == DocumentTypeEnum.kPartDocumentObject ? ".ipt"
+                    : DocumentType == DocumentTypeEnum.kAssemblyDocumentObject ? ".iam" : ".idw";
+                string folder = _application.FileOptions.TemplatesPath;
+                string standard = string.IsNullOrEmpty(folder) ? null : System.IO.Path.Combine(folder, "Standard" + extension);
+                template = standard != null && System.IO.File.Exists(standard) ? standard : null;
             }
             else if (!string.IsNullOrWhiteSpace(template) && !System.IO.File.Exists(template))
             {
@@ -354,6 +356,15 @@ namespace Inventor
             {
                 throw new InvalidOperationException("Another open document already is " + path + ".");
             }
+            if (!SaveCopyAs && string.IsNullOrEmpty(FullFileName))
+            {
+                // Saved for the first time: an empty Part Number takes the file's name, as Inventor's does.
+                Property number = PropertySets.Find("Design Tracking Properties").FindOrAdd("Part Number");
+                if (string.IsNullOrEmpty(Convert.ToString(number.Value)))
+                {
+                    number.Value = System.IO.Path.GetFileNameWithoutExtension(path);
+                }
+            }
             DocumentFile.Write((Document)this, path);
             if (!SaveCopyAs)
             {
@@ -413,6 +424,31 @@ namespace Inventor
         {
             get { return _loading; }
             set { _loading = value; }
+        }
+
+        /// <summary>Whether this document refers to another one, directly or through others.</summary>
+        internal bool RefersTo(_Document other)
+        {
+            var seen = new HashSet<_Document>();
+            var pending = new Stack<_Document>();
+            pending.Push(this);
+            while (pending.Count > 0)
+            {
+                _Document next = pending.Pop();
+                if (!seen.Add(next))
+                {
+                    continue;
+                }
+                foreach (Document target in next.DirectReferences())
+                {
+                    if (ReferenceEquals(target, other))
+                    {
+                        return true;
+                    }
+                    pending.Push(target);
+                }
+            }
+            return false;
         }
 
         private List<Document> DirectReferences()

@@ -11,12 +11,12 @@ using System.Text;
 
 namespace Inventor
 {
-    internal static class Exporters
+    internal static partial class Exporters
     {
         private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
         /// <summary>Lines and texts on layers, in mm.</summary>
-        internal sealed class Drawing2D
+        internal sealed partial class Drawing2D
         {
             internal readonly List<KeyValuePair<string, double[]>> Lines = new List<KeyValuePair<string, double[]>>();
             internal readonly List<Tuple<string, double, double, double, string>> Texts = new List<Tuple<string, double, double, double, string>>();
@@ -313,7 +313,7 @@ namespace Inventor
             WritePdf(path, document.DisplayName, new List<Page> { new Page { WidthMm = 297, HeightMm = 210, Drawing = drawing } });
         }
 
-        private sealed class Page
+        private sealed partial class Page
         {
             internal double WidthMm;
             internal double HeightMm;

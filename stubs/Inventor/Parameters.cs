@@ -484,7 +484,7 @@ namespace Inventor
     }
 
     /// <summary>A value in internal units with its dimension: lengths to a power, angles to a power.</summary>
-    internal struct Quantity
+    internal partial struct Quantity
     {
         internal Quantity(double value, int length, int angle)
         {
@@ -504,7 +504,7 @@ namespace Inventor
     }
 
     /// <summary>The units the stand-in knows, and evaluation and formatting with them.</summary>
-    internal static class UnitTable
+    internal static partial class UnitTable
     {
         internal static bool TryGet(string unit, out double factor, out Quantity dimensions)
         {
@@ -585,7 +585,7 @@ namespace Inventor
     }
 
     /// <summary>Reads an expression: numbers with units, parameter names, + - * / ^, parentheses, functions.</summary>
-    internal sealed class ExpressionParser
+    internal sealed partial class ExpressionParser
     {
         private readonly string _text;
         private readonly Func<string, Quantity?> _lookup;

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 namespace Inventor
 {
     /// <summary>One reference a document holds to a file: what it was written as, and the document once open.</summary>
-    internal sealed class FileLink
+    internal sealed partial class FileLink
     {
         private string _path;
 
@@ -80,14 +80,23 @@ namespace Inventor
                     return;
                 }
             }
-            try
+            if (Target == null)
             {
-                Target = Owner.Application.Documents.OpenReferenced(path);
+                try
+                {
+                    Target = Owner.Application.Documents.OpenReferenced(path);
+                }
+                catch (Exception ex)
+                {
+                    // A file that does not read as a stand-in document stays an unresolved reference.
+                    Console.Error.WriteLine("Inventor stand-in: " + _path + " could not be opened: " + ex.Message);
+                }
             }
-            catch (Exception ex)
+            if (Target != null && (ReferenceEquals(Target, Owner) || Target.RefersTo(Owner)))
             {
-                // A file that does not read as a stand-in document stays an unresolved reference.
-                Console.Error.WriteLine("Inventor stand-in: " + _path + " could not be opened: " + ex.Message);
+                // Inventor refuses a cyclic dependency: the reference stays unresolved.
+                Console.Error.WriteLine("Inventor stand-in: " + Owner.FullFileName + " and " + Target.FullFileName + " refer to each other; the reference is left unresolved.");
+                Target = null;
             }
         }
 

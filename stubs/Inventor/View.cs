@@ -95,7 +95,7 @@ namespace Inventor
     }
 
     /// <summary>The plain picture written wherever Inventor would render one.</summary>
-    internal static class Placeholder
+    internal static partial class Placeholder
     {
         /// <summary>PNG for .png (transparent when asked), JPEG for .jpg/.jpeg, BMP for .bmp.</summary>
         internal static void Write(string FullFileName, int Width, int Height, bool transparentIfPng)
