@@ -493,9 +493,10 @@ namespace BrareTro.Backend
 
         private static int RedirectReference(Inventor.Document drawing, string oldPartPath, string newPartPath)
         {
-            // Exact path first, then the file name alone.
+            // Exact path first (an open drawing has already followed the part to its new path), then the file name alone.
             int repointed = Repoint(drawing, newPartPath,
-                current => string.Equals(current, oldPartPath, StringComparison.OrdinalIgnoreCase));
+                current => string.Equals(current, oldPartPath, StringComparison.OrdinalIgnoreCase)
+                           || string.Equals(current, newPartPath, StringComparison.OrdinalIgnoreCase));
             if (repointed > 0) return repointed;
 
             string oldFileName = System.IO.Path.GetFileName(oldPartPath);

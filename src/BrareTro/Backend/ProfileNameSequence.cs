@@ -48,7 +48,9 @@ namespace BrareTro.Backend
             // The range is used up.
             if (lastUsed >= MaxNumber) return null;
 
-            return NameFor(profile, context, lastUsed + 1, currentName);
+            // A profile whose names stopped changing has no free one left.
+            string next = NameFor(profile, context, lastUsed + 1, currentName);
+            return taken.Contains(next) ? null : next;
         }
 
         // Resolves the profile's name for the given number, keeping the leading
