@@ -849,7 +849,7 @@ namespace BrareTro.Backend
 
                 List<string> folders = (roots ?? ProjectRoots())
                     .Where(delegate(string r) { return !string.IsNullOrWhiteSpace(r); })
-                    .Select(delegate(string r) { return r.TrimEnd('\\', '/') + "\\"; })
+                    .Select(delegate(string r) { return r.TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar; })
                     .ToList();
 
                 if (folders.Count == 0)

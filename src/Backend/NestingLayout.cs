@@ -67,7 +67,7 @@ namespace BrareTro.Backend
                 double w = Math.Max(widthsCm[i], 0.1);
                 double h = Math.Max(heightsCm[i], 0.1);
 
-                double slotLeft = gapCm + i * pitch;
+                double slotLeft = gapCm / 2.0 + i * pitch;
 
                 layout.Placements.Add(new NestingPlacement
                 {
