@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using BrareTro.Backend;
 using BrareTro.Diagnostics;
 using BrareTro.DocCapture;
 using BrareTro.Docking;
 using BrareTro.Licensing;
 using BrareTro.Panels;
+using BrareTro.Services;
 using BrareTro.Settings;
 using BrareTro.Shell;
 using BrareTro.Ui;
@@ -32,6 +34,8 @@ namespace BrareTro
 
         private Inventor.Application _app;
         private ShellSettings _settings;
+        private InventorBackend _backend;
+        private AutoSaveReminder _reminder;
         private readonly List<IShellPage> _pages = new List<IShellPage>();
         private MainShellPanel _shell;
         private DockableWindowManager _windows;
@@ -57,6 +61,9 @@ namespace BrareTro
             Theme.StartWatching();
             LicenceGate.Start(_settings.LicenceServerUrl);
             UpdateCheck.Start(_settings.UpdateUrl);
+
+            _backend = new InventorBackend(_app);
+            _reminder = new AutoSaveReminder(_backend, _settings);
 
             HomePage home = new HomePage(_settings, OnSettingsChanged, OnAppearanceChanged, _app);
             _pages.Add(home);
@@ -90,6 +97,9 @@ namespace BrareTro
         {
             if (_events != null) _events.OnActivateDocument -= OnActivateDocument;
             _events = null;
+            if (_reminder != null) _reminder.Dispose();
+            _reminder = null;
+            _backend = null;
             if (_windows != null) _windows.Dispose();
             _windows = null;
             Theme.Shutdown();
@@ -112,9 +122,10 @@ namespace BrareTro
             return _pages.Where(p => p.AlwaysAvailable || _settings.IsPageEnabled(p.PageId));
         }
 
-        // The AutoSave interval and logging take effect through the settings they read.
+        // The AutoSave interval takes effect at once; logging reads its setting itself.
         private void OnSettingsChanged()
         {
+            if (_reminder != null) _reminder.Reconfigure();
         }
 
         // A size, font, language or page change rebuilds the open shell.

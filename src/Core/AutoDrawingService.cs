@@ -2,8 +2,6 @@ using Inventor;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrareTro.Backend.Preferences;
-using BrareTro.Infrastructure;
 using BrareTro.Ui;
 
 namespace BrareTro.Backend.AutoDrawing

@@ -207,6 +207,45 @@ namespace Inventor
         {
             get { return true; }
         }
+
+        /// <summary>The box around the body, cm (the solid's range box; a further body of a solid has none).</summary>
+        public Box RangeBox
+        {
+            get
+            {
+                return _primary && _solid.Min != null ? new Box(_solid.Min, _solid.Max) : new Box(new double[3], new double[3]);
+            }
+        }
+
+        /// <summary>The body's corners: none, as the stand-in keeps no topology.</summary>
+        public Vertices Vertices
+        {
+            get { return new Vertices(new List<Vertex>()); }
+        }
+
+        /// <summary>Whether a point (x y z, cm) lies in the body: the stand-in answers by the body's range box.</summary>
+        public PointContainmentEnum get_IsPointInside(ref double[] Point, bool Tolerant = true)
+        {
+            if (Point == null || Point.Length < 3)
+            {
+                throw new ArgumentException("A point is three numbers.", "Point");
+            }
+            Box box = RangeBox;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Point[i] < box.Min[i] || Point[i] > box.Max[i])
+                {
+                    return PointContainmentEnum.kPointOutside;
+                }
+            }
+            return PointContainmentEnum.kPointInside;
+        }
+    }
+
+    public enum PointContainmentEnum
+    {
+        kPointInside,
+        kPointOutside
     }
 
     /// <summary>A body's volume, read with a tolerance argument: Volume[tolerance] (cm³).</summary>

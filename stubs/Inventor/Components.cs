@@ -18,7 +18,7 @@ namespace Inventor
             Parameters = new Parameters(this);
             WorkPlanes = new WorkPlanes(this);
             WorkAxes = new WorkAxes(this);
-            Features = new PartFeatures(this);
+            Features = this is SheetMetalComponentDefinition ? new SheetMetalFeatures(this) : new PartFeatures(this);
         }
 
         /// <summary>The document that holds this definition.</summary>
@@ -34,7 +34,7 @@ namespace Inventor
         /// <summary>The origin axes (X, Y, Z) and the work axes the file lists.</summary>
         public WorkAxes WorkAxes { get; }
 
-        /// <summary>The features the file lists (feature.&lt;id&gt;).</summary>
+        /// <summary>The features the file lists (feature.&lt;id&gt;); a sheet metal part's are SheetMetalFeatures.</summary>
         public PartFeatures Features { get; }
 
         /// <summary>The box around the model, in cm.</summary>
@@ -370,7 +370,7 @@ namespace Inventor
         }
     }
 
-    /// <summary>One feature (feature.&lt;id&gt;=&lt;name&gt;).</summary>
+    /// <summary>One feature (feature.&lt;id&gt;=&lt;name&gt;[|&lt;kind&gt;[|&lt;thread designation&gt;]]).</summary>
     public partial class PartFeature
     {
         private readonly PartFeatures _owner;
@@ -380,6 +380,8 @@ namespace Inventor
             _owner = owner;
             Id = id;
             Name = name;
+            Text = name;
+            Kind = FeatureKinds.FromName(name);
         }
 
         internal string Id { get; }

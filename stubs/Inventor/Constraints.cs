@@ -14,7 +14,25 @@ namespace Inventor
         kMateConstraintObject,
         kSketchLineObject,
         kSketchCircleObject,
-        kSketchArcObject
+        kSketchArcObject,
+        kSketchPointObject,
+        kPartComponentDefinitionObject,
+        kSheetMetalComponentDefinitionObject,
+        kAssemblyComponentDefinitionObject,
+        kWeldmentComponentDefinitionObject,
+        kExtrudeFeatureObject,
+        kHoleFeatureObject,
+        kThreadFeatureObject,
+        kBaseFeatureObject,
+        kFaceFeatureObject,
+        kFlangeFeatureObject,
+        kContourFlangeFeatureObject,
+        kLoftedFlangeFeatureObject,
+        kContourRollFeatureObject,
+        kHemFeatureObject,
+        kFoldFeatureObject,
+        kPunchToolFeatureObject,
+        kEmbossFeatureObject
     }
 
     public enum InferredTypeEnum

@@ -26,9 +26,29 @@
 //   purchased|inseparable, .dof=<translations> <rotations>: an occurrence; constraint.<id>=flush|mate|<entity>|
 //   <entity>|<offset> with entities "/XY Plane" (the assembly's own), "Sub:1/Plate:1/XZ Plane", "Plate:1/face 3";
 //   posrep.<id>=<name>, posrep.active=<name>; interference.<id>=<occurrence>|<occurrence>|<volume>.
-// - Drawing: sheet.<id>.name=, .size=A0..A4 | <width> x <height>; sheetformat.<id>=<name>|<size>;
-//   view.<id>.sheet=<sheet id>, .file=<model>, .name=, .position=x y, .scale=, .size=w h, .flat=true;
-//   note.<id>.sheet=, .text=, .position=x y; dim.<id>.sheet=, .text=, .attached=false; dimstyle.precision=0..4.
+// - Model edges, which drawing views draw: curve.<id>=line x1 y1 z1 x2 y2 z2 | circle cx cy cz r [nx ny nz] |
+//   arc cx cy cz r start end [nx ny nz] (counter-clockwise about the normal, default 0 0 1), marked after "|" with
+//   bendup, benddown, thread [designation] or hole; flat.curve.<id>= likewise for a flat pattern (in its X-Y plane).
+//   feature.<id>=<name>[|<kind>[|<thread designation>]] (hole, thread, base, face, flange, contourflange, hem, fold,
+//   punch, emboss ...; else from the name); bom=normal|phantom|reference|purchased|inseparable (own BOM structure).
+// - Drawing (positions on the sheet in mm): sheet.<id>.name=, .size=A0..A4 [landscape|portrait] | <w> x <h>,
+//   .attributes=<name>,...; sheetformat.<id>=<name>|<size>; border=<left bottom right top> margins; titleblock=<w h>;
+//   view.<id>.sheet=, .file=<model>, .name=, .kind=base|projected|section, .parent=<view id>, .orientation=front|back|
+//   top|bottom|left|right|iso-top-right|iso-top-left|iso-bottom-right|iso-bottom-left|<dx dy dz ux uy uz> (towards
+//   the viewer, up), .position=x y (centre), .scale=, .rotation=<deg>, .size=w h, .flat=true, .style=hidden,
+//   .label=x y, .cut=<sketch id>, .origin=<intent>, .originoffset=x y (model mm), .hidden=<curve>, ...;
+//   viewsketch.<id>=<view id>, .<n>=line|point|text as in a block (the view's mm from its centre), .constraint.<n>=;
+//   dim.<id>.sheet=, .text=, .attached=false, .type=horizontal|vertical|aligned|diameter|radius|angular|ordinate-x|
+//   ordinate-y, .value=<mm|deg>, .position=x y, .formatted=, .precision=, .arrows=outside, .tolerance=<hole>|<shaft>,
+//   .intent1=, .intent2=, .set=<ordinate set>, .running=false; dimstyle.precision=0..4; mark.<id>.sheet=, .position=,
+//   .intent=; note.<id>.sheet=, .kind=general|leader|bend|chamfer|hole, .text=, .value=, .position=, .attached=,
+//   .attached2=; centerline.<id>.sheet=, .kind=bisector|pattern, .points=; holetable.<id>.sheet=, .view=, .position=
+//   (top left), .circularcuts=, .centermarks=, .row.<n>=; partslist.<id>.sheet=, .view=, .position= (top right),
+//   .style=, .row.<n>=; partsliststyle.<id>=<name>; balloon.<id>.sheet=, .position=, .value=, .intent=;
+//   symboldef.<name>.<n>= a block line; symbol.<id>.sheet=, .definition=, .position=, .rotation=, .scale=, .prompt.<n>=.
+//   Rows are written for the reader and made again from the model. An intent is "<view id>|<curve>[|start|end|mid|
+//   center|circle-left|...|at x y|with <curve>] @ x y" or "mark <id> @ x y" (a curve of an assembly's view is
+//   <occurrence path>/<id>); where the curve is gone, the point after @ is kept.
 // - A path that leads to no file is looked for by file name among the open documents, then in the active
 //   project's folders. A project file (.ipj) uses this format too: workspace=, library.<id>=<name>|<path>,
 //   workgroup.<id>=<name>|<path>, contentcenter=.

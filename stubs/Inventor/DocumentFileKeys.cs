@@ -42,10 +42,18 @@ namespace Inventor
         {
             private static readonly string[] OccurrenceKeys = { "file", "name", "transform", "visible", "suppressed", "grounded", "bom", "dof" };
             private static readonly string[] DerivedKeys = { "file", "mirror", "solids", "params" };
-            private static readonly string[] SheetKeys = { "name", "size" };
-            private static readonly string[] ViewKeys = { "sheet", "file", "name", "position", "scale", "size", "flat" };
-            private static readonly string[] NoteKeys = { "sheet", "text", "position" };
-            private static readonly string[] DimensionKeys = { "sheet", "text", "attached" };
+            private static readonly string[] SheetKeys = { "name", "size", "attributes" };
+            private static readonly string[] ViewKeys =
+            {
+                "sheet", "file", "name", "position", "scale", "size", "flat", "kind", "orientation", "parent", "rotation", "style",
+                "label", "cut", "origin", "originoffset", "hidden"
+            };
+            private static readonly string[] NoteKeys = { "sheet", "text", "position", "kind", "value", "attached", "attached2" };
+            private static readonly string[] DimensionKeys =
+            {
+                "sheet", "text", "attached", "type", "value", "position", "formatted", "precision", "arrows", "tolerance",
+                "intent1", "intent2", "set", "running"
+            };
             private static readonly string[] SolidKeys = { "range.min", "range.max", "volume", "area", "mass", "center", "bodies", "faces", "edges" };
 
             private readonly Document _document;
@@ -152,7 +160,17 @@ namespace Inventor
                 }
                 if (After(key, "feature.", out rest) && Word(rest))
                 {
-                    _definition.Features.Items.Add(new PartFeature(_definition.Features, rest, value.Trim()));
+                    _definition.Features.Items.Add(FeatureKinds.Make(_definition.Features, rest, value));
+                    return true;
+                }
+                if (After(key, "curve.", out rest) && Word(rest))
+                {
+                    _definition.Curves.Add(Curve(key, rest, value));
+                    return true;
+                }
+                if (key == "bom")
+                {
+                    _definition.LoadBom(Bom(key, value));
                     return true;
                 }
                 if (After(key, "workplane.", out rest))
@@ -252,6 +270,11 @@ namespace Inventor
                             _flatLength = value;
                             return true;
                     }
+                    if (After(key, "flat.curve.", out rest) && Word(rest))
+                    {
+                        _flatCurves.Add(Curve(key, rest, value));
+                        return true;
+                    }
                 }
                 return false;
             }
@@ -308,6 +331,10 @@ namespace Inventor
             private bool TakeDrawing(string key, string value)
             {
                 string rest;
+                if (TakeDrawingParts(key, value))
+                {
+                    return true;
+                }
                 if (After(key, "sheet.", out rest))
                 {
                     return Group(_sheets, rest, value, SheetKeys);
@@ -446,7 +473,14 @@ namespace Inventor
                     {
                         throw Bad(_flatWidth == null ? "flat.length" : "flat.width", string.Empty, "flat.width and flat.length go together");
                     }
-                    _sheetMetal.Flat = new FlatPattern(_sheetMetal, Numbers("flat.width", _flatWidth, 1)[0] / 10, Numbers("flat.length", _flatLength, 1)[0] / 10);
+                    _sheetMetal.Flat = new FlatPattern(_sheetMetal, Numbers("flat.width", _flatWidth, 1)[0] / 10, Numbers("flat.length", _flatLength, 1)[0] / 10)
+                    {
+                        Curves = _flatCurves
+                    };
+                }
+                else if (_flatCurves.Count > 0)
+                {
+                    throw Bad("flat.curve." + _flatCurves[0].Id, _flatCurves[0].Text, "flat pattern curves need flat.width and flat.length");
                 }
 
                 foreach (KeyValuePair<string, Dictionary<string, string>> group in _derived.All())
@@ -561,6 +595,17 @@ namespace Inventor
                         SheetSize("sheet." + group.Key + ".size", size, out kind, out width, out height);
                         sheet.LoadSize(kind, width, height);
                     }
+                    string attributes;
+                    if (group.Value.TryGetValue("attributes", out attributes))
+                    {
+                        foreach (string attribute in attributes.Split(','))
+                        {
+                            if (attribute.Trim().Length > 0)
+                            {
+                                sheet.AttributeSets.Items.Add(new AttributeSet(attribute.Trim()));
+                            }
+                        }
+                    }
                 }
                 if (_drawing.Sheets.Count == 0)
                 {
@@ -583,7 +628,7 @@ namespace Inventor
                     {
                         name = "VIEW" + group.Key;
                     }
-                    var view = new DrawingView(sheet, group.Key, new FileLink(_document, written, Resolve(_path, written)), name.Trim());
+                    DrawingView view = NewView(sheet, group.Key, new FileLink(_document, written, Resolve(_path, written)), name.Trim(), values);
                     string text;
                     double[] position = values.TryGetValue("position", out text) ? Cm(Numbers(prefix + "position", text, 2)) : new double[2];
                     double scale = values.TryGetValue("scale", out text) ? Numbers(prefix + "scale", text, 1)[0] : 1;
@@ -602,6 +647,7 @@ namespace Inventor
                     }
                     sheet.DrawingViews.Items.Add(view);
                 }
+                FinishViews();
 
                 foreach (KeyValuePair<string, Dictionary<string, string>> group in _notes.All())
                 {
@@ -610,18 +656,16 @@ namespace Inventor
                     string text, where;
                     group.Value.TryGetValue("text", out text);
                     double[] position = group.Value.TryGetValue("position", out where) ? Cm(Numbers(prefix + "position", where, 2)) : new double[2];
-                    sheet.DrawingNotes.GeneralNotes.Items.Add(new GeneralNote(group.Key, text ?? string.Empty, position[0], position[1]));
+                    LoadNote(sheet, group.Key, group.Value, text ?? string.Empty, position);
                 }
 
                 foreach (KeyValuePair<string, Dictionary<string, string>> group in _dimensions.All())
                 {
                     string prefix = "dim." + group.Key + ".";
                     Sheet sheet = SheetOf(prefix + "sheet", group.Value);
-                    string text, attached;
-                    group.Value.TryGetValue("text", out text);
-                    bool isAttached = !group.Value.TryGetValue("attached", out attached) || Bool(prefix + "attached", attached);
-                    sheet.DrawingDimensions.Items.Add(new DrawingDimension(group.Key, text ?? string.Empty, isAttached));
+                    LoadDimension(sheet, group.Key, group.Value);
                 }
+                FinishDrawingParts();
             }
 
             private Sheet SheetOf(string key, Dictionary<string, string> values)
@@ -800,6 +844,23 @@ namespace Inventor
             private void SheetSize(string key, string value, out DrawingSheetSizeEnum size, out double width, out double height)
             {
                 string text = (value ?? string.Empty).Trim();
+                string[] words = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 2 && (words[1].ToLowerInvariant() == "landscape" || words[1].ToLowerInvariant() == "portrait"))
+                {
+                    // A standard size turned: "A4 landscape".
+                    SheetSize(key, words[0], out size, out width, out height);
+                    if (size == DrawingSheetSizeEnum.kCustomDrawingSheetSize)
+                    {
+                        throw Bad(key, value, "only a standard size is turned");
+                    }
+                    if ((words[1].ToLowerInvariant() == "landscape") != (width >= height))
+                    {
+                        double swap = width;
+                        width = height;
+                        height = swap;
+                    }
+                    return;
+                }
                 switch (text.ToUpperInvariant())
                 {
                     case "A0": size = DrawingSheetSizeEnum.kA0DrawingSheetSize; break;
@@ -858,7 +919,9 @@ namespace Inventor
                     foreach (Property property in set)
                     {
                         string key = "prop." + set.Name + "." + property.Name;
-                        string value = property.Value == null ? string.Empty : Convert.ToString(property.Value, Invariant);
+                        string value = property.Value == null ? string.Empty
+                            : property.Value is DateTime ? ((DateTime)property.Value).ToString("yyyy-MM-dd HH:mm:ss", Invariant)
+                            : Convert.ToString(property.Value, Invariant);
                         if (value.Length > 0 || set.Name == UserDefinedSet || _file.Get(key) != null)
                         {
                             Add(key, value);
@@ -911,8 +974,13 @@ namespace Inventor
                 }
                 foreach (PartFeature feature in definition.Features.Items)
                 {
-                    Add("feature." + feature.Id, feature.Name);
+                    Add("feature." + feature.Id, feature.Text ?? feature.Name);
                 }
+                foreach (ModelCurve curve in definition.Curves)
+                {
+                    Add("curve." + curve.Id, curve.Text);
+                }
+                Optional("bom", BomText(definition.BOMStructure), definition.BOMStructure == BOMStructureEnum.kNormalBOMStructure);
                 foreach (WorkPlane plane in definition.WorkPlanes.Items)
                 {
                     string key = "workplane." + plane.Name;
@@ -1016,6 +1084,10 @@ namespace Inventor
                     {
                         Add("flat.width", Num(sheetMetal.Flat.Width * 10));
                         Add("flat.length", Num(sheetMetal.Flat.Length * 10));
+                        foreach (ModelCurve curve in sheetMetal.Flat.Curves)
+                        {
+                            Add("flat.curve." + curve.Id, curve.Text);
+                        }
                     }
                 }
             }
@@ -1065,49 +1137,7 @@ namespace Inventor
                 {
                     Add("sheetformat." + format.Id, format.Name + "|" + SizeText(format.Size, format.Width, format.Height));
                 }
-                foreach (Sheet sheet in drawing.Sheets.Items)
-                {
-                    string key = "sheet." + sheet.Id + ".";
-                    Add(key + "name", sheet.BaseName);
-                    Add(key + "size", SizeText(sheet.Size, sheet.Width, sheet.Height));
-                }
-                foreach (Sheet sheet in drawing.Sheets.Items)
-                {
-                    foreach (DrawingView view in sheet.DrawingViews.Items)
-                    {
-                        string key = "view." + view.Id + ".";
-                        Add(key + "sheet", sheet.Id);
-                        Add(key + "file", view.Link.ToWrite(_path));
-                        Add(key + "name", view.Name);
-                        Add(key + "position", Num(view.Position.X * 10) + " " + Num(view.Position.Y * 10));
-                        Add(key + "scale", Num(view.Scale));
-                        if (view.FixedSize != null)
-                        {
-                            Add(key + "size", Nums(Mm(view.FixedSize)));
-                        }
-                        Optional(key + "flat", Bool(view.IsFlatPatternView), !view.IsFlatPatternView);
-                    }
-                }
-                foreach (Sheet sheet in drawing.Sheets.Items)
-                {
-                    foreach (GeneralNote note in sheet.DrawingNotes.GeneralNotes.Items)
-                    {
-                        string key = "note." + note.Id + ".";
-                        Add(key + "sheet", sheet.Id);
-                        Add(key + "text", note.Text);
-                        Add(key + "position", Num(note.Position.X * 10) + " " + Num(note.Position.Y * 10));
-                    }
-                }
-                foreach (Sheet sheet in drawing.Sheets.Items)
-                {
-                    foreach (DrawingDimension dimension in sheet.DrawingDimensions.Items)
-                    {
-                        string key = "dim." + dimension.Id + ".";
-                        Add(key + "sheet", sheet.Id);
-                        Optional(key + "text", dimension.Text, dimension.Text.Length == 0);
-                        Optional(key + "attached", Bool(dimension.Attached), dimension.Attached);
-                    }
-                }
+                ProduceDrawingParts(drawing);
                 if (drawing.LinearPrecisionPlaces.HasValue)
                 {
                     Add("dimstyle.precision", drawing.LinearPrecisionPlaces.Value.ToString(Invariant));

@@ -396,6 +396,12 @@ namespace Inventor
             {
                 link.Resolve();
             }
+            LinksResolved();
+        }
+
+        /// <summary>What a document does once the documents it refers to are open.</summary>
+        internal virtual void LinksResolved()
+        {
         }
 
         /// <summary>Points every reference to one file at another (ReplaceReference).</summary>

@@ -1,10 +1,12 @@
-// Stand-in for Autodesk Inventor's API: a drawing's sheets, sheet formats, views, dimensions, notes and styles.
-// A view is a placed model at a scale; its size is the model's flat extents or range box (X by Y) times the scale,
-// unless the file gives one. Projected curves are not made; dimensions are what the file lists.
+// Stand-in for Autodesk Inventor's API: a drawing's sheets, sheet formats, views and styles.
+// A view is a placed model seen from a side, at a scale and turn; its size is the model's range box (the flat
+// pattern's for a flat view) seen from there, times the scale, unless the file gives one. Its curves are the edges
+// the model file lists, drawn plainly (DrawingCurves.cs); dimensions and notes are in DrawingAnnotations.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace Inventor
 {
@@ -20,7 +22,14 @@ namespace Inventor
 
     public enum DrawingViewStyleEnum
     {
-        kHiddenLineRemovedDrawingViewStyle
+        kHiddenLineRemovedDrawingViewStyle,
+        kHiddenLineDrawingViewStyle
+    }
+
+    public enum PageOrientationTypeEnum
+    {
+        kLandscapePageOrientation,
+        kPortraitPageOrientation
     }
 
     public enum PrintRangeEnum
@@ -76,6 +85,38 @@ namespace Inventor
             string name = string.IsNullOrWhiteSpace(SheetName) ? SheetFormat.Name : SheetName;
             Sheet sheet = Load(NewId(), name);
             sheet.LoadSize(SheetFormat.Size, SheetFormat.Width, SheetFormat.Height);
+            _active = sheet;
+            _drawing.MarkDirty();
+            return sheet;
+        }
+
+        /// <summary>
+        /// Adds a sheet of a standard size (turned to the orientation) or, for kCustomDrawingSheetSize, of the width
+        /// and height given (cm), named Name or "Sheet", and makes it active.
+        /// </summary>
+        public Sheet Add(DrawingSheetSizeEnum SheetSize = DrawingSheetSizeEnum.kA3DrawingSheetSize,
+            PageOrientationTypeEnum SheetOrientation = PageOrientationTypeEnum.kLandscapePageOrientation,
+            string SheetName = "", object Width = null, object Height = null)
+        {
+            double width, height;
+            if (!Sheet.StandardSize(SheetSize, out width, out height))
+            {
+                if (!(Width is double) || !(Height is double) || (double)Width <= 0 || (double)Height <= 0)
+                {
+                    throw new ArgumentException("A custom sheet needs a positive width and height.", "Width");
+                }
+                width = (double)Width;
+                height = (double)Height;
+            }
+            bool landscape = SheetOrientation == PageOrientationTypeEnum.kLandscapePageOrientation;
+            if (landscape != width >= height)
+            {
+                double swap = width;
+                width = height;
+                height = swap;
+            }
+            Sheet sheet = Load(NewId(), string.IsNullOrWhiteSpace(SheetName) ? "Sheet" : SheetName);
+            sheet.LoadSize(SheetSize, width, height);
             _active = sheet;
             _drawing.MarkDirty();
             return sheet;
@@ -154,8 +195,15 @@ namespace Inventor
             Id = id;
             _baseName = BaseOf(baseName);
             DrawingViews = new DrawingViews(this);
-            DrawingDimensions = new DrawingDimensions();
+            DrawingDimensions = new DrawingDimensions(this);
             DrawingNotes = new DrawingNotes(this);
+            Centermarks = new Centermarks(this);
+            Centerlines = new Centerlines(this);
+            HoleTables = new HoleTables(this);
+            PartsLists = new PartsLists(this);
+            Balloons = new Balloons(this);
+            SketchedSymbols = new SketchedSymbols(this);
+            AttributeSets = new AttributeSets(() => Drawing.MarkDirty());
         }
 
         internal string Id { get; }
@@ -236,10 +284,94 @@ namespace Inventor
 
         public DrawingViews DrawingViews { get; }
 
-        /// <summary>The dimensions the file lists for this sheet.</summary>
         public DrawingDimensions DrawingDimensions { get; }
 
         public DrawingNotes DrawingNotes { get; }
+
+        public Centermarks Centermarks { get; }
+
+        public Centerlines Centerlines { get; }
+
+        public HoleTables HoleTables { get; }
+
+        public PartsLists PartsLists { get; }
+
+        public Balloons Balloons { get; }
+
+        public SketchedSymbols SketchedSymbols { get; }
+
+        /// <summary>The named attribute sets on the sheet (sheet.&lt;id&gt;.attributes=&lt;name&gt;,&lt;name&gt; in the file).</summary>
+        public AttributeSets AttributeSets { get; }
+
+        /// <summary>The drawing the sheet belongs to.</summary>
+        public object Parent
+        {
+            get { return Drawing; }
+        }
+
+        /// <summary>The sheet's border (from the drawing's border= margins); null when the drawing has none.</summary>
+        public Border Border
+        {
+            get { return Drawing.BorderMargins == null ? null : new Border(this); }
+        }
+
+        /// <summary>The sheet's title block (from the drawing's titleblock= size); null when the drawing has none.</summary>
+        public TitleBlock TitleBlock
+        {
+            get { return Drawing.TitleBlockSize == null ? null : new TitleBlock(this); }
+        }
+
+        /// <summary>Moves with a view what belongs to it: its dimensions' and notes' texts, balloons on it.</summary>
+        internal void MoveAnnotations(DrawingView view, double dx, double dy)
+        {
+            foreach (DrawingDimension dimension in DrawingDimensions.Items)
+            {
+                if (ReferenceEquals(dimension.View, view))
+                {
+                    dimension.Label.X += dx;
+                    dimension.Label.Y += dy;
+                }
+            }
+            foreach (NoteData note in DrawingNotes.All())
+            {
+                if (ReferenceEquals(note.View, view))
+                {
+                    note.X += dx;
+                    note.Y += dy;
+                }
+            }
+            foreach (Balloon balloon in Balloons.Items)
+            {
+                if (balloon.Target != null && ReferenceEquals(balloon.Target.View, view))
+                {
+                    balloon.X += dx;
+                    balloon.Y += dy;
+                }
+            }
+        }
+
+        /// <summary>Removes with a deleted view what belongs to it.</summary>
+        internal void RemoveAnnotations(DrawingView view)
+        {
+            foreach (DrawingDimension dimension in DrawingDimensions.Items.ToList())
+            {
+                if (dimension.Intents.Any(i => ReferenceEquals(i.View, view)))
+                {
+                    DrawingDimensions.Remove(dimension);
+                }
+            }
+            DrawingDimensions.OrdinateDimensionSets.Items.RemoveAll(set => set.Items.Count == 0);
+            Centermarks.Items.RemoveAll(m => ReferenceEquals(m.View, view));
+            Centerlines.Items.RemoveAll(c => c.Intents.Any(i => ReferenceEquals(i.View, view)));
+            DrawingNotes.GeneralNotes.Items.RemoveAll(n => ReferenceEquals(n.Data.View, view));
+            DrawingNotes.LeaderNotes.Items.RemoveAll(n => ReferenceEquals(n.Data.View, view));
+            DrawingNotes.BendNotes.Items.RemoveAll(n => ReferenceEquals(n.Data.View, view));
+            DrawingNotes.ChamferNotes.Items.RemoveAll(n => ReferenceEquals(n.Data.View, view));
+            DrawingNotes.HoleThreadNotes.Items.RemoveAll(n => ReferenceEquals(n.Data.View, view));
+            HoleTables.Items.RemoveAll(t => ReferenceEquals(t.ParentView, view));
+            PartsLists.Items.RemoveAll(p => ReferenceEquals(p.View, view));
+            Balloons.Items.RemoveAll(b => b.Target != null && ReferenceEquals(b.Target.View, view));
+        }
 
         public void Activate()
         {
@@ -361,8 +493,10 @@ namespace Inventor
         }
 
         /// <summary>
-        /// Places a part or an assembly at the position (cm) and scale. With AdditionalOptions
-        /// SheetMetalFoldedModel=false, a sheet metal part that has a flat pattern is shown flat.
+        /// Places a part or an assembly at the position (its centre, cm) and scale, seen from a standard orientation,
+        /// or for kArbitraryViewOrientation along the camera ArcballOrientation gives (a Camera, or a NameValueMap
+        /// with Eye, Target and UpVector). With AdditionalOptions SheetMetalFoldedModel=false, a sheet metal part
+        /// that has a flat pattern is shown flat (seen from above, its own X to the right).
         /// </summary>
         public DrawingView AddBaseView(object Model, Point2d Position, double Scale, ViewOrientationTypeEnum ViewOrientation,
             DrawingViewStyleEnum ViewStyle, string ModelViewName = "", object ArcballOrientation = null, object AdditionalOptions = null)
@@ -391,16 +525,155 @@ namespace Inventor
                 flat = folded is bool && !(bool)folded && sheetMetal != null && sheetMetal.HasFlatPattern;
             }
 
+            double[] toward, up;
+            if (flat)
+            {
+                Orientations.TryGet(ViewOrientationTypeEnum.kFrontViewOrientation, out toward, out up);
+            }
+            else if (ViewOrientation == ViewOrientationTypeEnum.kArbitraryViewOrientation)
+            {
+                Orientations.FromCamera(ArcballOrientation, out toward, out up);
+            }
+            else if (!Orientations.TryGet(ViewOrientation, out toward, out up))
+            {
+                throw new ArgumentException("The stand-in does not know the orientation " + ViewOrientation + ".", "ViewOrientation");
+            }
+
             DrawingDocument drawing = _sheet.Drawing;
             var link = new FileLink(drawing, null, document.FullFileName);
             link.Attach(document);
-            var view = new DrawingView(_sheet, drawing.NewViewId(), link, drawing.NewViewName())
+            var view = new DrawingView(_sheet, drawing.NewViewId(), link, drawing.NewViewName(), DrawingViewTypeEnum.kStandardDrawingViewType)
             {
-                IsFlatPatternView = flat
+                IsFlatPatternView = flat,
+                ViewStyle = ViewStyle
             };
             view.LoadPlacement(Position.X, Position.Y, Scale);
+            view.LoadOrientation(toward, up);
             _views.Add(view);
             drawing.MarkDirty();
+            return view;
+        }
+
+        /// <summary>
+        /// A view of the parent's model seen from the side the position lies on (third angle): to the right of the
+        /// parent its right side, above it its top, and so on; placed off both of the parent's bands (beside and
+        /// below, say) an isometric looking from that corner. It takes the parent's scale unless one is given.
+        /// </summary>
+        public DrawingView AddProjectedView(DrawingView ParentView, Point2d Position, DrawingViewStyleEnum ViewStyle, object Scale = null)
+        {
+            if (ParentView == null || ParentView.Deleted)
+            {
+                throw new ArgumentNullException("ParentView");
+            }
+            if (Position == null)
+            {
+                throw new ArgumentNullException("Position");
+            }
+            double scale = Scale is double || Scale is int ? Convert.ToDouble(Scale, CultureInfo.InvariantCulture) : ParentView.Scale;
+            if (scale <= 0)
+            {
+                throw new ArgumentException("The scale must be positive.", "Scale");
+            }
+
+            double dx = Position.X - ParentView.Position.X, dy = Position.Y - ParentView.Position.Y;
+            bool beside = Math.Abs(dy) <= ParentView.Height / 2, aboveOrBelow = Math.Abs(dx) <= ParentView.Width / 2;
+            if (beside && aboveOrBelow)
+            {
+                beside = Math.Abs(dx) >= Math.Abs(dy);
+                aboveOrBelow = !beside;
+            }
+            if (dx == 0 && dy == 0)
+            {
+                throw new ArgumentException("A projected view needs a position off its parent's centre.", "Position");
+            }
+            ViewFrame parent = ParentView.Frame;
+            double[] toward;
+            if (beside)
+            {
+                toward = Vec.Scale(parent.Right, Math.Sign(dx));
+            }
+            else if (aboveOrBelow)
+            {
+                toward = Vec.Scale(parent.Up, Math.Sign(dy));
+            }
+            else
+            {
+                toward = Vec.Unit(Vec.Add(parent.Toward, Vec.Add(Vec.Scale(parent.Right, Math.Sign(dx)), Vec.Scale(parent.Up, Math.Sign(dy)))));
+            }
+            return AddChild(ParentView, Position, ViewStyle, scale, toward, new DrawingView(_sheet, _sheet.Drawing.NewViewId(),
+                ParentView.NewLink(), _sheet.Drawing.NewViewName(), DrawingViewTypeEnum.kProjectedDrawingViewType));
+        }
+
+        /// <summary>
+        /// A section of the parent along the first line of the sketch (drawn on the parent): it looks across that line
+        /// from the side the position lies on. The stand-in cuts nothing: the section shows the model's curves seen
+        /// from there.
+        /// </summary>
+        public SectionDrawingView AddSectionView(DrawingView ParentView, DrawingSketch SketchLine, Point2d Position,
+            DrawingViewStyleEnum ViewStyle, object Scale = null, bool ShowLabel = true, string Label = "",
+            bool SectionFullDepth = true, object SectionDepth = null, object AdditionalOptions = null)
+        {
+            if (ParentView == null || ParentView.Deleted)
+            {
+                throw new ArgumentNullException("ParentView");
+            }
+            if (Position == null)
+            {
+                throw new ArgumentNullException("Position");
+            }
+            if (SketchLine == null || !ReferenceEquals(SketchLine.View, ParentView) || SketchLine.FirstLine == null)
+            {
+                throw new ArgumentException("A section needs a sketch on the parent view holding its cut line.", "SketchLine");
+            }
+            double scale = Scale is double || Scale is int ? Convert.ToDouble(Scale, CultureInfo.InvariantCulture) : ParentView.Scale;
+            if (scale <= 0)
+            {
+                throw new ArgumentException("The scale must be positive.", "Scale");
+            }
+            double[] line = SketchLine.FirstLine.Item.Numbers;
+            double lx = line[2] - line[0], ly = line[3] - line[1];
+            double length = Math.Sqrt(lx * lx + ly * ly);
+            if (length < 1e-9)
+            {
+                throw new ArgumentException("The cut line has no length.", "SketchLine");
+            }
+            // Across the line, towards where the section goes.
+            double nx = -ly / length, ny = lx / length;
+            Point2d middle = SketchLine.SketchToSheetSpace(new Point2d((line[0] + line[2]) / 2, (line[1] + line[3]) / 2));
+            if (nx * (Position.X - middle.X) + ny * (Position.Y - middle.Y) < 0)
+            {
+                nx = -nx;
+                ny = -ny;
+            }
+            ViewFrame parent = ParentView.Frame;
+            double[] toward = Vec.Unit(Vec.Add(Vec.Scale(parent.Right, nx), Vec.Scale(parent.Up, ny)));
+            var section = new SectionDrawingView(_sheet, _sheet.Drawing.NewViewId(), ParentView.NewLink(), _sheet.Drawing.NewViewName(), SketchLine)
+            {
+                ShowLabel = ShowLabel,
+                FullSectionDepth = SectionFullDepth
+            };
+            if (SectionDepth is double)
+            {
+                section.SectionDepth = (double)SectionDepth;
+            }
+            AddChild(ParentView, Position, ViewStyle, scale, toward, section);
+            return section;
+        }
+
+        private T AddChild<T>(DrawingView parentView, Point2d position, DrawingViewStyleEnum style, double scale, double[] toward, T view)
+            where T : DrawingView
+        {
+            ViewFrame parent = parentView.Frame;
+            double[] up = Math.Abs(Vec.Dot(parent.Up, toward)) < 0.99
+                ? Vec.Unit(Vec.Sub(parent.Up, Vec.Scale(toward, Vec.Dot(parent.Up, toward))))
+                : Vec.Scale(parent.Toward, -Math.Sign(Vec.Dot(parent.Up, toward)));
+            view.ParentView = parentView;
+            view.IsFlatPatternView = parentView.IsFlatPatternView;
+            view.ViewStyle = style;
+            view.LoadPlacement(position.X, position.Y, scale);
+            view.LoadOrientation(toward, up);
+            _views.Add(view);
+            _sheet.Drawing.MarkDirty();
             return view;
         }
 
@@ -410,20 +683,42 @@ namespace Inventor
         }
     }
 
-    /// <summary>A view of a model on a sheet.</summary>
+    public enum DrawingViewTypeEnum
+    {
+        kStandardDrawingViewType,
+        kProjectedDrawingViewType,
+        kSectionDrawingViewType
+    }
+
+    /// <summary>
+    /// A view of a model on a sheet: its centre (Position), scale and turn (Rotation, radians), the side it is seen
+    /// from, and the curves the model file lists, drawn along that line of sight.
+    /// </summary>
     public partial class DrawingView
     {
         private readonly Sheet _sheet;
         private double _x;
         private double _y;
         private double _scale = 1;
+        private double _rotation;
+        private double[] _toward = { 0, 0, 1 };
+        private double[] _up = { 0, 1, 0 };
+        private string _name;
+        private bool _showLabel;
+        private Point2d _label;
+        private List<DrawingCurve> _curves;
+        private DrawingView _parent;
 
-        internal DrawingView(Sheet sheet, string id, FileLink link, string name)
+        internal DrawingView(Sheet sheet, string id, FileLink link, string name, DrawingViewTypeEnum type = DrawingViewTypeEnum.kStandardDrawingViewType)
         {
             _sheet = sheet;
             Id = id;
             Link = link;
-            Name = name;
+            _name = name;
+            ViewType = type;
+            ViewStyle = DrawingViewStyleEnum.kHiddenLineRemovedDrawingViewStyle;
+            Sketches = new DrawingSketches(this);
+            AutomatedCenterlines = new AutomatedCenterlineSettings();
         }
 
         internal string Id { get; }
@@ -435,15 +730,46 @@ namespace Inventor
             get { return _sheet; }
         }
 
+        /// <summary>True once the view was deleted.</summary>
+        internal bool Deleted { get; private set; }
+
         /// <summary>The view size the file gives (view.&lt;id&gt;.size, cm); null: from the model.</summary>
         internal double[] FixedSize { get; set; }
 
-        public string Name { get; }
+        public string Name
+        {
+            get { return _name; }
+            set
+            {
+                if (string.IsNullOrWhiteSpace(value))
+                {
+                    throw new ArgumentException("A view needs a name.");
+                }
+                _name = value;
+                _sheet.Drawing.MarkDirty();
+            }
+        }
+
+        /// <summary>Base (standard), projected or section view.</summary>
+        public DrawingViewTypeEnum ViewType { get; }
+
+        public DrawingViewStyleEnum ViewStyle { get; set; }
+
+        public bool DisplayTangentEdges { get; set; }
+
+        public bool DisplayThreadFeatures { get; set; }
+
+        /// <summary>The view a projected or section view was made from; null for a base view.</summary>
+        public DrawingView ParentView
+        {
+            get { return _parent == null || _parent.Deleted ? null : _parent; }
+            internal set { _parent = value; }
+        }
 
         /// <summary>True when the view shows a sheet metal part's flat pattern.</summary>
         public bool IsFlatPatternView { get; internal set; }
 
-        /// <summary>The view's centre on the sheet, cm.</summary>
+        /// <summary>The view's centre on the sheet, cm (a copy: set it to move the view and its annotations).</summary>
         public Point2d Position
         {
             get { return new Point2d(_x, _y); }
@@ -453,10 +779,28 @@ namespace Inventor
                 {
                     throw new ArgumentNullException("value");
                 }
+                double dx = value.X - _x, dy = value.Y - _y;
                 _x = value.X;
                 _y = value.Y;
+                if (_label != null)
+                {
+                    _label = new Point2d(_label.X + dx, _label.Y + dy);
+                }
+                _sheet.MoveAnnotations(this, dx, dy);
                 _sheet.Drawing.MarkDirty();
             }
+        }
+
+        /// <summary>The sheet the view is on.</summary>
+        public Sheet Parent
+        {
+            get { return _sheet; }
+        }
+
+        /// <summary>The view's centre on the sheet, cm.</summary>
+        public Point2d Center
+        {
+            get { return new Point2d(_x, _y); }
         }
 
         public double Scale
@@ -473,6 +817,17 @@ namespace Inventor
             }
         }
 
+        /// <summary>The turn of the view on the sheet about its centre, radians, counter-clockwise.</summary>
+        public double Rotation
+        {
+            get { return _rotation; }
+            set
+            {
+                _rotation = value;
+                _sheet.Drawing.MarkDirty();
+            }
+        }
+
         /// <summary>The view's width on the sheet, cm.</summary>
         public double Width
         {
@@ -485,9 +840,166 @@ namespace Inventor
             get { return Extent()[1]; }
         }
 
+        /// <summary>The view's left edge on the sheet, cm.</summary>
+        public double Left
+        {
+            get { return _x - Width / 2; }
+        }
+
+        /// <summary>The view's top edge on the sheet, cm.</summary>
+        public double Top
+        {
+            get { return _y + Height / 2; }
+        }
+
+        /// <summary>Where the view looks from: eye and target (the middle of the model's box) and up, in model cm.</summary>
+        public Camera Camera
+        {
+            get
+            {
+                ViewFrame frame = Frame;
+                double[] box = ModelBox();
+                double distance = Math.Max(1, Math.Sqrt((box[3] - box[0]) * (box[3] - box[0]) + (box[4] - box[1]) * (box[4] - box[1])
+                                                        + (box[5] - box[2]) * (box[5] - box[2])));
+                var camera = new Camera(null);
+                camera.Load(Vec.Add(frame.Centre, Vec.Scale(frame.Toward, distance)), frame.Centre, frame.Up,
+                    Orientations.NameOf(frame.Toward, frame.Up));
+                return camera;
+            }
+        }
+
         public DocumentDescriptor ReferencedDocumentDescriptor
         {
             get { return new DocumentDescriptor(_sheet.Drawing, Link); }
+        }
+
+        public bool ShowLabel
+        {
+            get { return _showLabel; }
+            set
+            {
+                _showLabel = value;
+                _sheet.Drawing.MarkDirty();
+            }
+        }
+
+        /// <summary>The view's label (its name), below the view unless moved.</summary>
+        public DrawingViewLabel Label
+        {
+            get { return new DrawingViewLabel(this); }
+        }
+
+        internal Point2d LabelPosition
+        {
+            get
+            {
+                if (_label != null)
+                {
+                    return _label.Copy();
+                }
+                double[] size = TextMetrics.Size(_name);
+                return new Point2d(_x, Top - Height - 0.6 - size[1] / 2);
+            }
+            set
+            {
+                _label = value == null ? null : value.Copy();
+                _sheet.Drawing.MarkDirty();
+            }
+        }
+
+        internal bool LabelMoved
+        {
+            get { return _label != null; }
+        }
+
+        /// <summary>The sketches drawn on the view.</summary>
+        public DrawingSketches Sketches { get; }
+
+        /// <summary>The view's origin indicator (hole tables measure from it); null when it has none.</summary>
+        public OriginIndicator OriginIndicator { get; internal set; }
+
+        public bool HasOriginIndicator
+        {
+            get { return OriginIndicator != null; }
+        }
+
+        /// <summary>Gives the view an origin indicator at a point.</summary>
+        public void CreateOriginIndicator(GeometryIntent Intent)
+        {
+            if (Intent == null)
+            {
+                throw new ArgumentNullException("Intent");
+            }
+            if (OriginIndicator != null)
+            {
+                throw new InvalidOperationException("The view has an origin indicator already.");
+            }
+            OriginIndicator = new OriginIndicator(this, Intent);
+            _sheet.Drawing.MarkDirty();
+        }
+
+        internal AutomatedCenterlineSettings AutomatedCenterlines { get; private set; }
+
+        /// <summary>A copy of the view's automated centerline settings (the stand-in draws no centerlines from them).</summary>
+        public void GetAutomatedCenterlineSettings(out AutomatedCenterlineSettings CenterlineSettings)
+        {
+            CenterlineSettings = AutomatedCenterlines.Copy();
+        }
+
+        public void SetAutomatedCenterlineSettings(AutomatedCenterlineSettings CenterlineSettings)
+        {
+            if (CenterlineSettings == null)
+            {
+                throw new ArgumentNullException("CenterlineSettings");
+            }
+            AutomatedCenterlines = CenterlineSettings.Copy();
+            _sheet.Drawing.MarkDirty();
+        }
+
+        /// <summary>The curves the view draws; with a ViewModelObject (an occurrence or an edge) only those of it.</summary>
+        public DrawingCurvesEnumerator get_DrawingCurves(object ViewModelObject = null)
+        {
+            var drawn = new List<DrawingCurve>();
+            foreach (DrawingCurve curve in Curves())
+            {
+                if (curve.TryShape() == null || !Belongs(curve, ViewModelObject))
+                {
+                    continue;
+                }
+                drawn.Add(curve);
+            }
+            return new DrawingCurvesEnumerator(drawn);
+        }
+
+        /// <summary>DrawingCurves[ViewModelObject], as get_DrawingCurves.</summary>
+        public DrawingCurvesSelector DrawingCurves
+        {
+            get { return new DrawingCurvesSelector(this); }
+        }
+
+        /// <summary>Where a model point (cm, in the model's own space) lies on the sheet.</summary>
+        public Point2d ModelToSheetSpace(Point ModelPoint)
+        {
+            if (ModelPoint == null)
+            {
+                throw new ArgumentNullException("ModelPoint");
+            }
+            double[] p = Frame.ToSheet(new[] { ModelPoint.X, ModelPoint.Y, ModelPoint.Z });
+            return new Point2d(p[0], p[1]);
+        }
+
+        /// <summary>Removes the view with its dimensions, marks, notes and tables; views made from it stay.</summary>
+        public void Delete(object DeleteDependents = null)
+        {
+            if (Deleted)
+            {
+                return;
+            }
+            Deleted = true;
+            _sheet.DrawingViews.Items.Remove(this);
+            _sheet.RemoveAnnotations(this);
+            _sheet.Drawing.MarkDirty();
+            _sheet.Drawing.Application.Documents.Sweep();
         }
 
         internal void LoadPlacement(double x, double y, double scale)
@@ -497,147 +1009,190 @@ namespace Inventor
             _scale = scale;
         }
 
-        private double[] Extent()
+        internal void LoadRotation(double radians)
         {
-            if (FixedSize != null)
+            _rotation = radians;
+        }
+
+        internal void LoadOrientation(double[] toward, double[] up)
+        {
+            _toward = Vec.Unit(toward);
+            _up = Vec.Unit(Vec.Sub(up, Vec.Scale(_toward, Vec.Dot(up, _toward))));
+        }
+
+        internal void LoadLabel(bool show, Point2d position)
+        {
+            _showLabel = show;
+            _label = position;
+        }
+
+        /// <summary>A second reference to the same model (for a view made from this one).</summary>
+        internal FileLink NewLink()
+        {
+            var link = new FileLink(_sheet.Drawing, Link.Written, Link.FullFileName);
+            if (Link.Target != null)
             {
-                return FixedSize;
+                link.Attach(Link.Target);
             }
+            return link;
+        }
+
+        /// <summary>How the view maps model points to the sheet now.</summary>
+        internal ViewFrame Frame
+        {
+            get
+            {
+                double[] box = ModelBox();
+                return new ViewFrame(_toward, _up,
+                    new[] { (box[0] + box[3]) / 2, (box[1] + box[4]) / 2, (box[2] + box[5]) / 2 }, _scale, _rotation, _x, _y);
+            }
+        }
+
+        internal double[] Toward
+        {
+            get { return _toward; }
+        }
+
+        internal double[] Up
+        {
+            get { return _up; }
+        }
+
+        /// <summary>Every curve the view can draw, made once: the same objects for as long as the view lives.</summary>
+        internal List<DrawingCurve> Curves()
+        {
+            if (_curves != null)
+            {
+                return _curves;
+            }
+            _curves = new List<DrawingCurve>();
+            var part = Link.Target as PartDocument;
+            var sheetMetal = part == null ? null : part.ComponentDefinition as SheetMetalComponentDefinition;
+            if (IsFlatPatternView && sheetMetal != null && sheetMetal.HasFlatPattern)
+            {
+                foreach (ModelCurve curve in sheetMetal.FlatPattern.Curves)
+                {
+                    _curves.Add(new DrawingCurve(this, curve, null, EdgeOf(curve), curve.Id));
+                }
+                return _curves;
+            }
+            ComponentDefinition definition = ComponentDefinition.Of(Link.Target);
+            if (definition == null)
+            {
+                return _curves;
+            }
+            foreach (ModelCurve curve in definition.Curves)
+            {
+                _curves.Add(new DrawingCurve(this, curve, null, EdgeOf(curve), curve.Id));
+            }
+            var assembly = definition as AssemblyComponentDefinition;
+            if (assembly != null)
+            {
+                foreach (ComponentOccurrence occurrence in assembly.Occurrences.Walk())
+                {
+                    ComponentDefinition placed = occurrence.Definition;
+                    if (placed == null || occurrence.Suppressed || !occurrence.Visible)
+                    {
+                        continue;
+                    }
+                    Matrix transform = occurrence.Transformation;
+                    foreach (ModelCurve curve in placed.Curves)
+                    {
+                        _curves.Add(new DrawingCurve(this, curve, transform, new EdgeProxy(EdgeOf(curve), occurrence),
+                            occurrence.PathName + "/" + curve.Id));
+                    }
+                }
+            }
+            return _curves;
+        }
+
+        /// <summary>The curve of that name in the file's terms ("3", "Frame:1/Plate:1/3"); null when the view has none.</summary>
+        internal DrawingCurve FindCurve(string key)
+        {
+            return Curves().Find(c => c.Key == key);
+        }
+
+        private static Edge EdgeOf(ModelCurve curve)
+        {
+            if (curve.ModelEdge == null)
+            {
+                curve.ModelEdge = new Edge(curve);
+            }
+            return curve.ModelEdge;
+        }
+
+        private static bool Belongs(DrawingCurve curve, object owner)
+        {
+            if (owner == null || owner == Type.Missing || owner is System.Reflection.Missing)
+            {
+                return true;
+            }
+            var occurrence = owner as ComponentOccurrence;
+            var proxy = curve.ModelGeometry as EdgeProxy;
+            if (occurrence != null)
+            {
+                for (ComponentOccurrence o = proxy == null ? null : proxy.ContainingOccurrence; o != null; o = o.ParentOccurrence)
+                {
+                    if (ReferenceEquals(o, occurrence) || ReferenceEquals(o.NativeOccurrence, occurrence.NativeOccurrence) && o.PathName == occurrence.PathName)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+            var edge = owner as Edge;
+            if (edge != null)
+            {
+                return ReferenceEquals(curve.ModelGeometry, edge) || ReferenceEquals(curve.Curve, edge.Curve);
+            }
+            return true;
+        }
+
+        /// <summary>The model's box (min x y z, max x y z, cm): the flat pattern's for a flat view.</summary>
+        private double[] ModelBox()
+        {
+            Box box = null;
             if (IsFlatPatternView)
             {
                 var part = Link.Target as PartDocument;
                 var sheetMetal = part == null ? null : part.ComponentDefinition as SheetMetalComponentDefinition;
                 if (sheetMetal != null && sheetMetal.HasFlatPattern)
                 {
-                    return new[] { sheetMetal.FlatPattern.Width * _scale, sheetMetal.FlatPattern.Length * _scale };
+                    box = sheetMetal.FlatPattern.RangeBox;
                 }
             }
-            ComponentDefinition definition = ComponentDefinition.Of(Link.Target);
-            if (definition == null)
+            if (box == null)
             {
-                return new double[2];
+                ComponentDefinition definition = ComponentDefinition.Of(Link.Target);
+                box = definition == null ? null : definition.RangeBox;
             }
-            Box box = definition.RangeBox;
-            return new[] { (box.Max[0] - box.Min[0]) * _scale, (box.Max[1] - box.Min[1]) * _scale };
-        }
-    }
-
-    /// <summary>The dimensions on a sheet (dim.&lt;id&gt;.* in the file), 1-based.</summary>
-    public partial class DrawingDimensions : IEnumerable
-    {
-        private readonly List<DrawingDimension> _dimensions = new List<DrawingDimension>();
-
-        internal DrawingDimensions() { }
-
-        public int Count
-        {
-            get { return _dimensions.Count; }
+            return box == null ? new double[6] : new[] { box.Min[0], box.Min[1], box.Min[2], box.Max[0], box.Max[1], box.Max[2] };
         }
 
-        public DrawingDimension this[int index]
+        private double[] Extent()
         {
-            get { return Lists.Item(_dimensions, index, "dimension"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<DrawingDimension>(_dimensions).GetEnumerator();
-        }
-
-        internal List<DrawingDimension> Items
-        {
-            get { return _dimensions; }
-        }
-    }
-
-    /// <summary>A dimension: its text and whether it is still attached to model geometry.</summary>
-    public partial class DrawingDimension
-    {
-        internal DrawingDimension(string id, string text, bool attached)
-        {
-            Id = id;
-            Text = text;
-            Attached = attached;
-        }
-
-        internal string Id { get; }
-
-        internal string Text { get; }
-
-        public bool Attached { get; }
-    }
-
-    /// <summary>A sheet's notes.</summary>
-    public partial class DrawingNotes
-    {
-        internal DrawingNotes(Sheet sheet)
-        {
-            GeneralNotes = new GeneralNotes(sheet);
-        }
-
-        public GeneralNotes GeneralNotes { get; }
-    }
-
-    /// <summary>A sheet's general notes (note.&lt;id&gt;.* in the file), 1-based.</summary>
-    public partial class GeneralNotes : IEnumerable
-    {
-        private readonly Sheet _sheet;
-        private readonly List<GeneralNote> _notes = new List<GeneralNote>();
-
-        internal GeneralNotes(Sheet sheet)
-        {
-            _sheet = sheet;
-        }
-
-        public int Count
-        {
-            get { return _notes.Count; }
-        }
-
-        public GeneralNote this[int index]
-        {
-            get { return Lists.Item(_notes, index, "note"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<GeneralNote>(_notes).GetEnumerator();
-        }
-
-        /// <summary>A note of one line, starting at the point (cm).</summary>
-        public GeneralNote AddFitted(Point2d PlacementPoint, string FormattedText, object TextStyle = null)
-        {
-            if (PlacementPoint == null)
+            if (FixedSize != null)
             {
-                throw new ArgumentNullException("PlacementPoint");
+                return FixedSize;
             }
-            var note = new GeneralNote(_sheet.Drawing.NewNoteId(), FormattedText ?? string.Empty, PlacementPoint.X, PlacementPoint.Y);
-            _notes.Add(note);
-            _sheet.Drawing.MarkDirty();
-            return note;
+            double[] box = ModelBox();
+            ViewFrame frame = Frame;
+            double minX = double.MaxValue, minY = double.MaxValue, maxX = double.MinValue, maxY = double.MinValue;
+            for (int corner = 0; corner < 8; corner++)
+            {
+                double[] p = frame.ToSheet(new[]
+                {
+                    (corner & 1) == 0 ? box[0] : box[3],
+                    (corner & 2) == 0 ? box[1] : box[4],
+                    (corner & 4) == 0 ? box[2] : box[5]
+                });
+                minX = Math.Min(minX, p[0]);
+                maxX = Math.Max(maxX, p[0]);
+                minY = Math.Min(minY, p[1]);
+                maxY = Math.Max(maxY, p[1]);
+            }
+            return new[] { maxX - minX, maxY - minY };
         }
-
-        internal List<GeneralNote> Items
-        {
-            get { return _notes; }
-        }
-    }
-
-    public partial class GeneralNote
-    {
-        internal GeneralNote(string id, string text, double x, double y)
-        {
-            Id = id;
-            Text = text;
-            Position = new Point2d(x, y);
-        }
-
-        internal string Id { get; }
-
-        public string Text { get; }
-
-        /// <summary>Where the note starts on the sheet, cm.</summary>
-        public Point2d Position { get; }
     }
 
     /// <summary>A drawing's styles: the active standard and its defaults.</summary>
@@ -739,19 +1294,41 @@ namespace Inventor
 
         internal string NewNoteId()
         {
+            return NextId(Sheets.Items.SelectMany(s => s.DrawingNotes.All()).Select(n => n.Id));
+        }
+
+        /// <summary>The next free number after the numeric ids given.</summary>
+        internal string NextId(IEnumerable<string> ids)
+        {
             int next = 1;
-            foreach (Sheet sheet in Sheets.Items)
+            foreach (string id in ids)
             {
-                foreach (GeneralNote note in sheet.DrawingNotes.GeneralNotes.Items)
+                int number;
+                if (int.TryParse(id, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) && number >= next)
                 {
-                    int number;
-                    if (int.TryParse(note.Id, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) && number >= next)
-                    {
-                        next = number + 1;
-                    }
+                    next = number + 1;
                 }
             }
             return next.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The frame's margins from the sheet's edges (left, bottom, right, top; cm; border=); null: no border.</summary>
+        internal double[] BorderMargins { get; set; }
+
+        /// <summary>The title block's width and height (cm; titleblock=); null: no title block.</summary>
+        internal double[] TitleBlockSize { get; set; }
+
+        private SketchedSymbolDefinitions _symbols;
+
+        public SketchedSymbolDefinitions SketchedSymbolDefinitions
+        {
+            get { return _symbols ?? (_symbols = new SketchedSymbolDefinitions(this)); }
+        }
+
+        /// <summary>Saves the drawing (the stand-in saves the documents it refers to only when they are saved themselves).</summary>
+        public void Save2(bool SaveDependents = true, object DocumentsToSave = null)
+        {
+            Save();
         }
     }
 }

@@ -19,6 +19,7 @@ namespace Inventor
     public enum UnitsTypeEnum
     {
         kCentimeterLengthUnits,
+        kMillimeterLengthUnits,
         kDefaultDisplayLengthUnits
     }
 
@@ -314,6 +315,14 @@ namespace Inventor
             Owner.Remove(this);
         }
 
+        private Tolerance _tolerance;
+
+        /// <summary>The parameter's tolerance: no fit unless one is set (the file gives none).</summary>
+        public Tolerance Tolerance
+        {
+            get { return _tolerance ?? (_tolerance = new Tolerance(() => Owner.Document.MarkDirty())); }
+        }
+
         internal void SetExpression(string expression)
         {
             _expression = expression;
@@ -451,6 +460,12 @@ namespace Inventor
         internal string LengthUnitName
         {
             get { return "mm"; }
+        }
+
+        /// <summary>The document's length unit: millimetres.</summary>
+        public UnitsTypeEnum LengthUnits
+        {
+            get { return UnitsTypeEnum.kMillimeterLengthUnits; }
         }
 
         /// <summary>The value of an expression in internal units (cm, rad); a plain number counts in the given units.</summary>

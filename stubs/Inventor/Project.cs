@@ -1,7 +1,7 @@
 // Stand-in for Autodesk Inventor's API: design projects (where a job's files live) and command definitions.
 // The active project is "Default" (no file, no folders) until the host activates a project file: the stand-in's
 // .ipj is a text file in the document format with workspace=, library.<id>=<name>|<path>,
-// workgroup.<id>=<name>|<path> and contentcenter= (paths relative to the .ipj, or absolute).
+// workgroup.<id>=<name>|<path>, contentcenter= and templates= (paths relative to the .ipj, or absolute).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,6 +35,10 @@ namespace Inventor
                 {
                     project.ContentCenterPath = DocumentFile.Resolve(full, value);
                 }
+                else if (key == "templates")
+                {
+                    project.TemplatesPath = DocumentFile.Resolve(full, value);
+                }
                 else if (key.StartsWith("library.", StringComparison.Ordinal) || key.StartsWith("workgroup.", StringComparison.Ordinal))
                 {
                     int bar = value.IndexOf('|');
@@ -58,6 +62,7 @@ namespace Inventor
             FullFileName = fullFileName;
             WorkspacePath = string.Empty;
             ContentCenterPath = string.Empty;
+            TemplatesPath = string.Empty;
             LibraryPaths = new ProjectPaths();
             WorkgroupPaths = new ProjectPaths();
         }
@@ -69,6 +74,9 @@ namespace Inventor
         public string WorkspacePath { get; internal set; }
 
         public string ContentCenterPath { get; internal set; }
+
+        /// <summary>The project's templates folder (templates= in the project file); empty when not set.</summary>
+        public string TemplatesPath { get; internal set; }
 
         public ProjectPaths LibraryPaths { get; }
 

@@ -20,7 +20,7 @@ namespace Inventor
                 "Category", "Manager", "Company");
             Add("Design Tracking Properties", "{32853F0F-3444-11D1-9E93-0060B03C1CA6}",
                 "Part Number", "Description", "Stock Number", "Project", "Designer", "Engineer", "Checked By",
-                "Material", "Vendor", "Cost Center");
+                "Material", "Vendor", "Cost Center", "Creation Time");
             Add("Inventor User Defined Properties", "{D5CDD505-2E9C-101B-9397-08002B2CF9AE}");
         }
 

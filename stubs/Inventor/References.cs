@@ -433,6 +433,13 @@ namespace Inventor
         {
             get { return _items; }
         }
+
+        /// <summary>Whether an add-in of that client id (or an interest of that name) marks the document.</summary>
+        public bool HasInterest(string ClientId)
+        {
+            return _items.Exists(i => string.Equals(i.ClientId, ClientId, StringComparison.OrdinalIgnoreCase)
+                                      || string.Equals(i.Name, ClientId, StringComparison.OrdinalIgnoreCase));
+        }
     }
 
     /// <summary>One add-in's interest in a document: Frame Generator and the Design Accelerator mark what they made.</summary>

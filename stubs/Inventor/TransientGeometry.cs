@@ -34,6 +34,18 @@ namespace Inventor
         {
             return new Point2d(XCoord, YCoord);
         }
+
+        /// <summary>An unbounded line through the point along the direction.</summary>
+        public Line CreateLine(Point RootPoint, Vector Direction)
+        {
+            return new Line(RootPoint, Direction);
+        }
+
+        /// <summary>An unbounded 2D line through the point along the direction.</summary>
+        public Line2d CreateLine2d(Point2d RootPoint, UnitVector2d Direction)
+        {
+            return new Line2d(RootPoint, Direction);
+        }
     }
 
     public partial class Point
@@ -57,9 +69,32 @@ namespace Inventor
             Y = p[1];
             Z = p[2];
         }
+
+        public Point Copy()
+        {
+            return new Point(X, Y, Z);
+        }
+
+        public void TranslateBy(Vector Vector)
+        {
+            X += Vector.X;
+            Y += Vector.Y;
+            Z += Vector.Z;
+        }
+
+        public double DistanceTo(Point Point)
+        {
+            return Math.Sqrt((Point.X - X) * (Point.X - X) + (Point.Y - Y) * (Point.Y - Y) + (Point.Z - Z) * (Point.Z - Z));
+        }
+
+        /// <summary>The vector from this point to the other.</summary>
+        public Vector VectorTo(Point Point)
+        {
+            return new Vector(Point.X - X, Point.Y - Y, Point.Z - Z);
+        }
     }
 
-    /// <summary>A point in a 2D space (a position in a view).</summary>
+    /// <summary>A point in a 2D space (a position on a sheet or in a sketch); the stand-in hands out copies.</summary>
     public partial class Point2d
     {
         internal Point2d(double x, double y)
@@ -68,8 +103,111 @@ namespace Inventor
             Y = y;
         }
 
+        public double X { get; set; }
+        public double Y { get; set; }
+
+        public Point2d Copy()
+        {
+            return new Point2d(X, Y);
+        }
+
+        public double DistanceTo(Point2d Point)
+        {
+            return Math.Sqrt((Point.X - X) * (Point.X - X) + (Point.Y - Y) * (Point.Y - Y));
+        }
+
+        /// <summary>The vector from this point to the other.</summary>
+        public Vector2d VectorTo(Point2d Point)
+        {
+            return new Vector2d(Point.X - X, Point.Y - Y);
+        }
+    }
+
+    public partial class Vector2d
+    {
+        internal Vector2d(double x, double y)
+        {
+            X = x;
+            Y = y;
+        }
+
         public double X { get; }
         public double Y { get; }
+    }
+
+    public partial class UnitVector2d
+    {
+        internal UnitVector2d(double x, double y)
+        {
+            double length = Math.Sqrt(x * x + y * y);
+            if (length == 0)
+            {
+                throw new ArgumentException("A unit vector needs a direction: both components are zero.");
+            }
+            X = x / length;
+            Y = y / length;
+        }
+
+        public double X { get; }
+        public double Y { get; }
+    }
+
+    /// <summary>An unbounded line in space.</summary>
+    public partial class Line
+    {
+        internal Line(Point root, Vector direction)
+        {
+            RootPoint = root.Copy();
+            Direction = direction.AsUnitVector();
+        }
+
+        internal Point RootPoint { get; }
+        internal UnitVector Direction { get; }
+
+        /// <summary>True when both lines are the same line, within the tolerance (cm; 0: a small default).</summary>
+        public bool get_IsColinearTo(Line Line, object Tolerance = null)
+        {
+            double tolerance = Tolerance is double && (double)Tolerance > 0 ? (double)Tolerance : 1e-8;
+            double dot = Direction.X * Line.Direction.X + Direction.Y * Line.Direction.Y + Direction.Z * Line.Direction.Z;
+            if (Math.Abs(Math.Abs(dot) - 1) > 1e-9)
+            {
+                return false;
+            }
+            Vector apart = RootPoint.VectorTo(Line.RootPoint);
+            Vector across = apart.CrossProduct(new Vector(Direction.X, Direction.Y, Direction.Z));
+            return across.Length <= tolerance;
+        }
+    }
+
+    /// <summary>An unbounded line in a 2D space.</summary>
+    public partial class Line2d
+    {
+        internal Line2d(Point2d root, UnitVector2d direction)
+        {
+            RootPoint = root.Copy();
+            Direction = direction;
+        }
+
+        internal Point2d RootPoint { get; }
+        internal UnitVector2d Direction { get; }
+
+        /// <summary>The crossing points with another 2D line (one point); null when they are parallel.</summary>
+        public ObjectsEnumerator IntersectWithCurve(object Curve, double Tolerance = 0)
+        {
+            var other = Curve as Line2d;
+            if (other == null)
+            {
+                throw new ArgumentException("The stand-in intersects a 2D line with another 2D line only.", "Curve");
+            }
+            double cross = Direction.X * other.Direction.Y - Direction.Y * other.Direction.X;
+            if (Math.Abs(cross) < 1e-12)
+            {
+                return null;
+            }
+            double dx = other.RootPoint.X - RootPoint.X, dy = other.RootPoint.Y - RootPoint.Y;
+            double t = (dx * other.Direction.Y - dy * other.Direction.X) / cross;
+            return new ObjectsEnumerator(new object[] { new Point2d(RootPoint.X + t * Direction.X, RootPoint.Y + t * Direction.Y) });
+        }
     }
 
     public partial class Vector
@@ -98,6 +236,52 @@ namespace Inventor
         {
             return new UnitVector(X, Y, Z);
         }
+
+        public Vector Copy()
+        {
+            return new Vector(X, Y, Z);
+        }
+
+        public double Length
+        {
+            get { return Math.Sqrt(X * X + Y * Y + Z * Z); }
+        }
+
+        /// <summary>Makes the vector one long; a vector of no length stays as it is.</summary>
+        public void Normalize()
+        {
+            double length = Length;
+            if (length > 0)
+            {
+                X /= length;
+                Y /= length;
+                Z /= length;
+            }
+        }
+
+        public void ScaleBy(double Scale)
+        {
+            X *= Scale;
+            Y *= Scale;
+            Z *= Scale;
+        }
+
+        public double DotProduct(Vector Vector)
+        {
+            return X * Vector.X + Y * Vector.Y + Z * Vector.Z;
+        }
+
+        public Vector CrossProduct(Vector Vector)
+        {
+            return new Vector(Y * Vector.Z - Z * Vector.Y, Z * Vector.X - X * Vector.Z, X * Vector.Y - Y * Vector.X);
+        }
+
+        public void SubtractVector(Vector Vector)
+        {
+            X -= Vector.X;
+            Y -= Vector.Y;
+            Z -= Vector.Z;
+        }
     }
 
     public partial class UnitVector
@@ -117,6 +301,11 @@ namespace Inventor
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
+
+        public Vector AsVector()
+        {
+            return new Vector(X, Y, Z);
+        }
     }
 
     /// <summary>A 4x4 transformation matrix, identity when made.</summary>

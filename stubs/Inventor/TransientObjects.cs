@@ -133,6 +133,16 @@ namespace Inventor
             }
         }
 
+        /// <summary>Removes a name and its value; nothing happens when the map holds no such name.</summary>
+        public void Remove(object Index)
+        {
+            int index = Index is int ? (int)Index - 1 : FindIndex(Convert.ToString(Index));
+            if (index >= 0 && index < _entries.Count)
+            {
+                _entries.RemoveAt(index);
+            }
+        }
+
         internal bool Has(string name)
         {
             return FindIndex(name) >= 0;

@@ -21,6 +21,15 @@ namespace Inventor
     {
         kIsoTopRightViewOrientation,
         kIsoTopLeftViewOrientation,
+        kIsoBottomRightViewOrientation,
+        kIsoBottomLeftViewOrientation,
+        kFrontViewOrientation,
+        kBackViewOrientation,
+        kTopViewOrientation,
+        kBottomViewOrientation,
+        kLeftViewOrientation,
+        kRightViewOrientation,
+        kArbitraryViewOrientation,
         kDefaultViewOrientation
     }
 
@@ -168,18 +177,28 @@ namespace Inventor
             get { return _orientation; }
             set
             {
+                double[] toward, up;
+                if (!Orientations.TryGet(value, out toward, out up))
+                {
+                    _orientation = value;
+                    return;
+                }
                 _orientation = value;
                 double distance = Math.Sqrt(Square(_eye[0] - _target[0]) + Square(_eye[1] - _target[1]) + Square(_eye[2] - _target[2]));
-                double[] toEye = value == ViewOrientationTypeEnum.kIsoTopLeftViewOrientation
-                    ? new double[] { -1, 1, 1 }
-                    : new double[] { 1, 1, 1 };
-                double length = Math.Sqrt(3.0);
                 for (int i = 0; i < 3; i++)
                 {
-                    _eye[i] = _target[i] + toEye[i] / length * (distance > 0 ? distance : 10);
+                    _eye[i] = _target[i] + toward[i] * (distance > 0 ? distance : 10);
                 }
-                _up = Perpendicular(new[] { -toEye[0], -toEye[1], -toEye[2] });
+                _up = up;
             }
+        }
+
+        internal void Load(double[] eye, double[] target, double[] up, ViewOrientationTypeEnum orientation)
+        {
+            _eye = (double[])eye.Clone();
+            _target = (double[])target.Clone();
+            _up = (double[])up.Clone();
+            _orientation = orientation;
         }
 
         /// <summary>Fits the model in the view. The stand-in has no model extents: the camera stays as it is.</summary>

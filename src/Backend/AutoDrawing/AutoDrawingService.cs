@@ -1710,16 +1710,7 @@ namespace BrareTro.Backend.AutoDrawing
         if (low == double.MaxValue)
             return;
 
-        double clearUp = ContentTopCm(sheet) - FrameGapCm;
-        double clearDown = FrameBottomCm(sheet) + FrameGapCm;
-
-        // And clear of the title block.
-        try {
-            clearDown = Math.Max(clearDown,
-                sheet.TitleBlock.RangeBox.MaxPoint.Y + FrameGapCm);
-        } catch {
-            // Nothing to clear then.
-        }
+        ClearBand(sheet, out double clearUp, out double clearDown);
 
         if (high - low > clearUp - clearDown)
             return; // cannot be made to fit

@@ -111,17 +111,17 @@ namespace BrareTro.Backend.AutoDrawing
                 if (needsWidth)
                 {
                     AutoDrawingService.AddOverallDimensions(app, sheet, view,
-                        AutoDrawingService.MarginPastDimensions(sheet, view, horizontal: true),
-                        width: true, height: false);
+                        AutoDrawingService.MarginPastDimensions(sheet, view, below: true),
+                        includeHorizontal: true, includeVertical: false);
                     stated.Add(widthMm);
                 }
                 if (needsHeight)
                 {
                     AutoDrawingService.AddOverallDimensions(app, sheet, view,
-                        AutoDrawingService.MarginPastDimensions(sheet, view, horizontal: false),
-                        width: false, height: true);
+                        AutoDrawingService.MarginPastDimensions(sheet, view, below: false),
+                        includeHorizontal: false, includeVertical: true);
                     stated.Add(heightMm);
-                    AutoDrawingService.AlignGroupToFrameLeft(sheet, views[0], floatNotesLeft: true);
+                    AutoDrawingService.AlignGroupToFrameLeft(sheet, views[0], onlyInward: true);
                 }
             }
         }
@@ -132,7 +132,7 @@ namespace BrareTro.Backend.AutoDrawing
             {
                 try
                 {
-                    if (curve.ProjectedCurveType != CurveTypeEnum.kCircleCurve) continue;
+                    if (curve.ProjectedCurveType != Curve2dTypeEnum.kCircleCurve2d) continue;
                     Box2d box = curve.Evaluator2D.RangeBox;
                     if (box.MaxPoint.X - box.MinPoint.X >= view.Width - 0.02 &&
                         box.MaxPoint.Y - box.MinPoint.Y >= view.Height - 0.02)
@@ -240,7 +240,7 @@ namespace BrareTro.Backend.AutoDrawing
             {
                 try
                 {
-                    if (curve.ProjectedCurveType != CurveTypeEnum.kCircleCurve) continue;
+                    if (curve.ProjectedCurveType != Curve2dTypeEnum.kCircleCurve2d) continue;
                     Box2d box = curve.Evaluator2D.RangeBox;
                     if (box.MaxPoint.X - box.MinPoint.X >= view.Width - 0.02 &&
                         box.MaxPoint.Y - box.MinPoint.Y >= view.Height - 0.02) continue; // an outline, not a hole

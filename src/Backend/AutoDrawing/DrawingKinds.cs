@@ -25,6 +25,14 @@ namespace BrareTro.Backend.AutoDrawing
         Assembly
     }
 
+    /// <summary>What a plain part is classed as for its drawing: a plate (plaka), a shaft (mil) or a profile (profil).</summary>
+    public enum PartSinifi
+    {
+        Plaka,
+        Mil,
+        Profil
+    }
+
     /// <summary>What a batch drawing run did with one model.</summary>
     public enum BatchDrawingStatus
     {

@@ -17,7 +17,7 @@ namespace BrareTro.Backend.AutoDrawing
             foreach (Inventor.DrawingCurve dc in view.get_DrawingCurves(System.Type.Missing))
             {
                 // Thread edges: the circle's centre, or else the middle of the range box.
-                if (dc.EdgeType == Inventor.DrawingCurveEdgeTypeEnum.kThreadEdge)
+                if (dc.EdgeType == Inventor.DrawingEdgeTypeEnum.kThreadEdge)
                 {
                     try
                     {
@@ -200,7 +200,7 @@ namespace BrareTro.Backend.AutoDrawing
         /// <summary>
         /// Whether the flat pattern has bend lines running horizontally and/or vertically.
         /// </summary>
-        private static (bool horizontal, bool vertical) BendChainSides(Inventor.DrawingView flat)
+        private static (bool left, bool table) BendChainSides(Inventor.DrawingView flat)
         {
             bool horizontal = false, vertical = false;
             if (flat == null) return (false, false);
@@ -208,8 +208,8 @@ namespace BrareTro.Backend.AutoDrawing
             {
                 try
                 {
-                    if (c.EdgeType != Inventor.DrawingCurveEdgeTypeEnum.kBendDownEdge &&
-                        c.EdgeType != Inventor.DrawingCurveEdgeTypeEnum.kBendUpEdge)
+                    if (c.EdgeType != Inventor.DrawingEdgeTypeEnum.kBendDownEdge &&
+                        c.EdgeType != Inventor.DrawingEdgeTypeEnum.kBendUpEdge)
                         continue;
                     if (IsHorizontal(c)) { horizontal = true; continue; }
                     if (IsVertical(c)) { vertical = true; }
@@ -222,8 +222,8 @@ namespace BrareTro.Backend.AutoDrawing
         private static void AddBendDimensions(Inventor.Application app, Inventor.Sheet sheet, Inventor.DrawingView view, double offset)
         {
             List<DrawingCurve> curves = view.get_DrawingCurves(System.Type.Missing).Cast<DrawingCurve>().ToList()
-                .Where(c => c.EdgeType == DrawingCurveEdgeTypeEnum.kBendDownEdge ||
-                            c.EdgeType == DrawingCurveEdgeTypeEnum.kBendUpEdge).ToList();
+                .Where(c => c.EdgeType == DrawingEdgeTypeEnum.kBendDownEdge ||
+                            c.EdgeType == DrawingEdgeTypeEnum.kBendUpEdge).ToList();
             if (curves.Count == 0) return;
             List<DrawingCurve> horizontal = curves.Where(IsHorizontal).ToList();
             List<DrawingCurve> vertical = curves.Where(IsVertical).ToList();
@@ -245,8 +245,8 @@ namespace BrareTro.Backend.AutoDrawing
             {
                 try
                 {
-                    if (c.EdgeType != DrawingCurveEdgeTypeEnum.kBendDownEdge &&
-                        c.EdgeType != DrawingCurveEdgeTypeEnum.kBendUpEdge)
+                    if (c.EdgeType != DrawingEdgeTypeEnum.kBendDownEdge &&
+                        c.EdgeType != DrawingEdgeTypeEnum.kBendUpEdge)
                         continue;
                     bends.Add(new KeyValuePair<double, Inventor.DrawingCurve>(
                         AutoDrawingService.TryCurveEnds(c, out Inventor.Point2d s, out Inventor.Point2d e) ? Dist(s, e) : 0, c));

@@ -86,7 +86,7 @@ namespace BrareTro.Backend.AutoDrawing
             return Math.Abs(Dist(s, e) - 2 * r) < chordTolerance;
         }
 
-        private static List<DrawingCurve> FindSlotSideLines(
+        internal static List<DrawingCurve> FindSlotSideLines(
             DrawingView view, DrawingCurve arc1, DrawingCurve arc2,
             double tol = 0.01)
         {
@@ -135,7 +135,7 @@ namespace BrareTro.Backend.AutoDrawing
                 return Math.Sqrt(Math.Pow(a.X - b.X, 2) + Math.Pow(a.Y - b.Y, 2));
             }
 
-            private static bool TryMatchSlotArcs(DrawingCurve arc1, DrawingCurve arc2,
+            internal static bool TryMatchSlotArcs(DrawingCurve arc1, DrawingCurve arc2,
     out Point2d center1, out Point2d center2, out double radius)
             {
                 center1 = null;

@@ -13,9 +13,11 @@ namespace BrareTro.Backend.AutoDrawing
 
         internal const double FirstOffsetMm = 6;
         internal const double FirstOffsetCm = FirstOffsetMm * MmToCm;
+        internal const double FirstDimensionRowCm = FirstOffsetCm;
 
         internal const double StepMm  = 7;
         internal const double StepCm  = StepMm * MmToCm;
+        internal const double DimensionRowStepCm = StepCm;
 
         internal const double ViewGapMm = 8;
         internal const double ViewGapCm = ViewGapMm * MmToCm;

@@ -38,8 +38,7 @@ namespace BrareTro.Backend.AutoDrawing
                     {
                         var uniform = d.Definition as DerivedPartUniformScaleDef;
                         if (uniform != null)
-                            reflected = uniform.MirrorPlane
-                                     != DerivedPartMirrorTypeEnum.kNotMirroredDerivedPart;
+                            reflected = uniform.Mirror;
                     }
                     catch { }
 

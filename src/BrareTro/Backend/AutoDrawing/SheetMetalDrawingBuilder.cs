@@ -166,7 +166,7 @@ namespace BrareTro.Backend.AutoDrawing
                             // we take the center of the projected edge's range box.
                             try
                             {
-                                if (dc.ProjectedCurveType == CurveTypeEnum.kCircleCurve)
+                                if (dc.ProjectedCurveType == Curve2dTypeEnum.kCircleCurve2d)
                                 {
                                     holeCenters.Add(dc.CenterPoint);
                                 }
@@ -187,7 +187,7 @@ namespace BrareTro.Backend.AutoDrawing
 
                 foreach (DrawingCurve arc in view.get_DrawingCurves())
                 {
-                    if (arc.ProjectedCurveType != CurveTypeEnum.kCircleCurve) continue;
+                    if (arc.ProjectedCurveType != Curve2dTypeEnum.kCircleCurve2d) continue;
                     Point2d center = arc.CenterPoint;
                     if (center == null) continue;
                     bool onSlotArc = holeCenters != null && holeCenters.Any(c2 => Math.Abs(c2.X - center.X) < SlotRadiusTolerance && Math.Abs(c2.Y - center.Y) < SlotRadiusTolerance);
@@ -227,7 +227,7 @@ namespace BrareTro.Backend.AutoDrawing
                 }
 
                 // Slot ends: half-circle arcs and splines, matched into slot pairs.
-                List<DrawingCurve> arcs = view.get_DrawingCurves().Cast<DrawingCurve>().Where(c => c.ProjectedCurveType == CurveTypeEnum.kCircularArcCurve && !IsBendCurve(c)).ToList();
+                List<DrawingCurve> arcs = view.get_DrawingCurves().Cast<DrawingCurve>().Where(c => c.ProjectedCurveType == Curve2dTypeEnum.kCircularArcCurve2d && !IsBendCurve(c)).ToList();
                 HashSet<DrawingCurve> notPaired = new HashSet<DrawingCurve>();
                 List<SlotEnd> sedges = new List<SlotEnd>();
                 sedges.AddRange(arcs.Where(c => IsHalfCircleArc(c, 0.0001)).Select(BuildSlotEndFromArc));
@@ -306,7 +306,7 @@ namespace BrareTro.Backend.AutoDrawing
             Point2d[] ends = { end.FreeEnd1, end.FreeEnd2 };
             foreach (DrawingCurve c in view.get_DrawingCurves())
             {
-                if (c.ProjectedCurveType != CurveTypeEnum.kLineSegmentCurve && c.ProjectedCurveType != CurveTypeEnum.kLineCurve) continue;
+                if (c.ProjectedCurveType != Curve2dTypeEnum.kLineSegmentCurve2d && c.ProjectedCurveType != Curve2dTypeEnum.kLineCurve2d) continue;
                 Point2d sp = c.StartPoint, ep = c.EndPoint;
                 if (sp == null || ep == null) continue;
                 bool matches = ends.Any(p => Dist(p, sp) < tol) || ends.Any(p => Dist(p, ep) < tol);
@@ -321,7 +321,7 @@ namespace BrareTro.Backend.AutoDrawing
         /// </summary>
         public static List<SlotEnd> BuildAllSplineSlotEnds(DrawingView view, double tol = 0.01)
         {
-            List<DrawingCurve> splines = view.get_DrawingCurves().Cast<DrawingCurve>().Where(c => c.ProjectedCurveType == CurveTypeEnum.kBSplineCurve).ToList();
+            List<DrawingCurve> splines = view.get_DrawingCurves().Cast<DrawingCurve>().Where(c => c.ProjectedCurveType == Curve2dTypeEnum.kBSplineCurve2d).ToList();
             bool[] used = new bool[splines.Count];
             List<SlotEnd> result = new List<SlotEnd>();
             TransientGeometry tg = DrawingApp.Current.TransientGeometry;
@@ -375,7 +375,7 @@ namespace BrareTro.Backend.AutoDrawing
             Point2d[] ends1 = { end1.FreeEnd1, end1.FreeEnd2 }, ends2 = { end2.FreeEnd1, end2.FreeEnd2 };
             foreach (DrawingCurve c in view.get_DrawingCurves())
             {
-                if (c.ProjectedCurveType != CurveTypeEnum.kLineSegmentCurve && c.ProjectedCurveType != CurveTypeEnum.kLineCurve) continue;
+                if (c.ProjectedCurveType != Curve2dTypeEnum.kLineSegmentCurve2d && c.ProjectedCurveType != Curve2dTypeEnum.kLineCurve2d) continue;
                 Point2d sp = c.StartPoint, ep = c.EndPoint;
                 if (sp == null || ep == null) continue;
                 bool s1s = ends1.Any(p => Dist(p, sp) < tol), s1e = ends1.Any(p => Dist(p, ep) < tol), s2s = ends2.Any(p => Dist(p, sp) < tol), s2e = ends2.Any(p => Dist(p, ep) < tol);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrareTro.Backend.DrawingBuilder;
 using Inv = Inventor;
 
 namespace BrareTro.Backend.AutoDrawing
@@ -99,7 +98,7 @@ namespace BrareTro.Backend.AutoDrawing
                 AutoDrawingService.RunStep(ctx, BrareTro.Ui.UiLanguage.T("Could not note the rim chamfers"), () => AddChamferNotes(sheet, edge, bore: false));
             }
 
-            AutoDrawingService.RunStep(ctx, BrareTro.Ui.UiLanguage.T("Could not align the views to the frame"), () => AutoDrawingService.AlignGroupToFrameLeft(sheet, end, rightColumnBelowViewport: false));
+            AutoDrawingService.RunStep(ctx, BrareTro.Ui.UiLanguage.T("Could not align the views to the frame"), () => AutoDrawingService.AlignGroupToFrameLeft(sheet, end, onlyInward: false));
             if (iso != null)
                 AutoDrawingService.RunStep(ctx, BrareTro.Ui.UiLanguage.T("Could not grow the isometric"), () => SheetMetalDrawingBuilder.GrowIsometric(ctx.App, sheet, iso, scale, false));
             AutoDrawingService.FinishDrawing(ctx);
@@ -172,7 +171,7 @@ namespace BrareTro.Backend.AutoDrawing
             sheet.DrawingDimensions.GeneralDimensions.AddLinear(tg.CreatePoint2d(x, edge.Position.Y),
                                                                 sheet.CreateGeometryIntent(top.Curve),
                                                                 sheet.CreateGeometryIntent(bottom.Curve),
-                                                                Inv.DimensionTypeEnum.kVerticalDim, true,
+                                                                Inv.DimensionTypeEnum.kVerticalDimensionType, true,
                                                                 Type.Missing, Type.Missing);
         }
 
@@ -212,7 +211,7 @@ namespace BrareTro.Backend.AutoDrawing
                 double mid = 0.5 * (levels[i] + levels[i + 1]);
                 Try("step", () => sheet.DrawingDimensions.GeneralDimensions.AddLinear(
                     tg.CreatePoint2d(x, mid), sheet.CreateGeometryIntent(hi.Curve), sheet.CreateGeometryIntent(lo.Curve),
-                    Inv.DimensionTypeEnum.kVerticalDim, true, Type.Missing, Type.Missing));
+                    Inv.DimensionTypeEnum.kVerticalDimensionType, true, Type.Missing, Type.Missing));
             }
         }
 
@@ -569,7 +568,7 @@ namespace BrareTro.Backend.AutoDrawing
                 double x = left - 0.6 - column * 0.7;
                 Try("Ø" + dMm, () =>
                     dims.AddLinear(tg.CreatePoint2d(x, yAxis), sheet.CreateGeometryIntent(up.Curve), sheet.CreateGeometryIntent(lo.Curve),
-                                   Inv.DimensionTypeEnum.kVerticalDim, true, Type.Missing, Type.Missing).Text.FormattedText = "Ø<DimensionValue/>");
+                                   Inv.DimensionTypeEnum.kVerticalDimensionType, true, Type.Missing, Type.Missing).Text.FormattedText = "Ø<DimensionValue/>");
                 column++;
             }
 
@@ -712,7 +711,7 @@ namespace BrareTro.Backend.AutoDrawing
                     tg.CreatePoint2d(0.5 * (bounds[j].A.X + bounds[j + 1].A.X), y),
                     sheet.CreateGeometryIntent(bounds[j].Curve),
                     sheet.CreateGeometryIntent(bounds[j + 1].Curve),
-                    Inv.DimensionTypeEnum.kHorizontalDim, true, Type.Missing, Type.Missing));
+                    Inv.DimensionTypeEnum.kHorizontalDimensionType, true, Type.Missing, Type.Missing));
             }
         }
 

@@ -6,6 +6,16 @@ using Math = System.Math;
 namespace BrareTro.Backend.AutoDrawing
 {
     /// <summary>
+    /// Тип сегмента профиля вала: цилиндр, конус (фаска) или тор (галтель).
+    /// </summary>
+    public enum ShaftSegmentType
+    {
+        Cylinder,
+        Cone,
+        Fillet
+    }
+
+    /// <summary>
     /// Сегмент радиального профиля детали типа «вал».
     /// </summary>
     public sealed class ShaftSegment

@@ -153,7 +153,7 @@ namespace BrareTro.Backend.AutoDrawing
             double total = 0;
             foreach(var seg in prof.Segments)
             {
-                if(seg.Type != ShaftSegmentType.CylindricalBand)
+                if(seg.Type != ShaftSegmentType.Cylinder)
                     continue;
                 var xa = map.X(seg.AxialStart);
                 var xb = map.X(seg.AxialEnd);

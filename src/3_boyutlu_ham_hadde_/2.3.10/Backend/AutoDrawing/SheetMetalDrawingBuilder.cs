@@ -113,7 +113,7 @@ namespace BrareTro.Backend.AutoDrawing
             PartDocument pdoc,
             SheetMetalComponentDefinition smcd,
             string templatePath,
-            bool openVisibleIdw = false,
+            bool visible = false,
             Action<string> log = null)
         {
             bool noFlatPattern = smcd != null && !smcd.HasFlatPattern;
@@ -125,19 +125,18 @@ namespace BrareTro.Backend.AutoDrawing
                 return false;
             }
 
-            var ctx = AutoDrawingService.BeginDrawing(app, (Document)pdoc, templatePath, openVisibleIdw, log);
+            var ctx = AutoDrawingService.BeginDrawing(app, (Document)pdoc, templatePath, visible, log);
             if (ctx == null) return false;
 
             string lastStep = "start";
             try
             {
                 ViewOrientationTypeEnum bestOrientation = DetermineBestViewOrientation(pdoc);
-                NameValueMap camera = null;
+                Camera camera = null;
                 AutoDrawingService.RunStep(ctx, UiLanguage.T("Camera orientation ERROR"),
                     delegate ()
                     {
-                        camera = GetCamera(app, ctx.Doc);
-                        if (camera != null) camera.Remove("CutawayState");
+                        camera = BuildPartCamera(app, pdoc, smcd);
                     });
                 bool hasBends = smcd != null && !noFlatPattern && smcd.Bends.Count > 0;
                 CollectBendFaces(smcd);
@@ -173,7 +172,7 @@ namespace BrareTro.Backend.AutoDrawing
                 TransientGeometry tg = app.TransientGeometry;
                 lastStep = "side view";
                 oView2 = oSheet.DrawingViews.AddProjectedView(oView1,
-                    AutoDrawingService.OutsideParent(tg, oView1, grid.Right, true),
+                    AutoDrawingService.OutsideParent(tg, oView1, grid.Right, true, false),
                     DrawingViewStyleEnum.kHiddenLineRemovedDrawingViewStyle);
 
                 oView3 = null;
@@ -222,7 +221,7 @@ namespace BrareTro.Backend.AutoDrawing
                         if (seatC != null)
                         {
                             countersinkSection = PlateBoreSection.AddSection(app, oSheet, oView1, seatC,
-                                AutoDrawingService.OutsideParent(tg, oView1, grid.Right, true));
+                                AutoDrawingService.OutsideParent(tg, oView1, grid.Right, true, false));
                             oView2 = countersinkSection;
                         }
                     }
@@ -325,7 +324,7 @@ namespace BrareTro.Backend.AutoDrawing
                     AutoDrawingService.RunStep(ctx, UiLanguage.T("Could not add the hole table"),
                         delegate ()
                         {
-                            holeTable = AddHoleTable(app, oSheet, oView1, scale, 0.0001,
+                            holeTable = AddHoleTable(app, oSheet, oView1, false, holeCount1,
                                 out tableFromMarks);
                         });
                     addHoleTable = holeTable != null;
@@ -356,7 +355,7 @@ namespace BrareTro.Backend.AutoDrawing
                         AutoDrawingService.RunStep(ctx, UiLanguage.T("Could not add the hole table"),
                             delegate ()
                             {
-                                t = AddHoleTable(app, oSheet, v, scale, 0.0001, out marks);
+                                t = AddHoleTable(app, oSheet, v, false, CountUniqueHoles(v, 0.0001), out marks);
                             });
                         if (t == null) continue;
                         if (marks) { DeleteTable(t, v); continue; }
@@ -409,16 +408,18 @@ namespace BrareTro.Backend.AutoDrawing
                 });
                 ctx.Step(delegate ()
                 {
-                    RunChamferNotes(ctx, oSheet, pdoc, log,
-                        side: new[] { oView2, oView3 }.FirstOrDefault(v => v != null && v != profileView),
-                        profile: profileView ?? oView1);
+                    foreach (DrawingView chamferView in new[] {
+                        new[] { oView2, oView3 }.FirstOrDefault(v => v != null && v != profileView),
+                        profileView ?? oView1 })
+                        if (chamferView != null) AddChamferNotes(chamferView, oSheet);
                 });
                 ctx.Step(delegate () { SheetMetalDrawingBuilder.RunBendRadiusNotes(ctx, oSheet, pdoc, log, profileView); });
                 DrawingView unnotedBends = null;
+                List<string> lackingBendNotes = null;
                 if (hasBends)
                 {
-                    ctx.Step(delegate () { PlaceBendTernotes(ctx, oSheet, pdoc, smcd, oView1); });
-                    ctx.Step(delegate () { PlaceBendDimensions(ctx, oSheet, pdoc, smcd, oView1); });
+                    ctx.Step(delegate () { lackingBendNotes = AddBendNotes(oSheet, oFlatView); });
+                    ctx.Step(delegate () { AddBendDimensions(app, oSheet, oFlatView, dimMargin); });
                     ctx.Step(delegate ()
                     {
                         unnotedBends = SideViewOfUnnotedBend(pdoc, smcd, bestOrientation,
@@ -449,16 +450,16 @@ namespace BrareTro.Backend.AutoDrawing
                 if (smcd == null)
                 {
                     if (partSinifi != PartSinifi.Mil)
-                        ctx.Step(delegate () { PlaceThicknessNote(ctx, oSheet, pdoc, profileView); });
+                        ctx.Step(delegate () { AddSheetMetalNotes(ctx, pdoc, hasBends, oFlatView, null); });
                     // With a hole table only slot notes are added; otherwise holes are dimensioned.
                     if (addHoleTable)
-                        ctx.Step(delegate () { PlaceSlotNotes(ctx, oSheet, pdoc, oView1, profileView); });
+                        ctx.Step(delegate () { ProcessHoleAnnotations(app, oSheet, 0.6, true, oView1, profileView); });
                     else
-                        ctx.Step(delegate () { PlaceHoleDimensions(ctx, oSheet, pdoc, oView1, profileView); });
+                        ctx.Step(delegate () { ProcessHoleAnnotations(app, oSheet, 0.6, false, oView1, profileView); });
                     foreach (DrawingView v in new[] { oView2, oView3 }.Where(x => x != null))
                     {
                         bool tabled = viewHoleTables.ContainsKey(v);
-                        ctx.Step(delegate () { PlaceSlotNotes(ctx, oSheet, pdoc, v, profileView, tabled); });
+                        ctx.Step(delegate () { ProcessHoleAnnotations(app, oSheet, 0.6, tabled, v, profileView); });
                     }
                     // A table made from centre marks alone leaves no room for further notes.
                     bool roomForNotes = addHoleTable && tableFromMarks;
@@ -467,16 +468,16 @@ namespace BrareTro.Backend.AutoDrawing
                     if (!flatSheet && !laserOnly && !roomForNotes && boreSection == null)
                     {
                         if (oView2 == null || !viewHoleTables.ContainsKey(oView2))
-                            ctx.Step(delegate () { PlaceSpacingDimensions(ctx, oSheet, pdoc, oView2); });
+                            ctx.Step(delegate () { AddOrdinateDimensions(app, oSheet, oView2); });
                     }
                     if (!flatSheet && !laserOnly && !roomForNotes)
                     {
                         if (oView3 == null || !viewHoleTables.ContainsKey(oView3))
-                        ctx.Step(delegate () { PlaceSpacingDimensions(ctx, oSheet, pdoc, oView3); });
+                        ctx.Step(delegate () { AddOrdinateDimensions(app, oSheet, oView3); });
                     }
                 }
                 if (countersinkSection != null)
-                    ctx.Step(delegate () { PlaceHoleDimensions(ctx, oSheet, pdoc, countersinkSection, null); });
+                    ctx.Step(delegate () { ProcessHoleAnnotations(app, oSheet, 0.6, false, countersinkSection, null); });
 
                 AutoDrawingService.RunStep(ctx, UiLanguage.T("Could not align the views to the frame"),
                     delegate ()
@@ -494,13 +495,20 @@ namespace BrareTro.Backend.AutoDrawing
                 // Sheet-metal notes come last, after the views are in place.
                 if (smcd != null)
                     AutoDrawingService.RunStep(ctx, UiLanguage.T("Could not add the sheet metal notes"),
-                        delegate () { PlaceParameterNotes(ctx, oSheet, smcd, pdoc); });
+                        delegate () { AddSheetMetalNotes(ctx, pdoc, hasBends, oFlatView, lackingBendNotes); });
                 if (oIsoView != null)
                     AutoDrawingService.RunStep(ctx, UiLanguage.T("Could not grow the isometric"),
-                        delegate () { GrowIsometricView(oSheet, oView1, oView2, oView3, bentPart, oIsoView); });
+                        delegate () { GrowIsometric(app, oSheet, oIsoView, oView1.Scale, bentPart); });
 
                 AutoDrawingService.RunStep(ctx, UiLanguage.T("Could not create the LAZER sheet"),
-                    delegate () { LazerSheetBuilder.StampFaces(app, oSheet, bentPart); });
+                    delegate ()
+                    {
+                        string thickness = GetPartThicknessMm(pdoc, smcd).ToString("0.##", System.Globalization.CultureInfo.CurrentCulture);
+                        if (DrawingPreferences.LaserSheet == LaserSheetPlacement.SeparateIdw)
+                            AddLazerDrawing(app, ctx, (_Document)ctx.Model, thickness, smcd != null, bestOrientation, log);
+                        else
+                            AddLazerSheet(app, ctx.Doc, (_Document)ctx.Model, thickness, smcd != null, bestOrientation, log);
+                    });
 
                 lastStep = "finishing";
                 AutoDrawingService.FinishDrawing(ctx);
@@ -634,6 +642,412 @@ namespace BrareTro.Backend.AutoDrawing
                 return true;
             }
             return best >= LazerTextSize * total;
+        }
+
+        /// <summary>
+        /// Notes the bend radius on the profile view: one radius dimension for each distinct
+        /// radius, on the inner of the arcs a bend shows, its text set off beyond the arc's middle.
+        /// </summary>
+        internal static void RunBendRadiusNotes(DrawingContext ctx, Sheet sheet, PartDocument pdoc,
+            Action<string> log, DrawingView profile)
+        {
+            if (profile == null) return;
+            TransientGeometry tg = ctx.App.TransientGeometry;
+
+            // The bend arcs of the profile, the smallest at each centre.
+            var inner = new List<DrawingCurve>();
+            foreach (DrawingCurve arc in profile.get_DrawingCurves(Type.Missing))
+            {
+                try
+                {
+                    if (arc.ProjectedCurveType != Curve2dTypeEnum.kCircularArcCurve2d || !IsBendCurve(arc)) continue;
+                    Point2d c = arc.CenterPoint;
+                    if (c == null || arc.StartPoint == null || arc.MidPoint == null) continue;
+                    int same = inner.FindIndex(o => Dist(o.CenterPoint, c) < SlotRadiusTolerance);
+                    if (same < 0) inner.Add(arc);
+                    else if (Dist(c, arc.StartPoint) < Dist(inner[same].CenterPoint, inner[same].StartPoint))
+                        inner[same] = arc;
+                }
+                catch (Exception) { }
+            }
+
+            var radiiMm = new HashSet<double>();
+            foreach (DrawingCurve arc in inner)
+            {
+                try
+                {
+                    Point2d c = arc.CenterPoint, m = arc.MidPoint;
+                    double r = Dist(c, arc.StartPoint);
+                    if (!radiiMm.Add(Math.Round(r / profile.Scale * 10.0, 1))) continue;
+                    double mx = m.X - c.X, my = m.Y - c.Y, ml = Math.Sqrt(mx * mx + my * my);
+                    if (ml < 1e-9) continue;
+                    double reach = r + SlotTextOffsetCm;
+                    Point2d tp = tg.CreatePoint2d(c.X + mx / ml * reach, c.Y + my / ml * reach);
+                    RadiusGeneralDimension rd = sheet.DrawingDimensions.GeneralDimensions.AddRadius(
+                        tp, sheet.CreateGeometryIntent(arc), false, false, true);
+                    rd.Precision = DrawingPreferences.PrecisionOr(DimensionPrecision);
+                }
+                catch (Exception) { /* Radius dimension cannot be placed — ignore */ }
+            }
+            if (radiiMm.Count > 1)
+                log?.Invoke(UiLanguage.F("{0}: the bends have {1} different radii.\r\n", pdoc.DisplayName, radiiMm.Count));
+        }
+
+        /// <summary>
+        /// When the sheet carries fewer bend notes than the part has bends, the view that shows
+        /// the bends in profile, where an unnoted bend can be read: one looking along the bends
+        /// first, else one showing bend arcs. A view in the main orientation faces the plate and
+        /// is passed over. Null when every bend is noted or no view shows the profile.
+        /// </summary>
+        private static DrawingView SideViewOfUnnotedBend(PartDocument pdoc, SheetMetalComponentDefinition smcd,
+            ViewOrientationTypeEnum mainOrientation, DrawingView[] views)
+        {
+            if (pdoc == null || smcd == null || views == null) return null;
+            DrawingView first = views.FirstOrDefault(v => v != null);
+            if (first == null) return null;
+            try
+            {
+                if (((Sheet)first.Parent).DrawingNotes.BendNotes.Count >= smcd.Bends.Count) return null;
+            }
+            catch (Exception) { return null; }
+
+            double reach = BendReachCm(smcd);
+            DrawingView showing = null;
+            foreach (DrawingView v in views)
+            {
+                if (v == null) continue;
+                try { if (v.Camera.ViewOrientationType == mainOrientation) continue; }
+                catch { }
+                if (LooksAlongBends(v, smcd)) return v;
+                if (showing == null && BendProfileCurves(v, reach) > 0) showing = v;
+            }
+            return showing;
+        }
+
+        /// <summary>
+        /// Runs a centreline through each leg of the bend profile the views show: the bisector of
+        /// the leg's two faces, one sheet thickness apart. Where a bend carries no note, the
+        /// reader follows these lines to see how the legs meet.
+        /// </summary>
+        private static void LetGuideCentrelinesThroughProfile(DrawingView main, DrawingView side, DrawingView top)
+        {
+            TransientGeometry tg = DrawingApp.Current.TransientGeometry;
+            foreach (DrawingView view in new[] { main, side, top })
+            {
+                if (view == null) continue;
+                try
+                {
+                    var part = view.ReferencedDocumentDescriptor.ReferencedDocument as PartDocument;
+                    var smcd = part == null ? null : part.ComponentDefinition as SheetMetalComponentDefinition;
+                    if (smcd == null || BendProfileCurves(view, BendReachCm(smcd)) == 0) continue;
+                    double tS = smcd.Thickness.ModelValue * view.Scale;
+                    Sheet sheet = (Sheet)view.Parent;
+
+                    var lines = new List<ProfileLine>();
+                    foreach (DrawingCurve c in view.get_DrawingCurves(Type.Missing))
+                        if (!IsBendCurve(c) && ShaftDrawingBuilder.TryGetLine(c, out Point2d p, out Point2d q))
+                            lines.Add(new ProfileLine { Curve = c, A = p, B = q });
+                    var runs = lines.Where(l => l.Length > 1.5 * tS).OrderByDescending(l => l.Length).ToList();
+
+                    // The two faces of a leg run parallel, one thickness apart.
+                    var used = new HashSet<ProfileLine>();
+                    foreach (ProfileLine a in runs)
+                    {
+                        if (used.Contains(a)) continue;
+                        ProfileLine b = runs.FirstOrDefault(m => m != a && !used.Contains(m)
+                                                             && Math.Abs(a.Dx * m.Dy - a.Dy * m.Dx) < 0.001
+                                                             && Math.Abs(PerpDistance(a, m.Mid(tg)) - tS) < LazerTextSize * tS);
+                        if (b == null) continue;
+                        used.Add(a);
+                        used.Add(b);
+                        try
+                        {
+                            sheet.Centerlines.AddBisector(sheet.CreateGeometryIntent(a.Curve), sheet.CreateGeometryIntent(b.Curve));
+                        }
+                        catch (Exception) { /* Inventor would not bisect the pair — ignore */ }
+                    }
+                }
+                catch (Exception) { }
+            }
+        }
+
+        /// <summary>
+        /// A thin plate made from user parameters is described by them: they are listed in a
+        /// palette beside the view, each linked to the model so the note follows it, and the
+        /// plate gets no further dimensions. False when the part has no user parameter.
+        /// </summary>
+        private static bool TryPlaceThinPalette(Document model, DrawingView view, PartDocument pdoc)
+        {
+            if (model == null || view == null || pdoc == null) return false;
+            var rows = new List<string>();
+            foreach (UserParameter parameter in pdoc.ComponentDefinition.Parameters.UserParameters)
+            {
+                rows.Add(System.Security.SecurityElement.Escape(parameter.Name) + " = <Parameter Resolved='True' ComponentIdentifier='"
+                         + System.Security.SecurityElement.Escape(model.FullFileName) + "' Name='"
+                         + System.Security.SecurityElement.Escape(parameter.Name) + "' Precision='"
+                         + DrawingPreferences.PrecisionOr(DimensionPrecision) + "'></Parameter>");
+            }
+            if (rows.Count == 0) return false;
+
+            Sheet sheet = (Sheet)view.Parent;
+            TransientGeometry tg = DrawingApp.Current.TransientGeometry;
+            GeneralNote palette = sheet.DrawingNotes.GeneralNotes.AddFitted(
+                tg.CreatePoint2d(view.Left + view.Width, view.Top), " ");
+            palette.FormattedText = string.Join("<Br/>", rows);
+
+            // Top left corner of the palette one dimension row right of the view, level with its top.
+            Box2d box = palette.RangeBox;
+            MoveNoteBox(tg, palette, view.Left + view.Width + DrawingRules.FirstDimensionRowCm,
+                        view.Top - (box.MaxPoint.Y - box.MinPoint.Y));
+            return true;
+        }
+
+        /// <summary>
+        /// The edges of the beads pressed into the part: edges lying on emboss faces only. A bead
+        /// is formed, not cut, so its arcs are no corners of the outline.
+        /// </summary>
+        private static HashSet<Edge> BeadOnlyEdges(PartDocument pdoc)
+        {
+            var beadFaces = new HashSet<int>();
+            var faces = new List<Face>();
+            try
+            {
+                foreach (SurfaceBody body in pdoc.ComponentDefinition.SurfaceBodies)
+                {
+                    foreach (Face face in body.Faces)
+                    {
+                        try
+                        {
+                            PartFeature feature = face.CreatedByFeature;
+                            if (feature == null || feature.Type != ObjectTypeEnum.kEmbossFeatureObject) continue;
+                            beadFaces.Add(face.TransientKey);
+                            faces.Add(face);
+                        }
+                        catch { }
+                    }
+                }
+            }
+            catch (Exception) { }
+
+            var edges = new HashSet<Edge>();
+            foreach (Face face in faces)
+            {
+                try
+                {
+                    foreach (Edge edge in face.Edges)
+                    {
+                        bool beadOnly = true;
+                        foreach (Face f in edge.Faces)
+                            if (!beadFaces.Contains(f.TransientKey)) { beadOnly = false; break; }
+                        if (beadOnly) edges.Add(edge);
+                    }
+                }
+                catch { }
+            }
+            return edges;
+        }
+
+        /// <summary>
+        /// How far from a view its overall dimensions stand: the given margin, or further out past
+        /// the dimensions the view already carries below and beside it.
+        /// </summary>
+        private static double DrawingMargin(DrawingView view, double margin)
+        {
+            if (view == null) return margin;
+            try
+            {
+                Sheet sheet = (Sheet)view.Parent;
+                return Math.Max(margin, Math.Max(
+                    AutoDrawingService.MarginPastDimensions(sheet, view, below: true),
+                    AutoDrawingService.MarginPastDimensions(sheet, view, below: false)));
+            }
+            catch (Exception) { return margin; }
+        }
+
+        /// <summary>
+        /// Holes need no dimension here: each hole size is stated once in a note under the view,
+        /// as "count x Ø diameter".
+        /// </summary>
+        private static void PlaceFlatFitNotes(DrawingContext ctx, Sheet sheet, PartDocument pdoc,
+            SheetMetalComponentDefinition smcd, DrawingView view)
+        {
+            if (view == null) return;
+            var rows = HoleCircles(view).GroupBy(h => h.Value).OrderByDescending(g => g.Key)
+                .Select(g => g.Count() + " x Ø" + DrawingStock.Mm(g.Key)).ToList();
+            if (rows.Count == 0) return;
+            AddNoteBelow(ctx.App, sheet, view, string.Join("<Br/>", rows));
+        }
+
+        /// <summary>
+        /// A note for each row or column of three or more holes of one size at an even pitch:
+        /// "count x Ø diameter, gaps x pitch = length".
+        /// </summary>
+        private static void PlaceFlatPitchNote(DrawingContext ctx, Sheet sheet, PartDocument pdoc,
+            SheetMetalComponentDefinition smcd, DrawingView view)
+        {
+            if (view == null) return;
+            double tol = SlotRadiusTolerance;
+            var rows = new List<string>();
+            foreach (var size in HoleCircles(view).GroupBy(h => h.Value))
+            {
+                var centres = size.Select(h => h.Key.CenterPoint).ToList();
+                foreach (bool alongX in new[] { true, false })
+                {
+                    var lines = centres.GroupBy(c => Math.Round((alongX ? c.Y : c.X) / tol));
+                    foreach (var line in lines)
+                    {
+                        var at = line.Select(c => alongX ? c.X : c.Y).OrderBy(x => x).ToList();
+                        if (at.Count < 3) continue;
+                        double pitch = at[1] - at[0];
+                        bool even = true;
+                        for (int i = 2; i < at.Count; i++)
+                            if (Math.Abs(at[i] - at[i - 1] - pitch) > tol) { even = false; break; }
+                        if (!even || pitch <= tol) continue;
+                        double pitchMm = Math.Round(pitch / view.Scale * 10.0, 1);
+                        rows.Add(at.Count + " x Ø" + DrawingStock.Mm(size.Key) + ", " + (at.Count - 1) + " x "
+                                 + DrawingStock.Mm(pitchMm) + " = " + DrawingStock.Mm(pitchMm * (at.Count - 1)));
+                    }
+                }
+            }
+            if (rows.Count == 0) return;
+            AddNoteBelow(ctx.App, sheet, view, string.Join("<Br/>", rows.Distinct()));
+        }
+
+        /// <summary>
+        /// The holes sit in chains: from the view's left end to every hole column in a row below
+        /// the view, and from its bottom end to every hole row in a column left of it.
+        /// </summary>
+        private static void PlaceFlatChainNote(DrawingContext ctx, Sheet sheet, PartDocument pdoc,
+            SheetMetalComponentDefinition smcd, DrawingView view)
+        {
+            if (view == null) return;
+            TransientGeometry tg = ctx.App.TransientGeometry;
+            var holes = HoleCircles(view);
+            if (holes.Count == 0) return;
+            foreach (bool alongX in new[] { true, false })
+            {
+                var stops = new List<KeyValuePair<double, GeometryIntent>>();
+                AutoDrawingService.ViewEnd start = AutoDrawingService.EndOf(sheet, view, alongX, false);
+                if (start == null) continue;
+                stops.Add(new KeyValuePair<double, GeometryIntent>(start.At, start.Intent));
+                foreach (var hole in holes)
+                {
+                    Point2d c = hole.Key.CenterPoint;
+                    double at = alongX ? c.X : c.Y;
+                    if (stops.Any(s => Math.Abs(s.Key - at) < 0.1)) continue;     // one stop per millimetre
+                    try
+                    {
+                        stops.Add(new KeyValuePair<double, GeometryIntent>(at,
+                            sheet.CreateGeometryIntent(hole.Key, PointIntentEnum.kCenterPointIntent)));
+                    }
+                    catch (Exception) { }
+                }
+                if (stops.Count < 2) continue;
+                stops = stops.OrderBy(s => s.Key).ToList();
+                DimensionTypeEnum type = alongX ? DimensionTypeEnum.kHorizontalDimensionType
+                                                : DimensionTypeEnum.kVerticalDimensionType;
+                double row = alongX ? view.Top - view.Height - DrawingRules.FirstDimensionRowCm
+                                    : view.Left - DrawingRules.FirstDimensionRowCm;
+                var chain = new List<LinearGeneralDimension>();
+                for (int i = 0; i + 1 < stops.Count; i++)
+                {
+                    double along = 0.5 * (stops[i].Key + stops[i + 1].Key);
+                    Point2d tp = alongX ? tg.CreatePoint2d(along, row) : tg.CreatePoint2d(row, along);
+                    LinearGeneralDimension d = TryAddLinearDimension(sheet, tp, stops[i].Value, stops[i + 1].Value, type);
+                    if (d != null) chain.Add(d);
+                }
+                AutoDrawingService.PushCrowdedChainEnds(chain);
+            }
+        }
+
+        /// <summary>
+        /// With a hole table the holes are located from the table's origin; the outline gets its
+        /// overall width below the view and its height beside it, past the dimensions there.
+        /// </summary>
+        private static void PlaceOutlineNotes(DrawingContext ctx, Sheet sheet, PartDocument pdoc, DrawingView view)
+        {
+            if (view == null) return;
+            AutoDrawingService.AddOverallDimensions(ctx.App, sheet, view,
+                AutoDrawingService.MarginPastDimensions(sheet, view, below: true),
+                includeHorizontal: true, includeVertical: false);
+            AutoDrawingService.AddOverallDimensions(ctx.App, sheet, view,
+                AutoDrawingService.MarginPastDimensions(sheet, view, below: false),
+                includeHorizontal: false, includeVertical: true);
+        }
+
+        /// <summary>
+        /// The edge view shows the plate across its thickness: that, its narrow extent, is
+        /// dimensioned past what the view already carries.
+        /// </summary>
+        private static void PlaceWidthNotes(DrawingContext ctx, Sheet sheet, PartDocument pdoc, DrawingView view)
+        {
+            if (view == null) return;
+            AutoDrawingService.DrawnSize(view, out double width, out double height);
+            bool across = height <= width;
+            AutoDrawingService.AddOverallDimensions(ctx.App, sheet, view,
+                AutoDrawingService.MarginPastDimensions(sheet, view, below: !across),
+                includeHorizontal: !across, includeVertical: across);
+        }
+
+        /// <summary>
+        /// The holes of a view with their diameter in model millimetres: closed circles, one per
+        /// centre, leaving out a round outline and the bends.
+        /// </summary>
+        private static List<KeyValuePair<DrawingCurve, double>> HoleCircles(DrawingView view)
+        {
+            var holes = new List<KeyValuePair<DrawingCurve, double>>();
+            DrawingCurve outline = DrawingCompleteness.RoundOutline(view);
+            foreach (DrawingCurve dc in view.get_DrawingCurves(Type.Missing))
+            {
+                try
+                {
+                    if (dc.ProjectedCurveType != Curve2dTypeEnum.kCircleCurve2d || dc == outline || IsBendCurve(dc)) continue;
+                    Point2d c = dc.CenterPoint;
+                    // A full circle has no end point.
+                    if (c == null || dc.EndPoint != null) continue;
+                    if (holes.Any(h => Dist(h.Key.CenterPoint, c) < 0.002)) continue;
+                    Box2d box = dc.Evaluator2D.RangeBox;
+                    double diameterMm = Math.Round((box.MaxPoint.X - box.MinPoint.X) / view.Scale * 10.0, 1);
+                    if (diameterMm > 0) holes.Add(new KeyValuePair<DrawingCurve, double>(dc, diameterMm));
+                }
+                catch { }
+            }
+            return holes;
+        }
+
+        /// <summary>
+        /// Adds a note left-aligned under a view, past the dimensions below it and under any note
+        /// already standing there.
+        /// </summary>
+        private static GeneralNote AddNoteBelow(Application app, Sheet sheet, DrawingView view, string formattedText)
+        {
+            TransientGeometry tg = app.TransientGeometry;
+            GeneralNotes notes = sheet.DrawingNotes.GeneralNotes;
+            GeneralNote note = notes.AddFitted(tg.CreatePoint2d(view.Left, view.Top - view.Height), " ");
+            note.FormattedText = formattedText;
+            Box2d box = note.RangeBox;
+            double width = box.MaxPoint.X - box.MinPoint.X, height = box.MaxPoint.Y - box.MinPoint.Y;
+            double top = view.Top - view.Height - AutoDrawingService.MarginPastDimensions(sheet, view, below: true);
+            for (int tries = 0; tries < 50; tries++)
+            {
+                double lowered = top;
+                foreach (GeneralNote other in notes)
+                {
+                    if (ReferenceEquals(other, note)) continue;
+                    try
+                    {
+                        Box2d o = other.RangeBox;
+                        if (o.MaxPoint.X < view.Left || o.MinPoint.X > view.Left + width) continue;
+                        if (o.MaxPoint.Y < top - height || o.MinPoint.Y > top) continue;
+                        lowered = Math.Min(lowered, o.MinPoint.Y - ThicknessNoteBottomCm);
+                    }
+                    catch { }
+                }
+                if (lowered >= top) break;
+                top = lowered;
+            }
+            MoveNoteBox(tg, note, view.Left, top - height);
+            return note;
         }
     }
 }

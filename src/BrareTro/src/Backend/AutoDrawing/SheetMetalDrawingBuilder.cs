@@ -148,7 +148,7 @@ namespace BrareTro.Backend.AutoDrawing
 
         // Measures one view for the sheet layout and adds it to the list, with
         // its fallback factor and the dimension band each side claims.
-        private static void Adopt(List<FitView> views, DrawingView v, int column, int row, double factor, int left = 0, int rightRows = 0, int aboveRows = 0, double fallback = 0, int belowRows = 0)
+        private static void Place(DrawingView v, int column, int row, double factor, int left, int rightRows, int aboveRows, double fallback, int belowRows, List<FitView> views)
         {
             FitView fit = SheetFit.Measure(v, column, row, factor);
             if (fit == null) return;

@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using Inventor;
 using BrareTro.Ui;
+using File = System.IO.File;
+using Path = System.IO.Path;
 
 namespace BrareTro.Backend.AutoDrawing
 {

@@ -647,5 +647,11 @@ namespace BrareTro.Backend.AutoDrawing
 
         /// <summary>The name the report quotes back at the user.</summary>
         public string Name { get { return Model?.DisplayName ?? ""; } }
+
+        /// <summary>One optional step of the build: one that fails is logged and the sheet goes on without it.</summary>
+        public void Step(Action action)
+        {
+            AutoDrawingService.RunStep(this, UiLanguage.T("A step of the drawing failed"), action);
+        }
     }
 }
