@@ -52,10 +52,10 @@ namespace BrareTro.Tests
             return path;
         }
 
-        /// <summary>Pumps messages until <paramref name="done"/> holds, at most ten seconds.</summary>
-        public static bool WaitFor(Func<bool> done)
+        /// <summary>Pumps messages until <paramref name="done"/> holds, at most <paramref name="seconds"/>.</summary>
+        public static bool WaitFor(Func<bool> done, int seconds = 10)
         {
-            DateTime until = DateTime.UtcNow.AddSeconds(10);
+            DateTime until = DateTime.UtcNow.AddSeconds(seconds);
             while (!done())
             {
                 if (DateTime.UtcNow > until) return false;

@@ -12,7 +12,7 @@ namespace BrareTro.Tests
 {
     public class LicenceTests
     {
-        private static string Repo
+        internal static string Repo
         {
             get { return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..")); }
         }

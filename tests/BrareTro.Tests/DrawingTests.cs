@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Linq;
+using BrareTro.Backend;
+using BrareTro.Backend.AutoDrawing;
+using BrareTro.Settings;
+using Xunit;
+
+namespace BrareTro.Tests
+{
+    /// <summary>
+    /// The drawing backend on the host's example models (a plate, a sheet-metal bracket, the frame
+    /// assembly holding them), copied to a temp folder, with the host's drawing template.
+    /// </summary>
+    public class DrawingTests
+    {
+        private readonly string _folder = AddInSession.NewFolder();
+        private readonly Inventor.Application _app = new Inventor.Application();
+        private readonly AutoDrawingOptions _options;
+
+        public DrawingTests()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_folder, "config"));
+            foreach (string example in Directory.GetFiles(Path.Combine(LicenceTests.Repo, "stubs/InventorHost/Examples")))
+                File.Copy(example, Path.Combine(_folder, Path.GetFileName(example)));
+            _options = AutoDrawingOptions.From(ShellSettings.Load(Path.Combine(_folder, "settings.ini")),
+                Path.Combine(LicenceTests.Repo, "stubs/InventorHost/Templates/Standard.idw"));
+        }
+
+        private string In(string fileName)
+        {
+            return Path.Combine(_folder, fileName);
+        }
+
+        private static string[] Keys(string file, string prefix)
+        {
+            return File.ReadAllLines(file).Where(l => l.StartsWith(prefix, StringComparison.Ordinal)).ToArray();
+        }
+
+        [Theory]
+        [InlineData("Bracket.ipt", DrawingKind.SheetMetal)]
+        [InlineData("Plate.ipt", DrawingKind.Plate)]
+        [InlineData("Frame.iam", DrawingKind.Assembly)]
+        public void Create_WritesTheDrawingBesideTheModel_WithItsViewsAndDimensions(string model, DrawingKind kind)
+        {
+            AutoDrawingOperations drawings = new InventorBackend(_app).AutoDrawing;
+            OperationResult<AutoDrawingReport> result = drawings.Create(_app.Documents.Open(In(model)), _options);
+
+            Assert.True(result.Ok, result.Message);
+            string idw = Path.ChangeExtension(In(model), "idw");
+            Assert.Equal(idw, result.Value.DrawingPath);
+            Assert.Equal(kind, result.Value.Kind);
+            Assert.NotEmpty(Keys(idw, "sheet."));
+            Assert.Contains(Keys(idw, "view."), l => l.EndsWith(".file=" + model, StringComparison.Ordinal));
+            Assert.False(string.IsNullOrWhiteSpace(result.Value.Summarize()));
+            if (kind != DrawingKind.Assembly) Assert.NotEmpty(Keys(idw, "dim."));
+
+            OperationResult<AutoDrawingReport> again = drawings.Create(_app.Documents.Open(In(model)), _options);
+            Assert.False(again.Ok);
+            Assert.Contains("already exists", again.Message);
+        }
+
+        [Fact]
+        public void Create_WithoutATemplate_SaysSo()
+        {
+            _options.TemplatePath = In("missing.idw");
+            OperationResult<AutoDrawingReport> result = new AutoDrawingOperations(_app).Create(_app.Documents.Open(In("Plate.ipt")), _options);
+
+            Assert.False(result.Ok);
+            Assert.Equal("The drawing template is missing — choose one first.", result.Message);
+            Assert.False(File.Exists(In("Plate.idw")));
+        }
+
+        [Fact]
+        public void Overwrite_SendsTheOldDrawingToTheTrash_AndDrawsAgain()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_folder, "data"));
+            AutoDrawingOperations drawings = new AutoDrawingOperations(_app);
+            Assert.True(drawings.Create(_app.Documents.Open(In("Plate.ipt")), _options).Ok);
+            _options.Overwrite = true;
+
+            OperationResult<AutoDrawingReport> result = drawings.Create(_app.Documents.Open(In("Plate.ipt")), _options);
+
+            Assert.True(result.Ok, result.Message);
+            Assert.True(File.Exists(In("Plate.idw")));
+            Assert.True(File.Exists(Path.Combine(_folder, "data", "Trash", "files", "Plate.idw")));
+        }
+
+        [Fact]
+        public void Batch_DrawsTheAssemblyAndEachPartOnce_ThenKeepsWhatIsDrawn()
+        {
+            BatchDrawingOperations batch = new InventorBackend(_app).BatchDrawings;
+            Inventor.Document frame = _app.Documents.Open(In("Frame.iam"));
+
+            var candidates = batch.Survey(frame);
+            Assert.True(candidates.Ok, candidates.Message);
+            Assert.Equal(new[] { "Bracket.ipt", "Frame.iam", "Plate.ipt" }, candidates.Value.Select(c => Path.GetFileName(c.ModelPath)).OrderBy(n => n));
+            Assert.Equal(2, candidates.Value.Single(c => c.ModelPath.EndsWith("Bracket.ipt", StringComparison.Ordinal)).Quantity);
+
+            var first = batch.Run(frame, candidates.Value, _options, false, NoProgress.Instance);
+            Assert.True(first.Ok, first.Message);
+            Assert.All(first.Value.Results, r => Assert.Equal(BatchDrawingStatus.Created, r.Status));
+            Assert.True(File.Exists(In("Plate.idw")) && File.Exists(In("Bracket.idw")) && File.Exists(In("Frame.idw")));
+
+            var second = batch.Run(frame, batch.Survey(frame).Value, _options, false, NoProgress.Instance);
+            Assert.All(second.Value.Results, r => Assert.Equal(BatchDrawingStatus.Kept, r.Status));
+        }
+
+        [Fact]
+        public void ClearDimensions_RemovesEveryDimensionOfTheDrawing()
+        {
+            AutoDrawingOperations drawings = new AutoDrawingOperations(_app);
+            Assert.True(drawings.Create(_app.Documents.Open(In("Plate.ipt")), _options).Ok);
+            Inventor.Document idw = _app.Documents.Open(In("Plate.idw"));
+
+            OperationResult<int> cleared = drawings.ClearDimensions(idw);
+
+            Assert.True(cleared.Ok, cleared.Message);
+            Assert.True(cleared.Value > 0);
+            idw.Save();
+            Assert.Empty(Keys(In("Plate.idw"), "dim."));
+            Assert.False(drawings.ClearDimensions(_app.Documents.Open(In("Plate.ipt"))).Ok);
+        }
+    }
+}
