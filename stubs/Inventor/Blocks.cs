@@ -8,43 +8,27 @@ using System.Globalization;
 namespace Inventor
 {
     /// <summary>A part's sketch block definitions, 1-based.</summary>
-    public partial class SketchBlockDefinitions : IEnumerable
+    public partial class SketchBlockDefinitions : OneBasedList<SketchBlockDefinition>
     {
         private readonly PartComponentDefinition _definition;
-        private readonly List<SketchBlockDefinition> _blocks = new List<SketchBlockDefinition>();
 
         internal SketchBlockDefinitions(PartComponentDefinition definition)
         {
             _definition = definition;
         }
 
-        public int Count
-        {
-            get { return _blocks.Count; }
-        }
-
         public SketchBlockDefinition this[int index]
         {
-            get { return Lists.Item(_blocks, index, "block"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<SketchBlockDefinition>(_blocks).GetEnumerator();
-        }
-
-        internal List<SketchBlockDefinition> Items
-        {
-            get { return _blocks; }
+            get { return Lists.Item(Items, index, "block"); }
         }
 
         internal SketchBlockDefinition FindOrAdd(string name)
         {
-            SketchBlockDefinition block = _blocks.Find(b => string.Equals(b.Name, name, StringComparison.Ordinal));
+            SketchBlockDefinition block = Items.Find(b => string.Equals(b.Name, name, StringComparison.Ordinal));
             if (block == null)
             {
                 block = new SketchBlockDefinition(_definition, name);
-                _blocks.Add(block);
+                Items.Add(block);
             }
             return block;
         }

@@ -480,20 +480,13 @@ namespace Inventor
     }
 
     /// <summary>A definition's work planes, 1-based, found by position or name: YZ, XZ and XY Plane first.</summary>
-    public partial class WorkPlanes : IEnumerable
+    public partial class WorkPlanes : OneBasedList<WorkPlane>
     {
-        private readonly List<WorkPlane> _planes = new List<WorkPlane>();
-
         internal WorkPlanes(ComponentDefinition definition)
         {
-            _planes.Add(new WorkPlane(definition, "YZ Plane", new double[] { 1, 0, 0 }, new double[3], true));
-            _planes.Add(new WorkPlane(definition, "XZ Plane", new double[] { 0, 1, 0 }, new double[3], true));
-            _planes.Add(new WorkPlane(definition, "XY Plane", new double[] { 0, 0, 1 }, new double[3], true));
-        }
-
-        public int Count
-        {
-            get { return _planes.Count; }
+            Items.Add(new WorkPlane(definition, "YZ Plane", new double[] { 1, 0, 0 }, new double[3], true));
+            Items.Add(new WorkPlane(definition, "XZ Plane", new double[] { 0, 1, 0 }, new double[3], true));
+            Items.Add(new WorkPlane(definition, "XY Plane", new double[] { 0, 0, 1 }, new double[3], true));
         }
 
         public WorkPlane this[object Index]
@@ -502,7 +495,7 @@ namespace Inventor
             {
                 if (Index is int)
                 {
-                    return Lists.Item(_planes, (int)Index, "work plane");
+                    return Lists.Item(Items, (int)Index, "work plane");
                 }
                 string name = Convert.ToString(Index);
                 WorkPlane plane = Find(name);
@@ -514,36 +507,27 @@ namespace Inventor
             }
         }
 
-        public IEnumerator GetEnumerator()
-        {
-            return new List<WorkPlane>(_planes).GetEnumerator();
-        }
-
-        internal List<WorkPlane> Items
-        {
-            get { return _planes; }
-        }
-
         internal WorkPlane Find(string name)
         {
-            return _planes.Find(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+            return Items.Find(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 
-    /// <summary>A work plane: an origin plane or one the file lists (workplane.&lt;name&gt;=normal|point).</summary>
-    public partial class WorkPlane
+    /// <summary>
+    /// What a work plane and a work axis share: a name, a point, whether it is one of the origin's, and the size it is
+    /// displayed at (set, else a default around its point).
+    /// </summary>
+    public abstract partial class WorkFeature
     {
-        private readonly double[] _normal;
         private readonly double[] _root;
         private double[] _sizeMin;
         private double[] _sizeMax;
         private bool _autoResize = true;
 
-        internal WorkPlane(ComponentDefinition definition, string name, double[] normal, double[] root, bool origin)
+        internal WorkFeature(ComponentDefinition definition, string name, double[] root, bool origin)
         {
             Definition = definition;
             Name = name;
-            _normal = normal;
             _root = root;
             IsCoordinateSystemElement = origin;
         }
@@ -552,25 +536,15 @@ namespace Inventor
 
         public string Name { get; }
 
-        /// <summary>True for the three origin planes.</summary>
+        /// <summary>True for the three origin planes or axes.</summary>
         public bool IsCoordinateSystemElement { get; }
-
-        public virtual Plane Plane
-        {
-            get { return new Plane(new Point(_root[0], _root[1], _root[2]), new UnitVector(_normal[0], _normal[1], _normal[2])); }
-        }
-
-        internal double[] NormalVector
-        {
-            get { return _normal; }
-        }
 
         internal double[] RootValues
         {
             get { return _root; }
         }
 
-        /// <summary>Whether the plane's displayed size follows the model.</summary>
+        /// <summary>Whether the displayed size follows the model.</summary>
         public virtual bool AutoResize
         {
             get { return _autoResize; }
@@ -581,7 +555,10 @@ namespace Inventor
             }
         }
 
-        /// <summary>The corners of the plane as displayed (10 cm square around its point until set).</summary>
+        /// <summary>
+        /// The corners of a plane or the ends of an axis as displayed (until set: a 10 cm square, a 10 cm length, around
+        /// its point).
+        /// </summary>
         public virtual void GetSize(out Point MinPoint, out Point MaxPoint)
         {
             double[] min, max;
@@ -615,15 +592,18 @@ namespace Inventor
                 max = (double[])_sizeMax.Clone();
                 return;
             }
+            double[] along = DefaultHalfSize();
             min = new double[3];
             max = new double[3];
             for (int i = 0; i < 3; i++)
             {
-                double along = Math.Abs(_normal[i]) > 0.999 ? 0 : 5;
-                min[i] = _root[i] - along;
-                max[i] = _root[i] + along;
+                min[i] = _root[i] - along[i];
+                max[i] = _root[i] + along[i];
             }
         }
+
+        /// <summary>How far the displayed size reaches from the point along X, Y and Z until it is set.</summary>
+        internal abstract double[] DefaultHalfSize();
 
         internal void LoadSize(double[] min, double[] max, bool autoResize)
         {
@@ -635,6 +615,39 @@ namespace Inventor
         internal void LoadAutoResize(bool autoResize)
         {
             _autoResize = autoResize;
+        }
+    }
+
+    /// <summary>A work plane: an origin plane or one the file lists (workplane.&lt;name&gt;=normal|point).</summary>
+    public partial class WorkPlane : WorkFeature
+    {
+        private readonly double[] _normal;
+
+        internal WorkPlane(ComponentDefinition definition, string name, double[] normal, double[] root, bool origin)
+            : base(definition, name, root, origin)
+        {
+            _normal = normal;
+        }
+
+        public virtual Plane Plane
+        {
+            get { return new Plane(new Point(RootValues[0], RootValues[1], RootValues[2]), new UnitVector(_normal[0], _normal[1], _normal[2])); }
+        }
+
+        internal double[] NormalVector
+        {
+            get { return _normal; }
+        }
+
+        /// <summary>A 10 cm square in the plane (flat along the axis the plane is normal to).</summary>
+        internal override double[] DefaultHalfSize()
+        {
+            var along = new double[3];
+            for (int i = 0; i < 3; i++)
+            {
+                along[i] = Math.Abs(_normal[i]) > 0.999 ? 0 : 5;
+            }
+            return along;
         }
     }
 
@@ -685,140 +698,52 @@ namespace Inventor
     }
 
     /// <summary>A definition's work axes, 1-based: X, Y and Z Axis first.</summary>
-    public partial class WorkAxes : IEnumerable
+    public partial class WorkAxes : OneBasedList<WorkAxis>
     {
-        private readonly List<WorkAxis> _axes = new List<WorkAxis>();
-
         internal WorkAxes(ComponentDefinition definition)
         {
-            _axes.Add(new WorkAxis(definition, "X Axis", new double[] { 1, 0, 0 }, new double[3], true));
-            _axes.Add(new WorkAxis(definition, "Y Axis", new double[] { 0, 1, 0 }, new double[3], true));
-            _axes.Add(new WorkAxis(definition, "Z Axis", new double[] { 0, 0, 1 }, new double[3], true));
-        }
-
-        public int Count
-        {
-            get { return _axes.Count; }
+            Items.Add(new WorkAxis(definition, "X Axis", new double[] { 1, 0, 0 }, new double[3], true));
+            Items.Add(new WorkAxis(definition, "Y Axis", new double[] { 0, 1, 0 }, new double[3], true));
+            Items.Add(new WorkAxis(definition, "Z Axis", new double[] { 0, 0, 1 }, new double[3], true));
         }
 
         public WorkAxis this[int index]
         {
-            get { return Lists.Item(_axes, index, "work axis"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<WorkAxis>(_axes).GetEnumerator();
-        }
-
-        internal List<WorkAxis> Items
-        {
-            get { return _axes; }
+            get { return Lists.Item(Items, index, "work axis"); }
         }
 
         internal WorkAxis Find(string name)
         {
-            return _axes.Find(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase));
+            return Items.Find(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 
     /// <summary>A work axis: an origin axis or one the file lists (workaxis.&lt;name&gt;=direction|point).</summary>
-    public partial class WorkAxis
+    public partial class WorkAxis : WorkFeature
     {
-        private readonly ComponentDefinition _definition;
         private readonly double[] _direction;
-        private readonly double[] _root;
-        private double[] _sizeMin;
-        private double[] _sizeMax;
-        private bool _autoResize = true;
 
         internal WorkAxis(ComponentDefinition definition, string name, double[] direction, double[] root, bool origin)
+            : base(definition, name, root, origin)
         {
-            _definition = definition;
-            Name = name;
             _direction = direction;
-            _root = root;
-            IsCoordinateSystemElement = origin;
         }
-
-        public string Name { get; }
-
-        public bool IsCoordinateSystemElement { get; }
 
         internal double[] Direction
         {
             get { return _direction; }
         }
 
-        internal double[] RootValues
+        /// <summary>10 cm along the direction.</summary>
+        internal override double[] DefaultHalfSize()
         {
-            get { return _root; }
-        }
-
-        public bool AutoResize
-        {
-            get { return _autoResize; }
-            set
-            {
-                _autoResize = value;
-                _definition.OwnerDocument.MarkDirty();
-            }
-        }
-
-        /// <summary>The ends of the axis as displayed (10 cm long around its point until set).</summary>
-        public void GetSize(out Point MinPoint, out Point MaxPoint)
-        {
-            double[] min, max;
-            Size(out min, out max);
-            MinPoint = new Point(min[0], min[1], min[2]);
-            MaxPoint = new Point(max[0], max[1], max[2]);
-        }
-
-        public void SetSize(Point MinPoint, Point MaxPoint)
-        {
-            if (MinPoint == null || MaxPoint == null)
-            {
-                throw new ArgumentNullException(MinPoint == null ? "MinPoint" : "MaxPoint");
-            }
-            _sizeMin = new[] { MinPoint.X, MinPoint.Y, MinPoint.Z };
-            _sizeMax = new[] { MaxPoint.X, MaxPoint.Y, MaxPoint.Z };
-            _definition.OwnerDocument.MarkDirty();
-        }
-
-        internal bool SizeSet
-        {
-            get { return _sizeMin != null; }
-        }
-
-        internal void Size(out double[] min, out double[] max)
-        {
-            if (_sizeMin != null)
-            {
-                min = (double[])_sizeMin.Clone();
-                max = (double[])_sizeMax.Clone();
-                return;
-            }
             double length = Math.Sqrt(_direction[0] * _direction[0] + _direction[1] * _direction[1] + _direction[2] * _direction[2]);
-            min = new double[3];
-            max = new double[3];
+            var along = new double[3];
             for (int i = 0; i < 3; i++)
             {
-                double along = length > 0 ? 5 * _direction[i] / length : 0;
-                min[i] = _root[i] - along;
-                max[i] = _root[i] + along;
+                along[i] = length > 0 ? 5 * _direction[i] / length : 0;
             }
-        }
-
-        internal void LoadSize(double[] min, double[] max, bool autoResize)
-        {
-            _sizeMin = min;
-            _sizeMax = max;
-            _autoResize = autoResize;
-        }
-
-        internal void LoadAutoResize(bool autoResize)
-        {
-            _autoResize = autoResize;
+            return along;
         }
     }
 }

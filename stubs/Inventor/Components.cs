@@ -327,42 +327,26 @@ namespace Inventor
     }
 
     /// <summary>The features of a part or an assembly, 1-based.</summary>
-    public partial class PartFeatures : IEnumerable
+    public partial class PartFeatures : OneBasedList<PartFeature>
     {
         private readonly ComponentDefinition _definition;
-        private readonly List<PartFeature> _features = new List<PartFeature>();
 
         internal PartFeatures(ComponentDefinition definition)
         {
             _definition = definition;
         }
 
-        public int Count
-        {
-            get { return _features.Count; }
-        }
-
         public PartFeature this[int index]
         {
-            get { return Lists.Item(_features, index, "feature"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<PartFeature>(_features).GetEnumerator();
-        }
-
-        internal List<PartFeature> Items
-        {
-            get { return _features; }
+            get { return Lists.Item(Items, index, "feature"); }
         }
 
         /// <summary>Deleting the last feature of a part leaves it without a solid of its own.</summary>
         internal void Remove(PartFeature feature)
         {
-            _features.Remove(feature);
+            Items.Remove(feature);
             var part = _definition as PartComponentDefinition;
-            if (part != null && _features.Count == 0)
+            if (part != null && Items.Count == 0)
             {
                 part.OwnSolid = null;
             }
@@ -395,121 +379,82 @@ namespace Inventor
         }
     }
 
-    /// <summary>The 2D sketches of a part (sketch.&lt;id&gt;=&lt;name&gt;), 1-based.</summary>
-    public partial class PlanarSketches : IEnumerable
+    /// <summary>What a part's 2D and 3D sketches share: the part they belong to, and deleting one.</summary>
+    public abstract partial class PartSketches<T> : OneBasedList<T> where T : PartSketch<T>
     {
         private readonly PartComponentDefinition _definition;
-        private readonly List<PlanarSketch> _sketches = new List<PlanarSketch>();
 
-        internal PlanarSketches(PartComponentDefinition definition)
+        internal PartSketches(PartComponentDefinition definition)
         {
             _definition = definition;
         }
 
-        public int Count
+        internal void Remove(T sketch)
         {
-            get { return _sketches.Count; }
+            Items.Remove(sketch);
+            _definition.OwnerDocument.MarkDirty();
+        }
+    }
+
+    /// <summary>A named sketch of a part, 2D or 3D.</summary>
+    public abstract partial class PartSketch<T> where T : PartSketch<T>
+    {
+        private readonly PartSketches<T> _owner;
+
+        internal PartSketch(PartSketches<T> owner, string id, string name)
+        {
+            _owner = owner;
+            Id = id;
+            Name = name;
+        }
+
+        internal string Id { get; }
+
+        public string Name { get; }
+
+        public void Delete()
+        {
+            _owner.Remove((T)this);
+        }
+    }
+
+    /// <summary>The 2D sketches of a part (sketch.&lt;id&gt;=&lt;name&gt;), 1-based.</summary>
+    public partial class PlanarSketches : PartSketches<PlanarSketch>
+    {
+        internal PlanarSketches(PartComponentDefinition definition) : base(definition)
+        {
         }
 
         public PlanarSketch this[int index]
         {
-            get { return Lists.Item(_sketches, index, "sketch"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<PlanarSketch>(_sketches).GetEnumerator();
-        }
-
-        internal List<PlanarSketch> Items
-        {
-            get { return _sketches; }
-        }
-
-        internal void Remove(PlanarSketch sketch)
-        {
-            _sketches.Remove(sketch);
-            _definition.OwnerDocument.MarkDirty();
+            get { return Lists.Item(Items, index, "sketch"); }
         }
     }
 
-    public partial class PlanarSketch
+    public partial class PlanarSketch : PartSketch<PlanarSketch>
     {
-        private readonly PlanarSketches _owner;
-
-        internal PlanarSketch(PlanarSketches owner, string id, string name)
+        internal PlanarSketch(PlanarSketches owner, string id, string name) : base(owner, id, name)
         {
-            _owner = owner;
-            Id = id;
-            Name = name;
-        }
-
-        internal string Id { get; }
-
-        public string Name { get; }
-
-        public void Delete()
-        {
-            _owner.Remove(this);
         }
     }
 
     /// <summary>The 3D sketches of a part (sketch3d.&lt;id&gt;=&lt;name&gt;), 1-based.</summary>
-    public partial class Sketches3D : IEnumerable
+    public partial class Sketches3D : PartSketches<Sketch3D>
     {
-        private readonly PartComponentDefinition _definition;
-        private readonly List<Sketch3D> _sketches = new List<Sketch3D>();
-
-        internal Sketches3D(PartComponentDefinition definition)
+        internal Sketches3D(PartComponentDefinition definition) : base(definition)
         {
-            _definition = definition;
-        }
-
-        public int Count
-        {
-            get { return _sketches.Count; }
         }
 
         public Sketch3D this[int index]
         {
-            get { return Lists.Item(_sketches, index, "3D sketch"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Sketch3D>(_sketches).GetEnumerator();
-        }
-
-        internal List<Sketch3D> Items
-        {
-            get { return _sketches; }
-        }
-
-        internal void Remove(Sketch3D sketch)
-        {
-            _sketches.Remove(sketch);
-            _definition.OwnerDocument.MarkDirty();
+            get { return Lists.Item(Items, index, "3D sketch"); }
         }
     }
 
-    public partial class Sketch3D
+    public partial class Sketch3D : PartSketch<Sketch3D>
     {
-        private readonly Sketches3D _owner;
-
-        internal Sketch3D(Sketches3D owner, string id, string name)
+        internal Sketch3D(Sketches3D owner, string id, string name) : base(owner, id, name)
         {
-            _owner = owner;
-            Id = id;
-            Name = name;
-        }
-
-        internal string Id { get; }
-
-        public string Name { get; }
-
-        public void Delete()
-        {
-            _owner.Remove(this);
         }
     }
 
@@ -524,29 +469,18 @@ namespace Inventor
     }
 
     /// <summary>The occurrences placed in an assembly, 1-based.</summary>
-    public partial class ComponentOccurrences : IEnumerable
+    public partial class ComponentOccurrences : OneBasedList<ComponentOccurrence>
     {
         private readonly AssemblyComponentDefinition _definition;
-        private readonly List<ComponentOccurrence> _occurrences = new List<ComponentOccurrence>();
 
         internal ComponentOccurrences(AssemblyComponentDefinition definition)
         {
             _definition = definition;
         }
 
-        public int Count
-        {
-            get { return _occurrences.Count; }
-        }
-
         public ComponentOccurrence this[int index]
         {
-            get { return Lists.Item(_occurrences, index, "occurrence"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<ComponentOccurrence>(_occurrences).GetEnumerator();
+            get { return Lists.Item(Items, index, "occurrence"); }
         }
 
         /// <summary>Every part occurrence, through every sub-assembly (those deeper down as proxies).</summary>
@@ -605,7 +539,7 @@ namespace Inventor
             {
                 occurrence.SetTransform(Position.Clone());
             }
-            _occurrences.Add(occurrence);
+            Items.Add(occurrence);
             owner.MarkDirty();
             return occurrence;
         }
@@ -613,18 +547,18 @@ namespace Inventor
         /// <summary>The occurrences placed directly in this assembly (none of them proxies).</summary>
         internal List<ComponentOccurrence> Natives
         {
-            get { return _occurrences; }
+            get { return Items; }
         }
 
         internal void Load(ComponentOccurrence occurrence)
         {
-            _occurrences.Add(occurrence);
+            Items.Add(occurrence);
         }
 
         /// <summary>Every occurrence at any depth, parents before their children.</summary>
         internal IEnumerable<ComponentOccurrence> Walk()
         {
-            foreach (ComponentOccurrence occurrence in new List<ComponentOccurrence>(_occurrences))
+            foreach (ComponentOccurrence occurrence in new List<ComponentOccurrence>(Items))
             {
                 foreach (ComponentOccurrence inner in WalkFrom(occurrence))
                 {
@@ -651,8 +585,8 @@ namespace Inventor
 
         internal string NewId()
         {
-            int next = _occurrences.Count + 1;
-            foreach (ComponentOccurrence occurrence in _occurrences)
+            int next = Items.Count + 1;
+            foreach (ComponentOccurrence occurrence in Items)
             {
                 int number;
                 if (int.TryParse(occurrence.Id, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) && number >= next)
@@ -667,7 +601,7 @@ namespace Inventor
         internal string NewName(string stem)
         {
             int next = 1;
-            foreach (ComponentOccurrence occurrence in _occurrences)
+            foreach (ComponentOccurrence occurrence in Items)
             {
                 string name = occurrence.Name ?? string.Empty;
                 int colon = name.LastIndexOf(':');

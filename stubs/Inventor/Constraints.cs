@@ -41,29 +41,18 @@ namespace Inventor
     }
 
     /// <summary>An assembly's constraints, 1-based.</summary>
-    public partial class AssemblyConstraints : IEnumerable
+    public partial class AssemblyConstraints : OneBasedList<AssemblyConstraint>
     {
         private readonly AssemblyComponentDefinition _definition;
-        private readonly List<AssemblyConstraint> _constraints = new List<AssemblyConstraint>();
 
         internal AssemblyConstraints(AssemblyComponentDefinition definition)
         {
             _definition = definition;
         }
 
-        public int Count
-        {
-            get { return _constraints.Count; }
-        }
-
         public AssemblyConstraint this[int index]
         {
-            get { return Lists.Item(_constraints, index, "constraint"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<AssemblyConstraint>(_constraints).GetEnumerator();
+            get { return Lists.Item(Items, index, "constraint"); }
         }
 
         /// <summary>
@@ -75,7 +64,7 @@ namespace Inventor
         {
             var constraint = new FlushConstraint(this, NewId(), NewName("Flush"), Describe(EntityOne), Describe(EntityTwo), OffsetOf(Offset));
             Check(constraint);
-            _constraints.Add(constraint);
+            Items.Add(constraint);
             _definition.OwnerDocument.MarkDirty();
             return constraint;
         }
@@ -88,14 +77,9 @@ namespace Inventor
         {
             var constraint = new MateConstraint(this, NewId(), NewName("Mate"), Describe(EntityOne), Describe(EntityTwo), OffsetOf(Offset));
             Check(constraint);
-            _constraints.Add(constraint);
+            Items.Add(constraint);
             _definition.OwnerDocument.MarkDirty();
             return constraint;
-        }
-
-        internal List<AssemblyConstraint> Items
-        {
-            get { return _constraints; }
         }
 
         internal void Load(string id, string kind, string one, string two, double offsetCm, string name)
@@ -103,14 +87,14 @@ namespace Inventor
             AssemblyConstraint constraint = string.Equals(kind, "mate", StringComparison.OrdinalIgnoreCase)
                 ? (AssemblyConstraint)new MateConstraint(this, id, name ?? NewName("Mate"), one, two, offsetCm)
                 : new FlushConstraint(this, id, name ?? NewName("Flush"), one, two, offsetCm);
-            _constraints.Add(constraint);
+            Items.Add(constraint);
         }
 
         /// <summary>Whether a constraint holds an entity of this occurrence (placed in this assembly).</summary>
         internal bool Involves(ComponentOccurrence occurrence)
         {
             string start = occurrence.Name + "/";
-            return _constraints.Exists(c => c.OneText.StartsWith(start, StringComparison.Ordinal)
+            return Items.Exists(c => c.OneText.StartsWith(start, StringComparison.Ordinal)
                                             || c.TwoText.StartsWith(start, StringComparison.Ordinal));
         }
 
@@ -262,8 +246,8 @@ namespace Inventor
 
         private string NewId()
         {
-            int next = _constraints.Count + 1;
-            foreach (AssemblyConstraint constraint in _constraints)
+            int next = Items.Count + 1;
+            foreach (AssemblyConstraint constraint in Items)
             {
                 int number;
                 if (int.TryParse(constraint.Id, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) && number >= next)
@@ -277,7 +261,7 @@ namespace Inventor
         private string NewName(string kind)
         {
             int next = 1;
-            foreach (AssemblyConstraint constraint in _constraints)
+            foreach (AssemblyConstraint constraint in Items)
             {
                 int number;
                 if (constraint.Name.StartsWith(kind + ":", StringComparison.Ordinal)
@@ -396,42 +380,25 @@ namespace Inventor
     }
 
     /// <summary>An assembly's positional representations, 1-based; the first is Master.</summary>
-    public partial class PositionalRepresentations : IEnumerable
+    public partial class PositionalRepresentations : OneBasedList<PositionalRepresentation>
     {
-        private readonly List<PositionalRepresentation> _items = new List<PositionalRepresentation>();
-
         internal PositionalRepresentations() { }
-
-        public int Count
-        {
-            get { return _items.Count; }
-        }
 
         public PositionalRepresentation this[int index]
         {
-            get { return Lists.Item(_items, index, "positional representation"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<PositionalRepresentation>(_items).GetEnumerator();
-        }
-
-        internal List<PositionalRepresentation> Items
-        {
-            get { return _items; }
+            get { return Lists.Item(Items, index, "positional representation"); }
         }
 
         internal PositionalRepresentation Add(RepresentationsManager manager, string id, string name, bool master)
         {
             var representation = new PositionalRepresentation(manager, id, name, master);
-            _items.Add(representation);
+            Items.Add(representation);
             return representation;
         }
 
         internal PositionalRepresentation Find(string name)
         {
-            return _items.Find(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
+            return Items.Find(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 

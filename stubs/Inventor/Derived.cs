@@ -127,29 +127,18 @@ namespace Inventor
     }
 
     /// <summary>A part's derived part components, 1-based.</summary>
-    public partial class DerivedPartComponents : IEnumerable
+    public partial class DerivedPartComponents : OneBasedList<DerivedPartComponent>
     {
         private readonly ReferenceComponents _owner;
-        private readonly List<DerivedPartComponent> _items = new List<DerivedPartComponent>();
 
         internal DerivedPartComponents(ReferenceComponents owner)
         {
             _owner = owner;
         }
 
-        public int Count
-        {
-            get { return _items.Count; }
-        }
-
         public DerivedPartComponent this[int index]
         {
-            get { return Lists.Item(_items, index, "derived part"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<DerivedPartComponent>(_items).GetEnumerator();
+            get { return Lists.Item(Items, index, "derived part"); }
         }
 
         /// <summary>A definition of what to bring in from a part file: everything, until told otherwise.</summary>
@@ -175,19 +164,14 @@ namespace Inventor
             var link = new FileLink(owner, null, DerivedPartDefinition.Link.FullFileName);
             link.Resolve();
             var component = new DerivedPartComponent(_owner, NewId(), link, DerivedPartDefinition.State.Copy());
-            _items.Add(component);
+            Items.Add(component);
             owner.MarkDirty();
             return component;
         }
 
-        internal List<DerivedPartComponent> Items
-        {
-            get { return _items; }
-        }
-
         internal void Load(DerivedPartComponent component)
         {
-            _items.Add(component);
+            Items.Add(component);
         }
 
         internal string NewId()
@@ -535,29 +519,18 @@ namespace Inventor
     }
 
     /// <summary>A part's derived assembly components, 1-based.</summary>
-    public partial class DerivedAssemblyComponents : IEnumerable
+    public partial class DerivedAssemblyComponents : OneBasedList<DerivedAssemblyComponent>
     {
         private readonly ReferenceComponents _owner;
-        private readonly List<DerivedAssemblyComponent> _items = new List<DerivedAssemblyComponent>();
 
         internal DerivedAssemblyComponents(ReferenceComponents owner)
         {
             _owner = owner;
         }
 
-        public int Count
-        {
-            get { return _items.Count; }
-        }
-
         public DerivedAssemblyComponent this[int index]
         {
-            get { return Lists.Item(_items, index, "derived assembly"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<DerivedAssemblyComponent>(_items).GetEnumerator();
+            get { return Lists.Item(Items, index, "derived assembly"); }
         }
 
         /// <summary>A definition of what to bring in from an assembly file: its solids, as one body.</summary>
@@ -576,19 +549,14 @@ namespace Inventor
             var link = new FileLink(owner, null, DerivedAssemblyDefinition.Link.FullFileName);
             link.Resolve();
             var component = new DerivedAssemblyComponent(_owner, _owner.DerivedPartComponents.NewId(), link);
-            _items.Add(component);
+            Items.Add(component);
             owner.MarkDirty();
             return component;
         }
 
-        internal List<DerivedAssemblyComponent> Items
-        {
-            get { return _items; }
-        }
-
         internal void Load(DerivedAssemblyComponent component)
         {
-            _items.Add(component);
+            Items.Add(component);
         }
     }
 

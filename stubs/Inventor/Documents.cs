@@ -11,10 +11,9 @@ namespace Inventor
     /// the documents those refer to (placed parts, the models a drawing shows, derived sources); such a
     /// document leaves again when nothing open refers to it any more.
     /// </summary>
-    public partial class Documents : IEnumerable
+    public partial class Documents : OneBasedList<Document>
     {
         private readonly Application _application;
-        private readonly List<Document> _documents = new List<Document>();
         private int _untitled;
 
         internal Documents(Application application)
@@ -22,20 +21,15 @@ namespace Inventor
             _application = application;
         }
 
-        public int Count
-        {
-            get { return _documents.Count; }
-        }
-
         public Document this[int index]
         {
             get
             {
-                if (index < 1 || index > _documents.Count)
+                if (index < 1 || index > Items.Count)
                 {
-                    throw new ArgumentOutOfRangeException("index", "Documents are numbered from 1 to " + _documents.Count + ".");
+                    throw new ArgumentOutOfRangeException("index", "Documents are numbered from 1 to " + Items.Count + ".");
                 }
-                return _documents[index - 1];
+                return Items[index - 1];
             }
         }
 
@@ -83,7 +77,7 @@ namespace Inventor
             _untitled++;
             Document document = DocumentFile.Create(_application, DocumentType, string.IsNullOrWhiteSpace(template) ? null : template, _untitled);
             document.Explicit = true;
-            _documents.Add(document);
+            Items.Add(document);
             document.ResolveLinks();
             if (CreateVisible)
             {
@@ -92,18 +86,13 @@ namespace Inventor
             return document;
         }
 
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Document>(_documents).GetEnumerator();
-        }
-
         internal Document Find(string fullPath)
         {
             if (string.IsNullOrEmpty(fullPath))
             {
                 return null;
             }
-            return _documents.Find(d => string.Equals(d.FullFileName, fullPath, StringComparison.OrdinalIgnoreCase));
+            return Items.Find(d => string.Equals(d.FullFileName, fullPath, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>An open document of that file name (in any folder), the last one opened.</summary>
@@ -113,7 +102,7 @@ namespace Inventor
             {
                 return null;
             }
-            return _documents.FindLast(d => !string.IsNullOrEmpty(d.FullFileName)
+            return Items.FindLast(d => !string.IsNullOrEmpty(d.FullFileName)
                 && string.Equals(System.IO.Path.GetFileName(d.FullFileName), fileName, StringComparison.OrdinalIgnoreCase));
         }
 
@@ -138,7 +127,7 @@ namespace Inventor
                     throw new System.IO.FileNotFoundException("The document does not exist: " + path, path);
                 }
                 document = DocumentFile.Read(_application, path);
-                _documents.Add(document);
+                Items.Add(document);
                 document.ResolveLinks();
             }
             return document;
@@ -163,13 +152,13 @@ namespace Inventor
             while (removed)
             {
                 removed = false;
-                foreach (Document document in new List<Document>(_documents))
+                foreach (Document document in new List<Document>(Items))
                 {
                     if (document.Explicit || IsReferenced(document))
                     {
                         continue;
                     }
-                    _documents.Remove(document);
+                    Items.Remove(document);
                     document.SelectSet.Clear();
                     removed = true;
                 }
@@ -180,7 +169,7 @@ namespace Inventor
         internal int CountReferencing(string fullPath)
         {
             int count = 0;
-            foreach (Document document in _documents)
+            foreach (Document document in Items)
             {
                 foreach (FileLink link in document.Links())
                 {
@@ -196,7 +185,7 @@ namespace Inventor
 
         private bool IsReferenced(Document target)
         {
-            foreach (Document document in _documents)
+            foreach (Document document in Items)
             {
                 if (ReferenceEquals(document, target))
                 {
@@ -642,53 +631,42 @@ namespace Inventor
     }
 
     /// <summary>A document's windows, 1-based.</summary>
-    public partial class Views : IEnumerable
+    public partial class Views : OneBasedList<View>
     {
         private readonly _Document _document;
-        private readonly List<View> _views = new List<View>();
 
         internal Views(_Document document)
         {
             _document = document;
         }
 
-        public int Count
-        {
-            get { return _views.Count; }
-        }
-
         public View this[int index]
         {
             get
             {
-                if (index < 1 || index > _views.Count)
+                if (index < 1 || index > Items.Count)
                 {
-                    throw new ArgumentOutOfRangeException("index", "The document has " + _views.Count + " window(s).");
+                    throw new ArgumentOutOfRangeException("index", "The document has " + Items.Count + " window(s).");
                 }
-                return _views[index - 1];
+                return Items[index - 1];
             }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<View>(_views).GetEnumerator();
         }
 
         internal View Add()
         {
             var view = new View(_document);
-            _views.Add(view);
+            Items.Add(view);
             return view;
         }
 
         internal void Remove(View view)
         {
-            _views.Remove(view);
+            Items.Remove(view);
         }
 
         internal void Clear()
         {
-            _views.Clear();
+            Items.Clear();
         }
     }
 }

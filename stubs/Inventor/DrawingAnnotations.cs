@@ -4,7 +4,6 @@
 // 3.5 mm high, 0.6 of that a character. Everything is kept in the drawing and written by Save (dim.*, mark.*,
 // centerline.*).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -886,10 +885,9 @@ namespace Inventor
     }
 
     /// <summary>The dimensions on a sheet (dim.&lt;id&gt;.* in the file), ordinate set members among them, 1-based.</summary>
-    public partial class DrawingDimensions : IEnumerable
+    public partial class DrawingDimensions : OneBasedList<DrawingDimension>
     {
         private readonly Sheet _sheet;
-        private readonly List<DrawingDimension> _dimensions = new List<DrawingDimension>();
 
         internal DrawingDimensions(Sheet sheet)
         {
@@ -898,39 +896,24 @@ namespace Inventor
             OrdinateDimensionSets = new OrdinateDimensionSets(sheet);
         }
 
-        public int Count
-        {
-            get { return _dimensions.Count; }
-        }
-
         public DrawingDimension this[int index]
         {
-            get { return Lists.Item(_dimensions, index, "dimension"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<DrawingDimension>(_dimensions).GetEnumerator();
+            get { return Lists.Item(Items, index, "dimension"); }
         }
 
         public GeneralDimensions GeneralDimensions { get; }
 
         public OrdinateDimensionSets OrdinateDimensionSets { get; }
 
-        internal List<DrawingDimension> Items
-        {
-            get { return _dimensions; }
-        }
-
         internal void Add(DrawingDimension dimension)
         {
-            _dimensions.Add(dimension);
+            Items.Add(dimension);
             _sheet.Drawing.MarkDirty();
         }
 
         internal void Remove(DrawingDimension dimension)
         {
-            if (!_dimensions.Remove(dimension))
+            if (!Items.Remove(dimension))
             {
                 return;
             }
@@ -1064,29 +1047,18 @@ namespace Inventor
     }
 
     /// <summary>A sheet's ordinate dimension sets, 1-based.</summary>
-    public partial class OrdinateDimensionSets : IEnumerable
+    public partial class OrdinateDimensionSets : OneBasedList<OrdinateDimensionSet>
     {
         private readonly Sheet _sheet;
-        private readonly List<OrdinateDimensionSet> _sets = new List<OrdinateDimensionSet>();
 
         internal OrdinateDimensionSets(Sheet sheet)
         {
             _sheet = sheet;
         }
 
-        public int Count
-        {
-            get { return _sets.Count; }
-        }
-
         public OrdinateDimensionSet this[int index]
         {
-            get { return Lists.Item(_sets, index, "ordinate set"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<OrdinateDimensionSet>(_sets).GetEnumerator();
+            get { return Lists.Item(Items, index, "ordinate set"); }
         }
 
         /// <summary>
@@ -1130,13 +1102,8 @@ namespace Inventor
                 set.Join(member);
                 _sheet.DrawingDimensions.Add(member);
             }
-            _sets.Add(set);
+            Items.Add(set);
             return set;
-        }
-
-        internal List<OrdinateDimensionSet> Items
-        {
-            get { return _sets; }
         }
     }
 
@@ -1201,29 +1168,18 @@ namespace Inventor
     }
 
     /// <summary>A sheet's centre marks (mark.&lt;id&gt;.* in the file), 1-based.</summary>
-    public partial class Centermarks : IEnumerable
+    public partial class Centermarks : OneBasedList<Centermark>
     {
         private readonly Sheet _sheet;
-        private readonly List<Centermark> _marks = new List<Centermark>();
 
         internal Centermarks(Sheet sheet)
         {
             _sheet = sheet;
         }
 
-        public int Count
-        {
-            get { return _marks.Count; }
-        }
-
         public Centermark this[int index]
         {
-            get { return Lists.Item(_marks, index, "centre mark"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Centermark>(_marks).GetEnumerator();
+            get { return Lists.Item(Items, index, "centre mark"); }
         }
 
         /// <summary>A centre mark at a circle's or arc's centre, or at the point an intent names.</summary>
@@ -1239,14 +1195,9 @@ namespace Inventor
                 throw new ArgumentException("A centre mark goes on a circle or arc, or on a point.", "Intent");
             }
             var mark = new Centermark(_sheet, _sheet.Drawing.NextId(_sheet.Drawing.Sheets.Items.SelectMany(s => s.Centermarks.Items).Select(m => m.Id)), Intent, null);
-            _marks.Add(mark);
+            Items.Add(mark);
             _sheet.Drawing.MarkDirty();
             return mark;
-        }
-
-        internal List<Centermark> Items
-        {
-            get { return _marks; }
         }
     }
 
@@ -1314,24 +1265,13 @@ namespace Inventor
     }
 
     /// <summary>A sheet's centerlines (centerline.&lt;id&gt;.* in the file), 1-based.</summary>
-    public partial class Centerlines : IEnumerable
+    public partial class Centerlines : OneBasedList<Centerline>
     {
         private readonly Sheet _sheet;
-        private readonly List<Centerline> _lines = new List<Centerline>();
 
         internal Centerlines(Sheet sheet)
         {
             _sheet = sheet;
-        }
-
-        public int Count
-        {
-            get { return _lines.Count; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Centerline>(_lines).GetEnumerator();
         }
 
         /// <summary>A circle of centre lines through the members' centres, about the centre intent.</summary>
@@ -1372,14 +1312,9 @@ namespace Inventor
         private Centerline Add(string kind, List<GeometryIntent> intents)
         {
             var line = new Centerline(_sheet.Drawing.NextId(_sheet.Drawing.Sheets.Items.SelectMany(s => s.Centerlines.Items).Select(c => c.Id)), kind, intents, null);
-            _lines.Add(line);
+            Items.Add(line);
             _sheet.Drawing.MarkDirty();
             return line;
-        }
-
-        internal List<Centerline> Items
-        {
-            get { return _lines; }
         }
     }
 

@@ -159,54 +159,34 @@ namespace Inventor
         }
     }
 
-    /// <summary>A sheet's general notes (note.&lt;id&gt;.* in the file), 1-based.</summary>
-    public partial class GeneralNotes : IEnumerable
+    /// <summary>What the collections of one kind of note share: the sheet, a new note's data and its adding.</summary>
+    public abstract partial class SheetNotes<T> : OneBasedList<T> where T : DrawingNote
     {
         private readonly Sheet _sheet;
-        private readonly List<GeneralNote> _notes = new List<GeneralNote>();
 
-        internal GeneralNotes(Sheet sheet)
+        internal SheetNotes(Sheet sheet)
         {
             _sheet = sheet;
         }
 
-        public int Count
+        /// <summary>The data of a new note of the kind, with the drawing's next note id.</summary>
+        internal NoteData NewData(string kind, string formatted, double x, double y)
         {
-            get { return _notes.Count; }
+            return new NoteData(_sheet, _sheet.Drawing.NewNoteId(), kind, formatted, x, y);
         }
 
-        public GeneralNote this[int index]
+        internal T Added(T note)
         {
-            get { return Lists.Item(_notes, index, "note"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<GeneralNote>(_notes).GetEnumerator();
-        }
-
-        /// <summary>A note of one line whose top left corner is the point (cm).</summary>
-        public GeneralNote AddFitted(Point2d PlacementPoint, string FormattedText, object TextStyle = null)
-        {
-            if (PlacementPoint == null)
-            {
-                throw new ArgumentNullException("PlacementPoint");
-            }
-            var note = new GeneralNote(new NoteData(_sheet, _sheet.Drawing.NewNoteId(), "general", FormattedText, PlacementPoint.X, PlacementPoint.Y));
-            _notes.Add(note);
+            Items.Add(note);
             _sheet.Drawing.MarkDirty();
             return note;
         }
-
-        internal List<GeneralNote> Items
-        {
-            get { return _notes; }
-        }
     }
 
-    public partial class GeneralNote : DrawingNote
+    /// <summary>A note whose text is a plain string, placed at a point (every kind but hole/thread notes).</summary>
+    public abstract partial class PlacedNote : DrawingNote
     {
-        internal GeneralNote(NoteData data) : base(data)
+        internal PlacedNote(NoteData data) : base(data)
         {
         }
 
@@ -216,14 +196,10 @@ namespace Inventor
             get { return Data.Shown; }
         }
 
-        /// <summary>The text with its tags (StyleOverride, Property, Parameter ...).</summary>
-        public string FormattedText
-        {
-            get { return Data.Formatted; }
-            set { Data.SetFormatted(value); }
-        }
-
-        /// <summary>The top left corner of the note on the sheet, cm (a copy: set it to move the note).</summary>
+        /// <summary>
+        /// Where the note stands on the sheet, cm (a copy: set it to move the note): the top left corner of a general
+        /// note, where a leader note's text hangs from, the centre of a bend or chamfer note's text.
+        /// </summary>
         public Point2d Position
         {
             get { return Data.Position; }
@@ -234,28 +210,50 @@ namespace Inventor
         {
             get { return Data.Box; }
         }
+    }
 
+    /// <summary>A sheet's general notes (note.&lt;id&gt;.* in the file), 1-based.</summary>
+    public partial class GeneralNotes : SheetNotes<GeneralNote>
+    {
+        internal GeneralNotes(Sheet sheet) : base(sheet)
+        {
+        }
+
+        public GeneralNote this[int index]
+        {
+            get { return Lists.Item(Items, index, "note"); }
+        }
+
+        /// <summary>A note of one line whose top left corner is the point (cm).</summary>
+        public GeneralNote AddFitted(Point2d PlacementPoint, string FormattedText, object TextStyle = null)
+        {
+            if (PlacementPoint == null)
+            {
+                throw new ArgumentNullException("PlacementPoint");
+            }
+            return Added(new GeneralNote(NewData("general", FormattedText, PlacementPoint.X, PlacementPoint.Y)));
+        }
+    }
+
+    public partial class GeneralNote : PlacedNote
+    {
+        internal GeneralNote(NoteData data) : base(data)
+        {
+        }
+
+        /// <summary>The text with its tags (StyleOverride, Property, Parameter ...).</summary>
+        public string FormattedText
+        {
+            get { return Data.Formatted; }
+            set { Data.SetFormatted(value); }
+        }
     }
 
     /// <summary>A sheet's leader notes, 1-based.</summary>
-    public partial class LeaderNotes : IEnumerable
+    public partial class LeaderNotes : SheetNotes<LeaderNote>
     {
-        private readonly Sheet _sheet;
-        private readonly List<LeaderNote> _notes = new List<LeaderNote>();
-
-        internal LeaderNotes(Sheet sheet)
+        internal LeaderNotes(Sheet sheet) : base(sheet)
         {
-            _sheet = sheet;
-        }
-
-        public int Count
-        {
-            get { return _notes.Count; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<LeaderNote>(_notes).GetEnumerator();
         }
 
         /// <summary>A note whose text hangs from the first point (a Point2d), its leader running on to the last (a point or an intent).</summary>
@@ -266,7 +264,7 @@ namespace Inventor
                 throw new ArgumentException("A leader note's first point is a Point2d.", "LeaderPoints");
             }
             var text = (Point2d)LeaderPoints[1];
-            var note = new LeaderNote(new NoteData(_sheet, _sheet.Drawing.NewNoteId(), "leader", FormattedText, text.X, text.Y));
+            var note = new LeaderNote(NewData("leader", FormattedText, text.X, text.Y));
             foreach (object point in LeaderPoints)
             {
                 var intent = point as GeometryIntent;
@@ -275,26 +273,14 @@ namespace Inventor
                     note.Data.Attached.Add(intent);
                 }
             }
-            _notes.Add(note);
-            _sheet.Drawing.MarkDirty();
-            return note;
-        }
-
-        internal List<LeaderNote> Items
-        {
-            get { return _notes; }
+            return Added(note);
         }
     }
 
-    public partial class LeaderNote : DrawingNote
+    public partial class LeaderNote : PlacedNote
     {
         internal LeaderNote(NoteData data) : base(data)
         {
-        }
-
-        public string Text
-        {
-            get { return Data.Shown; }
         }
 
         public string FormattedText
@@ -302,40 +288,13 @@ namespace Inventor
             get { return Data.Formatted; }
             set { Data.SetFormatted(value); }
         }
-
-        /// <summary>Where the text hangs from, cm (a copy: set it to move the text).</summary>
-        public Point2d Position
-        {
-            get { return Data.Position; }
-            set { Data.Position = value; }
-        }
-
-        public Box2d RangeBox
-        {
-            get { return Data.Box; }
-        }
-
     }
 
     /// <summary>A sheet's bend notes, 1-based.</summary>
-    public partial class BendNotes : IEnumerable
+    public partial class BendNotes : SheetNotes<BendNote>
     {
-        private readonly Sheet _sheet;
-        private readonly List<BendNote> _notes = new List<BendNote>();
-
-        internal BendNotes(Sheet sheet)
+        internal BendNotes(Sheet sheet) : base(sheet)
         {
-            _sheet = sheet;
-        }
-
-        public int Count
-        {
-            get { return _notes.Count; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<BendNote>(_notes).GetEnumerator();
         }
 
         /// <summary>A note on a bend line ("UP" or "DOWN": the stand-in knows no bend angle or radius), centred on its middle.</summary>
@@ -346,64 +305,24 @@ namespace Inventor
                 throw new ArgumentException("A bend note goes on a bend line.", "Curve");
             }
             Point2d at = Position as Point2d ?? Curve.MidPoint;
-            var note = new BendNote(new NoteData(_sheet, _sheet.Drawing.NewNoteId(), "bend",
-                Curve.EdgeType == DrawingEdgeTypeEnum.kBendUpEdge ? "UP" : "DOWN", at.X, at.Y));
+            var note = new BendNote(NewData("bend", Curve.EdgeType == DrawingEdgeTypeEnum.kBendUpEdge ? "UP" : "DOWN", at.X, at.Y));
             note.Data.Attached.Add(GeometryIntent.Create(Curve, null));
-            _notes.Add(note);
-            _sheet.Drawing.MarkDirty();
-            return note;
-        }
-
-        internal List<BendNote> Items
-        {
-            get { return _notes; }
+            return Added(note);
         }
     }
 
-    public partial class BendNote : DrawingNote
+    public partial class BendNote : PlacedNote
     {
         internal BendNote(NoteData data) : base(data)
         {
         }
-
-        public string Text
-        {
-            get { return Data.Shown; }
-        }
-
-        /// <summary>The centre of the note's text, cm (a copy: set it to move the note).</summary>
-        public Point2d Position
-        {
-            get { return Data.Position; }
-            set { Data.Position = value; }
-        }
-
-        public Box2d RangeBox
-        {
-            get { return Data.Box; }
-        }
-
     }
 
     /// <summary>A sheet's chamfer notes, 1-based.</summary>
-    public partial class ChamferNotes : IEnumerable
+    public partial class ChamferNotes : SheetNotes<ChamferNote>
     {
-        private readonly Sheet _sheet;
-        private readonly List<ChamferNote> _notes = new List<ChamferNote>();
-
-        internal ChamferNotes(Sheet sheet)
+        internal ChamferNotes(Sheet sheet) : base(sheet)
         {
-            _sheet = sheet;
-        }
-
-        public int Count
-        {
-            get { return _notes.Count; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<ChamferNote>(_notes).GetEnumerator();
         }
 
         /// <summary>A note on a chamfer line measured against a reference line: "&lt;leg along the reference&gt; x &lt;angle&gt;°".</summary>
@@ -430,63 +349,25 @@ namespace Inventor
             }
             double leg = la * Math.Cos(angle) / one.Parent.Scale * 10;
             string text = leg.ToString("0.##", CultureInfo.InvariantCulture) + " x " + (angle * 180 / Math.PI).ToString("0.#", CultureInfo.InvariantCulture) + "°";
-            var note = new ChamferNote(new NoteData(_sheet, _sheet.Drawing.NewNoteId(), "chamfer", text, Position.X, Position.Y));
+            var note = new ChamferNote(NewData("chamfer", text, Position.X, Position.Y));
             note.Data.Attached.Add(chamfer);
             note.Data.Attached.Add(reference);
-            _notes.Add(note);
-            _sheet.Drawing.MarkDirty();
-            return note;
-        }
-
-        internal List<ChamferNote> Items
-        {
-            get { return _notes; }
+            return Added(note);
         }
     }
 
-    public partial class ChamferNote : DrawingNote
+    public partial class ChamferNote : PlacedNote
     {
         internal ChamferNote(NoteData data) : base(data)
         {
         }
-
-        public string Text
-        {
-            get { return Data.Shown; }
-        }
-
-        public Point2d Position
-        {
-            get { return Data.Position; }
-            set { Data.Position = value; }
-        }
-
-        public Box2d RangeBox
-        {
-            get { return Data.Box; }
-        }
-
     }
 
     /// <summary>A sheet's hole and thread notes, 1-based.</summary>
-    public partial class HoleThreadNotes : IEnumerable
+    public partial class HoleThreadNotes : SheetNotes<HoleThreadNote>
     {
-        private readonly Sheet _sheet;
-        private readonly List<HoleThreadNote> _notes = new List<HoleThreadNote>();
-
-        internal HoleThreadNotes(Sheet sheet)
+        internal HoleThreadNotes(Sheet sheet) : base(sheet)
         {
-            _sheet = sheet;
-        }
-
-        public int Count
-        {
-            get { return _notes.Count; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<HoleThreadNote>(_notes).GetEnumerator();
         }
 
         /// <summary>
@@ -512,19 +393,11 @@ namespace Inventor
                 double diameter = shape.Kind == ModelCurveKind.Line ? 2 * curve.Curve.Radius : 2 * shape.N[2] / curve.Parent.Scale;
                 text = "Ø" + (diameter * 10).ToString("0.##", CultureInfo.InvariantCulture);
             }
-            var note = new HoleThreadNote(new NoteData(_sheet, _sheet.Drawing.NewNoteId(), "hole", "<DimensionValue/>", PlacementPoint.X, PlacementPoint.Y)
-            {
-                Value = text
-            });
+            NoteData data = NewData("hole", "<DimensionValue/>", PlacementPoint.X, PlacementPoint.Y);
+            data.Value = text;
+            var note = new HoleThreadNote(data);
             note.Data.Attached.Add(intent);
-            _notes.Add(note);
-            _sheet.Drawing.MarkDirty();
-            return note;
-        }
-
-        internal List<HoleThreadNote> Items
-        {
-            get { return _notes; }
+            return Added(note);
         }
     }
 

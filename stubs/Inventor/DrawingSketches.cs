@@ -11,29 +11,18 @@ using System.Linq;
 namespace Inventor
 {
     /// <summary>The sketches drawn on a view (viewsketch.&lt;id&gt; in the file), 1-based.</summary>
-    public partial class DrawingSketches : IEnumerable
+    public partial class DrawingSketches : OneBasedList<DrawingSketch>
     {
         private readonly DrawingView _view;
-        private readonly List<DrawingSketch> _sketches = new List<DrawingSketch>();
 
         internal DrawingSketches(DrawingView view)
         {
             _view = view;
         }
 
-        public int Count
-        {
-            get { return _sketches.Count; }
-        }
-
         public DrawingSketch this[int index]
         {
-            get { return Lists.Item(_sketches, index, "sketch"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<DrawingSketch>(_sketches).GetEnumerator();
+            get { return Lists.Item(Items, index, "sketch"); }
         }
 
         /// <summary>A new, empty sketch on the view.</summary>
@@ -42,14 +31,9 @@ namespace Inventor
             DrawingDocument drawing = _view.Sheet.Drawing;
             var sketch = new DrawingSketch(drawing, _view, drawing.NextId(drawing.Sheets.Items
                 .SelectMany(s => s.DrawingViews.Items).SelectMany(v => v.Sketches.Items).Select(k => k.Id)));
-            _sketches.Add(sketch);
+            Items.Add(sketch);
             drawing.MarkDirty();
             return sketch;
-        }
-
-        internal List<DrawingSketch> Items
-        {
-            get { return _sketches; }
         }
     }
 
@@ -361,20 +345,13 @@ namespace Inventor
     }
 
     /// <summary>A drawing's sketched symbol definitions (symboldef.&lt;name&gt;.&lt;n&gt; in the file), 1-based.</summary>
-    public partial class SketchedSymbolDefinitions : IEnumerable
+    public partial class SketchedSymbolDefinitions : OneBasedList<SketchedSymbolDefinition>
     {
         private readonly DrawingDocument _drawing;
 
         internal SketchedSymbolDefinitions(DrawingDocument drawing)
         {
             _drawing = drawing;
-        }
-
-        internal List<SketchedSymbolDefinition> Items { get; } = new List<SketchedSymbolDefinition>();
-
-        public int Count
-        {
-            get { return Items.Count; }
         }
 
         public SketchedSymbolDefinition this[object Index]
@@ -393,11 +370,6 @@ namespace Inventor
                 }
                 return Lists.Item(Items, Convert.ToInt32(Index, CultureInfo.InvariantCulture), "sketched symbol");
             }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<SketchedSymbolDefinition>(Items).GetEnumerator();
         }
 
         /// <summary>A new, empty symbol definition of a free name.</summary>
@@ -446,7 +418,7 @@ namespace Inventor
     }
 
     /// <summary>A sheet's sketched symbols (symbol.&lt;id&gt;.* in the file), 1-based.</summary>
-    public partial class SketchedSymbols : IEnumerable
+    public partial class SketchedSymbols : OneBasedList<SketchedSymbol>
     {
         private readonly Sheet _sheet;
 
@@ -455,21 +427,9 @@ namespace Inventor
             _sheet = sheet;
         }
 
-        internal List<SketchedSymbol> Items { get; } = new List<SketchedSymbol>();
-
-        public int Count
-        {
-            get { return Items.Count; }
-        }
-
         public SketchedSymbol this[int index]
         {
             get { return Lists.Item(Items, index, "sketched symbol"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<SketchedSymbol>(Items).GetEnumerator();
         }
 
         /// <summary>Places a symbol at a point (cm), turned (radians) and scaled, with the strings for its prompts.</summary>

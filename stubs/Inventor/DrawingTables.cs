@@ -30,29 +30,18 @@ namespace Inventor
     }
 
     /// <summary>A sheet's hole tables, 1-based.</summary>
-    public partial class HoleTables : IEnumerable
+    public partial class HoleTables : OneBasedList<HoleTable>
     {
         private readonly Sheet _sheet;
-        private readonly List<HoleTable> _tables = new List<HoleTable>();
 
         internal HoleTables(Sheet sheet)
         {
             _sheet = sheet;
         }
 
-        public int Count
-        {
-            get { return _tables.Count; }
-        }
-
         public HoleTable this[int index]
         {
-            get { return Lists.Item(_tables, index, "hole table"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<HoleTable>(_tables).GetEnumerator();
+            get { return Lists.Item(Items, index, "hole table"); }
         }
 
         /// <summary>A table of the view's holes whose top left corner is the point (cm).</summary>
@@ -68,14 +57,9 @@ namespace Inventor
             }
             var table = new HoleTable(_sheet, _sheet.Drawing.NextId(_sheet.Drawing.Sheets.Items.SelectMany(s => s.HoleTables.Items).Select(t => t.Id)),
                 ViewOrOrigin, PlacementPoint.X, PlacementPoint.Y);
-            _tables.Add(table);
+            Items.Add(table);
             _sheet.Drawing.MarkDirty();
             return table;
-        }
-
-        internal List<HoleTable> Items
-        {
-            get { return _tables; }
         }
     }
 
@@ -370,29 +354,18 @@ namespace Inventor
     }
 
     /// <summary>A sheet's parts lists, 1-based.</summary>
-    public partial class PartsLists : IEnumerable
+    public partial class PartsLists : OneBasedList<PartsList>
     {
         private readonly Sheet _sheet;
-        private readonly List<PartsList> _lists = new List<PartsList>();
 
         internal PartsLists(Sheet sheet)
         {
             _sheet = sheet;
         }
 
-        public int Count
-        {
-            get { return _lists.Count; }
-        }
-
         public PartsList this[int index]
         {
-            get { return Lists.Item(_lists, index, "parts list"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<PartsList>(_lists).GetEnumerator();
+            get { return Lists.Item(Items, index, "parts list"); }
         }
 
         /// <summary>The parts list of the view's assembly (its structured BOM), its top right corner at the point (cm).</summary>
@@ -414,14 +387,9 @@ namespace Inventor
             }
             var list = new PartsList(_sheet, _sheet.Drawing.NextId(_sheet.Drawing.Sheets.Items.SelectMany(s => s.PartsLists.Items).Select(p => p.Id)),
                 ViewOrModel, PlacementPoint.X, PlacementPoint.Y);
-            _lists.Add(list);
+            Items.Add(list);
             _sheet.Drawing.MarkDirty();
             return list;
-        }
-
-        internal List<PartsList> Items
-        {
-            get { return _lists; }
         }
     }
 
@@ -716,27 +684,16 @@ namespace Inventor
     }
 
     /// <summary>A drawing's parts list styles (partsliststyle.&lt;id&gt;=&lt;name&gt; in the file; else one, "Parts List"), 1-based.</summary>
-    public partial class PartsListStyles : IEnumerable
+    public partial class PartsListStyles : OneBasedList<PartsListStyle>
     {
         internal PartsListStyles()
         {
-        }
-
-        internal List<PartsListStyle> Items { get; } = new List<PartsListStyle> { new PartsListStyle("Parts List") };
-
-        public int Count
-        {
-            get { return Items.Count; }
+            Items.Add(new PartsListStyle("Parts List"));
         }
 
         public PartsListStyle this[int index]
         {
             get { return Lists.Item(Items, index, "parts list style"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<PartsListStyle>(Items).GetEnumerator();
         }
     }
 
@@ -746,29 +703,18 @@ namespace Inventor
     }
 
     /// <summary>A sheet's balloons, 1-based.</summary>
-    public partial class Balloons : IEnumerable
+    public partial class Balloons : OneBasedList<Balloon>
     {
         private readonly Sheet _sheet;
-        private readonly List<Balloon> _balloons = new List<Balloon>();
 
         internal Balloons(Sheet sheet)
         {
             _sheet = sheet;
         }
 
-        public int Count
-        {
-            get { return _balloons.Count; }
-        }
-
         public Balloon this[int index]
         {
-            get { return Lists.Item(_balloons, index, "balloon"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Balloon>(_balloons).GetEnumerator();
+            get { return Lists.Item(Items, index, "balloon"); }
         }
 
         /// <summary>
@@ -795,14 +741,9 @@ namespace Inventor
             var at = (Point2d)LeaderPoints[1];
             var balloon = new Balloon(_sheet, _sheet.Drawing.NextId(_sheet.Drawing.Sheets.Items.SelectMany(s => s.Balloons.Items).Select(b => b.Id)),
                 item, at.X, at.Y, intent);
-            _balloons.Add(balloon);
+            Items.Add(balloon);
             _sheet.Drawing.MarkDirty();
             return balloon;
-        }
-
-        internal List<Balloon> Items
-        {
-            get { return _balloons; }
         }
 
         /// <summary>The item number of the top-level BOM row the curve's component sits under; null when none.</summary>

@@ -48,10 +48,9 @@ namespace Inventor
     }
 
     /// <summary>A drawing's sheets, 1-based.</summary>
-    public partial class Sheets : IEnumerable
+    public partial class Sheets : OneBasedList<Sheet>
     {
         private readonly DrawingDocument _drawing;
-        private readonly List<Sheet> _sheets = new List<Sheet>();
         private Sheet _active;
 
         internal Sheets(DrawingDocument drawing)
@@ -59,19 +58,9 @@ namespace Inventor
             _drawing = drawing;
         }
 
-        public int Count
-        {
-            get { return _sheets.Count; }
-        }
-
         public Sheet this[int index]
         {
-            get { return Lists.Item(_sheets, index, "sheet"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Sheet>(_sheets).GetEnumerator();
+            get { return Lists.Item(Items, index, "sheet"); }
         }
 
         /// <summary>Adds a sheet of the format's size, named SheetName or else after the format, and makes it active.</summary>
@@ -124,7 +113,7 @@ namespace Inventor
 
         internal Sheet Active
         {
-            get { return _active ?? (_sheets.Count > 0 ? _sheets[0] : null); }
+            get { return _active ?? (Items.Count > 0 ? Items[0] : null); }
             set { _active = value; }
         }
 
@@ -133,33 +122,28 @@ namespace Inventor
             get { return _drawing; }
         }
 
-        internal List<Sheet> Items
-        {
-            get { return _sheets; }
-        }
-
         internal Sheet Load(string id, string name)
         {
             var sheet = new Sheet(this, id, name);
-            _sheets.Add(sheet);
+            Items.Add(sheet);
             return sheet;
         }
 
         internal Sheet Find(string id)
         {
-            return _sheets.Find(s => s.Id == id);
+            return Items.Find(s => s.Id == id);
         }
 
         internal void Remove(Sheet sheet)
         {
-            if (_sheets.Count == 1)
+            if (Items.Count == 1)
             {
                 throw new InvalidOperationException("A drawing keeps at least one sheet.");
             }
-            _sheets.Remove(sheet);
+            Items.Remove(sheet);
             if (ReferenceEquals(_active, sheet))
             {
-                _active = _sheets[0];
+                _active = Items[0];
             }
             _drawing.MarkDirty();
             _drawing.Application.Documents.Sweep();
@@ -167,8 +151,8 @@ namespace Inventor
 
         internal string NewId()
         {
-            int next = _sheets.Count + 1;
-            foreach (Sheet sheet in _sheets)
+            int next = Items.Count + 1;
+            foreach (Sheet sheet in Items)
             {
                 int number;
                 if (int.TryParse(sheet.Id, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) && number >= next)
@@ -418,30 +402,13 @@ namespace Inventor
     }
 
     /// <summary>The sheet formats a drawing offers (sheetformat.&lt;id&gt;=&lt;name&gt;|&lt;size&gt;), 1-based.</summary>
-    public partial class SheetFormats : IEnumerable
+    public partial class SheetFormats : OneBasedList<SheetFormat>
     {
-        private readonly List<SheetFormat> _formats = new List<SheetFormat>();
-
         internal SheetFormats() { }
-
-        public int Count
-        {
-            get { return _formats.Count; }
-        }
 
         public SheetFormat this[int index]
         {
-            get { return Lists.Item(_formats, index, "sheet format"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<SheetFormat>(_formats).GetEnumerator();
-        }
-
-        internal List<SheetFormat> Items
-        {
-            get { return _formats; }
+            get { return Lists.Item(Items, index, "sheet format"); }
         }
     }
 
@@ -467,29 +434,18 @@ namespace Inventor
     }
 
     /// <summary>The views on a sheet, 1-based.</summary>
-    public partial class DrawingViews : IEnumerable
+    public partial class DrawingViews : OneBasedList<DrawingView>
     {
         private readonly Sheet _sheet;
-        private readonly List<DrawingView> _views = new List<DrawingView>();
 
         internal DrawingViews(Sheet sheet)
         {
             _sheet = sheet;
         }
 
-        public int Count
-        {
-            get { return _views.Count; }
-        }
-
         public DrawingView this[int index]
         {
-            get { return Lists.Item(_views, index, "view"); }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<DrawingView>(_views).GetEnumerator();
+            get { return Lists.Item(Items, index, "view"); }
         }
 
         /// <summary>
@@ -549,7 +505,7 @@ namespace Inventor
             };
             view.LoadPlacement(Position.X, Position.Y, Scale);
             view.LoadOrientation(toward, up);
-            _views.Add(view);
+            Items.Add(view);
             drawing.MarkDirty();
             return view;
         }
@@ -672,14 +628,9 @@ namespace Inventor
             view.ViewStyle = style;
             view.LoadPlacement(position.X, position.Y, scale);
             view.LoadOrientation(toward, up);
-            _views.Add(view);
+            Items.Add(view);
             _sheet.Drawing.MarkDirty();
             return view;
-        }
-
-        internal List<DrawingView> Items
-        {
-            get { return _views; }
         }
     }
 

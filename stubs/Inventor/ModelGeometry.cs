@@ -532,25 +532,13 @@ namespace Inventor
     }
 
     /// <summary>Named attribute sets on an object (the stand-in keeps their names only).</summary>
-    public partial class AttributeSets : IEnumerable
+    public partial class AttributeSets : OneBasedList<AttributeSet>
     {
         private readonly Action _changed;
 
         internal AttributeSets(Action changed)
         {
             _changed = changed;
-        }
-
-        internal List<AttributeSet> Items { get; } = new List<AttributeSet>();
-
-        public int Count
-        {
-            get { return Items.Count; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<AttributeSet>(Items).GetEnumerator();
         }
 
         public bool get_NameIsUsed(string AttributeSetName)
