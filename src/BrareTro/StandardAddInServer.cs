@@ -67,6 +67,12 @@ namespace BrareTro
 
             HomePage home = new HomePage(_settings, OnSettingsChanged, OnAppearanceChanged, _app);
             _pages.Add(home);
+            _pages.Add(new Panels.Selection.SelectionPage(_app, _settings));
+            _pages.Add(new Panels.Workspace.WorkspacePage(_app, _settings));
+            _pages.Add(new Panels.Rename.RenamePage(_app, _settings));
+            _pages.Add(new Panels.Bom.BomPage(_app, _settings));
+            _pages.Add(new Panels.DesignReport.DesignReportPage(_app, _settings));
+            _pages.Add(new Panels.AssemblyTools.AssemblyToolsPage(_app, _settings));
             _shell = new MainShellPanel(EnabledPages, home.PageId);
             home.AttachPageVisibility(new PageVisibility
             {

@@ -134,7 +134,7 @@ namespace BrareTro.Report
                     continue;
 
                 IEnumerable<DesignIssue> found;
-                try { found = check.Run(document); }
+                try { found = check.Run(document).ToList(); }
                 catch (Exception) { continue; }   // one broken check never sinks the report
 
                 foreach (DesignIssue issue in found)

@@ -159,7 +159,7 @@ namespace BrareTro.Report
         {
             try
             {
-                ReferencedFileDescriptor descriptor = occurrence.ReferencedFileDescriptor;
+                FileDescriptor descriptor = occurrence.ReferencedFileDescriptor;
                 if (descriptor == null)
                     return null;
 

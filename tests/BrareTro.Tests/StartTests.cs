@@ -24,7 +24,7 @@ namespace BrareTro.Tests
 
                 Shell.ShellHostControl shell = session.Shell;
                 Assert.Equal("home", shell.ActivePageId);
-                Assert.Equal(new[] { "home" }, AddInSession.FindIn<VerticalIconBar>(shell).GetItemLayout().Select(i => i.Item1));
+                Assert.Equal("home", AddInSession.FindIn<VerticalIconBar>(shell).GetItemLayout().First().Item1);
                 Assert.NotNull(AddInSession.FindIn<LicencePanelUc>(AddInSession.FindIn<OverviewPanelUc>(shell)));
 
                 session.OpenSubPage("home.settings");

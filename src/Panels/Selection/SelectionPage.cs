@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Inventor = global::Inventor;
 using BrareTro.Settings;
 using BrareTro.Shell;
 

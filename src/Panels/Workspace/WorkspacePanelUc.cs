@@ -360,6 +360,7 @@ namespace BrareTro.Panels.Workspace
                 }
             }
 
+            OnFolderSelected();
             if (done == 0 && skipped > 0 && firstFailure == null)
             {
                 Inform(UiLanguage.T("Cancelled — nothing was copied."));
@@ -370,7 +371,6 @@ namespace BrareTro.Panels.Workspace
                 if (leftBehind && labelStatus.ForeColor == Theme.Ok)
                     labelStatus.ForeColor = Theme.Warn; // something was left behind
             }
-            OnFolderSelected();
             UpdateProjectFolderLabel();
         }
 
@@ -448,9 +448,9 @@ namespace BrareTro.Panels.Workspace
             }
             else
             {
+                OnFolderSelected();
                 labelStatus.ForeColor = result.Value.LeftSomethingBehind ? Theme.Warn : Theme.Ok;
                 labelStatus.Text = result.Message;
-                OnFolderSelected();
             }
         }
 

@@ -375,6 +375,32 @@ namespace BrareTro.Panels.Rename
             handlingCode = HandlingCodeEnum.kEventNotHandled;
         }
 
+        private void HookInventorEvents()
+        {
+            if (_eventsHooked || _application == null) return;
+            try
+            {
+                _application.CommandManager.UserInputEvents.OnSelect += OnSelect;
+                _application.CommandManager.UserInputEvents.OnUnSelect += OnUnSelect;
+                _application.ApplicationEvents.OnActivateDocument += OnActivateDocument;
+                _eventsHooked = true;
+            }
+            catch (Exception exception) { ErrorLog.Write(exception, "attaching the rename panel to Inventor's events"); }
+        }
+
+        private void UnhookInventorEvents()
+        {
+            if (!_eventsHooked || _application == null) return;
+            try
+            {
+                _application.CommandManager.UserInputEvents.OnSelect -= OnSelect;
+                _application.CommandManager.UserInputEvents.OnUnSelect -= OnUnSelect;
+                _application.ApplicationEvents.OnActivateDocument -= OnActivateDocument;
+            }
+            catch (Exception exception) { ErrorLog.Write(exception, "detaching the rename panel from Inventor's events"); }
+            _eventsHooked = false;
+        }
+
         /// <summary>
         /// The document the panel acts on. A part or assembly selected in the
         /// browser wins over the active window, so a part that is not on screen
