@@ -39,5 +39,35 @@ namespace BrareTro.Tests
             }
             Assert.False(session.App.UserInterfaceManager.DockableWindows["braretro.shell.main"].Visible);
         }
+
+        [Fact]
+        public void ActivatingADocument_SwitchesTheOpenPage_OnlyWhenFollowingIsOnAndThePanelIsOpen()
+        {
+            string folder = AddInSession.NewFolder();
+            string part = AddInSession.WriteDocument(folder, "Plate.ipt", "kind=part");
+            string assembly = AddInSession.WriteDocument(folder, "Frame.iam", "kind=assembly", "occ.1.file=Plate.ipt", "occ.1.name=Plate:1");
+            using (AddInSession session = new AddInSession(folder: folder, documents: new[] { assembly, part }))
+            {
+                Shell.ShellHostControl shell = session.Shell;
+                Assert.Equal("home", shell.ActivePageId);
+
+                session.App.Documents.Open(assembly).Activate();
+                AddInSession.Pump();
+                Assert.Equal("selection", shell.ActivePageId);
+
+                shell.OpenPage("home");
+                session.OpenSubPage("home.settings");
+                ((CheckBox)AddInSession.Named(shell, "checkAutoSwitch")).Checked = false;
+                session.App.Documents.Open(part).Activate();
+                session.App.Documents.Open(assembly).Activate();
+                Assert.Equal("home", shell.ActivePageId);
+
+                ((CheckBox)AddInSession.Named(shell, "checkAutoSwitch")).Checked = true;
+                shell.Collapse();
+                session.App.Documents.Open(part).Activate();
+                session.App.Documents.Open(assembly).Activate();
+                Assert.Null(shell.ActivePageId);
+            }
+        }
     }
 }
