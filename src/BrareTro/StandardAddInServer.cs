@@ -73,6 +73,9 @@ namespace BrareTro
             _pages.Add(new Panels.Bom.BomPage(_app, _settings));
             _pages.Add(new Panels.DesignReport.DesignReportPage(_app, _settings));
             _pages.Add(new Panels.AssemblyTools.AssemblyToolsPage(_app, _settings));
+            _pages.Add(new Panels.EngTools.EngineeringPage());
+            _pages.Add(new Panels.Blocks.BlocksPage(_app, _settings));
+            _pages.Add(new Panels.SingleExport.SingleExportPage(_app, _settings));
             _shell = new MainShellPanel(EnabledPages, home.PageId);
             home.AttachPageVisibility(new PageVisibility
             {

@@ -25,7 +25,7 @@ namespace BrareTro.Tests
             if (prepareSettings != null)
                 prepareSettings(SettingsPath);
             else if (!File.Exists(SettingsPath))
-                File.WriteAllLines(SettingsPath, new[] { "[Licence]", "ServerUrl=", "UpdateUrl=" }); // no test asks the real servers
+                File.WriteAllLines(SettingsPath, Quiet);
 
             App = new Inventor.Application();
             foreach (string document in documents)
@@ -36,6 +36,12 @@ namespace BrareTro.Tests
         }
 
         public string Folder { get; private set; }
+
+        /// <summary>
+        /// The settings a test starts with: no test asks the real licence and update servers, and the open
+        /// page stays open when a document is activated (StartTests checks that following).
+        /// </summary>
+        public static readonly string[] Quiet = { "[Licence]", "ServerUrl=", "UpdateUrl=", "[Shell]", "AutoSwitchPanels=false" };
 
         public static string NewFolder()
         {

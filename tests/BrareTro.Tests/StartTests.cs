@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using BrareTro.Licensing;
@@ -46,7 +47,8 @@ namespace BrareTro.Tests
             string folder = AddInSession.NewFolder();
             string part = AddInSession.WriteDocument(folder, "Plate.ipt", "kind=part");
             string assembly = AddInSession.WriteDocument(folder, "Frame.iam", "kind=assembly", "occ.1.file=Plate.ipt", "occ.1.name=Plate:1");
-            using (AddInSession session = new AddInSession(folder: folder, documents: new[] { assembly, part }))
+            using (AddInSession session = new AddInSession(folder: folder, documents: new[] { assembly, part },
+                prepareSettings: path => File.WriteAllLines(path, new[] { "[Licence]", "ServerUrl=", "UpdateUrl=" })))
             {
                 Shell.ShellHostControl shell = session.Shell;
                 Assert.Equal("home", shell.ActivePageId);
@@ -54,6 +56,8 @@ namespace BrareTro.Tests
                 session.App.Documents.Open(assembly).Activate();
                 AddInSession.Pump();
                 Assert.Equal("selection", shell.ActivePageId);
+                session.App.Documents.Open(part).Activate();
+                Assert.Equal("blocks", shell.ActivePageId);
 
                 shell.OpenPage("home");
                 session.OpenSubPage("home.settings");

@@ -56,7 +56,7 @@ namespace BrareTro.Tests
         {
             string settings = Path.Combine(_folder, "config", "BrareTro", "settings.ini");
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
-            File.WriteAllLines(settings, new[] { "[Licence]", "ServerUrl=", "UpdateUrl=", "[Workspace.Folders]", "Folder01=" + _library });
+            File.WriteAllLines(settings, AddInSession.Quiet.Concat(new[] { "[Workspace.Folders]", "Folder01=" + _library }));
             return new AddInSession(folder: _folder, documents: documents);
         }
 

@@ -64,7 +64,7 @@ namespace BrareTro.Panels.EngTools
                 return;
             }
 
-            int index = current != null ? comboTable.Items.IndexOf(current) : -1;
+            int index = current != null ? comboTable.FindStringExact(current.ToString()) : -1;
             comboTable.SelectedIndex = index >= 0 ? index : 0;
             ShowSelected();
         }

@@ -289,7 +289,7 @@ namespace BrareTro.Panels.Blocks
                         {
                             // the ListViewItem only keeps an index into the
                             // ImageList; the previews are disposed below
-                            imagesBlocks.Images.Add(preview.Preview);
+                            imagesBlocks.Images.Add(new System.Drawing.Bitmap(preview.Preview));
                             item.ImageIndex = imagesBlocks.Images.Count - 1;
                         }
                         else

@@ -113,6 +113,28 @@ namespace BrareTro.Panels.SingleExport
          handlingCode = Inventor.HandlingCodeEnum.kEventNotHandled;
       }
 
+      private void HookInventorEvents()
+      {
+         if (_eventsHooked || _application == null)
+            return;
+
+         _application.CommandManager.UserInputEvents.OnSelect   += OnSelect;
+         _application.CommandManager.UserInputEvents.OnUnSelect += OnUnSelect;
+         _application.ApplicationEvents.OnActivateDocument      += OnActivateDocument;
+         _eventsHooked = true;
+      }
+
+      private void UnhookInventorEvents()
+      {
+         if (!_eventsHooked || _application == null)
+            return;
+
+         _application.CommandManager.UserInputEvents.OnSelect   -= OnSelect;
+         _application.CommandManager.UserInputEvents.OnUnSelect -= OnUnSelect;
+         _application.ApplicationEvents.OnActivateDocument      -= OnActivateDocument;
+         _eventsHooked = false;
+      }
+
       public void RefreshSelection()
       {
          if (_operations == null || _backend == null)
@@ -269,43 +291,61 @@ namespace BrareTro.Panels.SingleExport
          {
             int ok   = 0;
             int fail = 0;
+            var errors = new List<string>();
+
+            // Counts each export; a failure's message is kept once for the status line.
+            void Count(OperationResult<string> result)
+            {
+               if (!result.Failed)
+               {
+                  ok++;
+                  return;
+               }
+
+               fail++;
+               if (!errors.Contains(result.Message))
+                  errors.Add(result.Message);
+            }
 
             foreach (var item in items)
             {
                // PDF
                var pdf = _operations.ExportPdf(item, outDir);
-               if (pdf.Failed) fail++; else ok++;
+               Count(pdf);
 
                // DXF / laser / flat pattern
                if (!string.IsNullOrEmpty(item.LaserDrawingPath) || item.IsSheetMetal || !string.IsNullOrEmpty(item.DrawingPath))
                {
                   var dxf = _operations.ExportDxf(item, outDir, LaserExportOptions.From(_settings));
-                  if (dxf.Failed) fail++; else ok++;
+                  Count(dxf);
                }
 
                // STP
                if (!string.IsNullOrEmpty(item.ModelPath))
                {
                   var stp = _operations.ExportStp(item, outDir);
-                  if (stp.Failed) fail++; else ok++;
+                  Count(stp);
                }
 
                // STL
                if (!string.IsNullOrEmpty(item.ModelPath))
                {
                   var stl = _operations.ExportStl(item, outDir);
-                  if (stl.Failed) fail++; else ok++;
+                  Count(stl);
                }
 
                // 3D PDF
                if (!string.IsNullOrEmpty(item.ModelPath))
                {
                   var pdf3d = _operations.Export3dPdf(item, outDir);
-                  if (pdf3d.Failed) fail++; else ok++;
+                  Count(pdf3d);
                }
             }
 
-            Ok(UiLanguage.F("Export All complete: {0} file(s) exported, {1} failed.", ok, fail));
+            if (fail == 0)
+               Ok(UiLanguage.F("Export All complete: {0} file(s) exported, {1} failed.", ok, fail));
+            else
+               Warn(UiLanguage.F("Export All complete: {0} file(s) exported, {1} failed.", ok, fail) + " " + string.Join(" ", errors));
          }
          finally
          {
