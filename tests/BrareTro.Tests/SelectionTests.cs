@@ -237,7 +237,7 @@ namespace BrareTro.Tests
         [Fact]
         public void Grid_FollowsTheSelectionAndTheActiveDocument_MultiSelectRules_ReadOnlyRows()
         {
-            using (AddInSession session = StartOnFrame(Settings("[Selection]", "Version=2", "MultiSelect=false", "[Shell]", "AutoSwitchPanels=false")))
+            using (AddInSession session = StartOnFrame(Settings("[Selection]", "Version=2", "MultiSelect=false")))
             {
                 OpenSelection(session);
 
@@ -323,8 +323,7 @@ namespace BrareTro.Tests
         {
             string plate = AddInSession.WriteDocument(_folder, "Plate.ipt", "kind=part");
             string frame = AddInSession.WriteDocument(_folder, "Frame.iam", "kind=assembly", "occ.1.file=Plate.ipt");
-            using (AddInSession session = new AddInSession(prepareSettings: Settings("[Shell]", "AutoSwitchPanels=false"),
-                       folder: _folder, documents: new[] { frame, plate }))
+            using (AddInSession session = new AddInSession(folder: _folder, documents: new[] { frame, plate }))
             {
                 OpenSelection(session);
                 Assert.Equal(new[] { "component", "part", "feature", "body", "facesedges", "sketch", "groups", "annotation" },
@@ -356,7 +355,7 @@ namespace BrareTro.Tests
         [Fact]
         public void Bom_HiddenWithoutSelectedOccurrences_TitledByCount_ApplyWithoutAChoiceChangesNothing()
         {
-            using (AddInSession session = StartOnFrame(Settings("[Shell]", "AutoSwitchPanels=false")))
+            using (AddInSession session = StartOnFrame())
             {
                 OpenSelection(session);
                 Assert.False(Named(session, "bomSection").Visible);
@@ -387,7 +386,7 @@ namespace BrareTro.Tests
                 Assert.False(AddInSession.FindIn<CompanionDashboard>(session.Shell).Visible);
             }
 
-            using (AddInSession session = StartOnFrame(Settings("[Dashboard]", "On=true", "[Shell]", "AutoSwitchPanels=false")))
+            using (AddInSession session = StartOnFrame(Settings("[Dashboard]", "On=true")))
             {
                 OpenSelection(session);
                 Select(session, "Plate:1");
@@ -510,13 +509,10 @@ namespace BrareTro.Tests
             AddInSession.Pump();
         }
 
-        /// <summary>
-        /// A fresh settings.ini holding these lines (and no licence servers). The rules about the page following another
-        /// document brought to the front add [Shell] AutoSwitchPanels=false, else the shell leaves for the part page.
-        /// </summary>
+        /// <summary>A fresh settings.ini: the settings tests start with, and these lines.</summary>
         private static Action<string> Settings(params string[] lines)
         {
-            return path => File.WriteAllLines(path, new[] { "[Licence]", "ServerUrl=", "UpdateUrl=" }.Concat(lines));
+            return path => File.WriteAllLines(path, AddInSession.Quiet.Concat(lines));
         }
 
         private static readonly Action<string> DashboardOn = Settings("[Dashboard]", "On=true");
