@@ -392,27 +392,10 @@ namespace BrareTro.Tests
             }
         }
 
-        private static XDocument Part(ZipArchive zip, string name)
-        {
-            using (Stream stream = zip.GetEntry(name).Open()) return XDocument.Load(stream);
-        }
+        private static XDocument Part(ZipArchive zip, string name) { return XlsxTests.Part(zip, name); }
 
-        private static byte[] Bytes(ZipArchive zip, string name)
-        {
-            using (Stream stream = zip.GetEntry(name).Open())
-            using (var copy = new MemoryStream())
-            {
-                stream.CopyTo(copy);
-                return copy.ToArray();
-            }
-        }
+        private static byte[] Bytes(ZipArchive zip, string name) { return XlsxTests.Bytes(zip, name); }
 
-        // Cell reference to (type, text): "n" for a number, "s" for text.
-        private static Dictionary<string, Tuple<string, string>> Cells(XDocument sheet)
-        {
-            return sheet.Descendants(Sheet + "c").ToDictionary(c => (string)c.Attribute("r"), c => (string)c.Attribute("t") == "inlineStr"
-                ? Tuple.Create("s", string.Concat(c.Descendants(Sheet + "t").Select(t => t.Value)))
-                : Tuple.Create((string)c.Attribute("t") ?? "n", (string)c.Element(Sheet + "v")));
-        }
+        private static Dictionary<string, Tuple<string, string>> Cells(XDocument sheet) { return XlsxTests.Cells(sheet); }
     }
 }

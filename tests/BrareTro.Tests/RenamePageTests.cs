@@ -22,11 +22,7 @@ namespace BrareTro.Tests
 
         public RenamePageTests()
         {
-            AddInSession.WriteDocument(_folder, "Bracket.ipt", "kind=part", PartNumber + "=BR-OLD");
-            AddInSession.WriteDocument(_folder, "Bracket.idw", "kind=drawing", "view.1.sheet=1", "view.1.file=Bracket.ipt");
-            AddInSession.WriteDocument(_folder, "Frame.iam", "kind=assembly",
-                "occ.1.file=Bracket.ipt", "occ.1.name=Bracket:1",
-                "occ.2.file=Bracket.ipt", "occ.2.name=Bracket:2");
+            RenameTests.WriteBracketAndFrame(_folder);
         }
 
         // --- helpers -------------------------------------------------------------------------
@@ -38,14 +34,12 @@ namespace BrareTro.Tests
 
         private static string Value(string file, string key)
         {
-            return File.ReadAllLines(file).Where(l => l.StartsWith(key + "=", StringComparison.Ordinal))
-                .Select(l => l.Substring(key.Length + 1)).SingleOrDefault();
+            return RenameTests.Value(file, key);
         }
 
         private static string Reference(string file, string key)
         {
-            string written = Value(file, key);
-            return written == null ? null : Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), written));
+            return RenameTests.Reference(file, key);
         }
 
         private AddInSession Start(Action<string> prepareSettings = null, params string[] documents)

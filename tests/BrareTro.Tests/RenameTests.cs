@@ -13,7 +13,7 @@ namespace BrareTro.Tests
     /// </summary>
     public class RenameTests
     {
-        private const string PartNumber = "prop.Design Tracking Properties.Part Number";
+        internal const string PartNumber = "prop.Design Tracking Properties.Part Number";
 
         private readonly string _folder = AddInSession.NewFolder();
         private readonly Inventor.Application _app = new Inventor.Application();
@@ -21,9 +21,15 @@ namespace BrareTro.Tests
         public RenameTests()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_folder, "config"));
-            AddInSession.WriteDocument(_folder, "Bracket.ipt", "kind=part", PartNumber + "=BR-OLD");
-            AddInSession.WriteDocument(_folder, "Bracket.idw", "kind=drawing", "view.1.sheet=1", "view.1.file=Bracket.ipt");
-            AddInSession.WriteDocument(_folder, "Frame.iam", "kind=assembly",
+            WriteBracketAndFrame(_folder);
+        }
+
+        /// <summary>A part, the drawing made from it and an assembly placing it twice.</summary>
+        internal static void WriteBracketAndFrame(string folder)
+        {
+            AddInSession.WriteDocument(folder, "Bracket.ipt", "kind=part", PartNumber + "=BR-OLD");
+            AddInSession.WriteDocument(folder, "Bracket.idw", "kind=drawing", "view.1.sheet=1", "view.1.file=Bracket.ipt");
+            AddInSession.WriteDocument(folder, "Frame.iam", "kind=assembly",
                 "occ.1.file=Bracket.ipt", "occ.1.name=Bracket:1",
                 "occ.2.file=Bracket.ipt", "occ.2.name=Bracket:2");
         }
@@ -34,14 +40,14 @@ namespace BrareTro.Tests
         }
 
         /// <summary>A key's value in a saved document file.</summary>
-        private static string Value(string file, string key)
+        internal static string Value(string file, string key)
         {
             return File.ReadAllLines(file).Where(l => l.StartsWith(key + "=", StringComparison.Ordinal))
                 .Select(l => l.Substring(key.Length + 1)).SingleOrDefault();
         }
 
         /// <summary>The file a reference key of a saved document leads to.</summary>
-        private static string Reference(string file, string key)
+        internal static string Reference(string file, string key)
         {
             string written = Value(file, key);
             return written == null ? null : Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), written));

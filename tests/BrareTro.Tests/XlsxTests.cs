@@ -13,16 +13,16 @@ namespace BrareTro.Tests
 {
     public class XlsxTests
     {
-        private static readonly XNamespace Sheet = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
+        internal static readonly XNamespace Sheet = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
         private static readonly XNamespace Xdr = "http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing";
         private static readonly XNamespace Rel = "http://schemas.openxmlformats.org/package/2006/relationships";
 
-        private static XDocument Part(ZipArchive zip, string name)
+        internal static XDocument Part(ZipArchive zip, string name)
         {
             using (Stream stream = zip.GetEntry(name).Open()) return XDocument.Load(stream);
         }
 
-        private static byte[] Bytes(ZipArchive zip, string name)
+        internal static byte[] Bytes(ZipArchive zip, string name)
         {
             using (Stream stream = zip.GetEntry(name).Open())
             using (var copy = new MemoryStream())
@@ -33,7 +33,7 @@ namespace BrareTro.Tests
         }
 
         // Cell reference to (type, text): "n" for a number, "s" for text.
-        private static Dictionary<string, Tuple<string, string>> Cells(XDocument sheet)
+        internal static Dictionary<string, Tuple<string, string>> Cells(XDocument sheet)
         {
             return sheet.Descendants(Sheet + "c").ToDictionary(c => (string)c.Attribute("r"), c => (string)c.Attribute("t") == "inlineStr"
                 ? Tuple.Create("s", string.Concat(c.Descendants(Sheet + "t").Select(t => t.Value)))
