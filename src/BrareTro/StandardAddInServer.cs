@@ -76,6 +76,7 @@ namespace BrareTro
             _pages.Add(new Panels.EngTools.EngineeringPage());
             _pages.Add(new Panels.Blocks.BlocksPage(_app, _settings));
             _pages.Add(new Panels.SingleExport.SingleExportPage(_app, _settings));
+            _pages.Add(new Panels.Utilities.UtilitiesPage(_app, _settings));
             _shell = new MainShellPanel(EnabledPages, home.PageId);
             home.AttachPageVisibility(new PageVisibility
             {
