@@ -7,5 +7,14 @@ dotnet build BrareTro.slnx -nologo -v q
 scratch="$(mktemp -d)"
 trap 'rm -rf "$scratch"' EXIT
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+status=0
 HOME="$scratch" XDG_CONFIG_HOME="$scratch/config" \
-    xvfb-run -a mono "$runner" tests/BrareTro.Tests/bin/Debug/net48/BrareTro.Tests.dll -noshadow "$@"
+    xvfb-run -a mono "$runner" tests/BrareTro.Tests/bin/Debug/net48/BrareTro.Tests.dll -noshadow \
+    -xml "$scratch/results.xml" "$@" || status=$?
+# The plain closing line: N passed, N failed.
+python3 - "$scratch/results.xml" <<'PY'
+import sys, xml.etree.ElementTree as ET
+a = ET.parse(sys.argv[1]).getroot().find("assembly")
+print("%s passed, %s failed, %s skipped" % (a.get("passed"), int(a.get("failed")) + int(a.get("errors")), a.get("skipped")))
+PY
+exit $status
