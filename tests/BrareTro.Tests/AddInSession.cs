@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using BrareTro.Shell;
 using Xunit;
@@ -149,12 +152,110 @@ namespace BrareTro.Tests
             for (int i = 0; i < 5; i++) Application.DoEvents();
         }
 
+        /// <summary>
+        /// Runs <paramref name="act"/> with a PATH holding no program (an empty folder under <paramref name="folder"/>):
+        /// opening a written file then finds no viewer to start (xdg-open, gnome-open ...), and nothing is started.
+        /// </summary>
+        public static T WithoutShellHandlers<T>(string folder, Func<T> act)
+        {
+            string path = Environment.GetEnvironmentVariable("PATH");
+            string empty = Path.Combine(folder, "no-programs");
+            Directory.CreateDirectory(empty);
+            Environment.SetEnvironmentVariable("PATH", empty);
+            try
+            {
+                return act();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        public static void WithoutShellHandlers(string folder, Action act)
+        {
+            WithoutShellHandlers(folder, () => { act(); return true; });
+        }
+
+        /// <summary>Answers every modal window the action opens, each once.</summary>
+        public static void AnswerEach(Action act, Action<Form> answer)
+        {
+            var answered = new HashSet<Form>();
+            AnsweringModals(act, modal =>
+            {
+                if (answered.Add(modal)) answer(modal);
+            });
+        }
+
         public void Dispose()
         {
             Server.Deactivate();
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
             Pump();
             Environment.SetEnvironmentVariable(DocCapture.UiBridge.EnvironmentSwitch, null);
+        }
+    }
+
+    /// <summary>
+    /// Reads back what the report writer puts in a PDF: each page's text runs (decoded through the fonts'
+    /// ToUnicode maps) and the image dictionaries.
+    /// </summary>
+    internal sealed class PdfText
+    {
+        public readonly List<List<string>> Pages = new List<List<string>>();
+        public readonly List<string> Images = new List<string>();
+
+        public PdfText(string path)
+        {
+            string file = Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(path));
+            Assert.StartsWith("%PDF-1.4", file);
+            Assert.EndsWith("%%EOF\n", file);
+            var objects = new Dictionary<int, string>();
+            foreach (Match match in Regex.Matches(file, @"(\d+) 0 obj\n(.*?)\nendobj\n", RegexOptions.Singleline))
+                objects[int.Parse(match.Groups[1].Value)] = match.Groups[2].Value;
+
+            foreach (string body in objects.Values.Where(b => b.Contains("/Subtype /Image") && b.Contains("/DeviceRGB")))
+                Images.Add(body.Substring(0, body.IndexOf(">>", StringComparison.Ordinal)));
+
+            string pages = objects.Values.Single(b => b.StartsWith("<< /Type /Pages"));
+            foreach (Match kid in Regex.Matches(pages.Substring(pages.IndexOf('[')), @"(\d+) 0 R"))
+            {
+                string page = objects[int.Parse(kid.Groups[1].Value)];
+                var fonts = new Dictionary<string, Dictionary<string, string>>();
+                foreach (Match font in Regex.Matches(page, @"/(F\d) (\d+) 0 R"))
+                    fonts[font.Groups[1].Value] = Map(objects, objects[int.Parse(font.Groups[2].Value)]);
+                string content = Stream(objects[int.Parse(Regex.Match(page, @"/Contents (\d+) 0 R").Groups[1].Value)]);
+                var runs = new List<string>();
+                foreach (Match run in Regex.Matches(content, @"/(F\d) [\d.]+ Tf .*? <([0-9A-F]*)> Tj"))
+                {
+                    Dictionary<string, string> map = fonts[run.Groups[1].Value];
+                    string hex = run.Groups[2].Value;
+                    var text = new StringBuilder();
+                    for (int i = 0; i < hex.Length; i += 4) text.Append(map[hex.Substring(i, 4)]);
+                    runs.Add(text.ToString());
+                }
+                Pages.Add(runs);
+            }
+        }
+
+        private static Dictionary<string, string> Map(Dictionary<int, string> objects, string font)
+        {
+            string cmap = Stream(objects[int.Parse(Regex.Match(font, @"/ToUnicode (\d+) 0 R").Groups[1].Value)]);
+            var map = new Dictionary<string, string>();
+            foreach (Match pair in Regex.Matches(cmap, @"<([0-9A-F]{4})> <([0-9A-F]+)>"))
+            {
+                string units = pair.Groups[2].Value;
+                var text = new StringBuilder();
+                for (int i = 0; i < units.Length; i += 4) text.Append((char)Convert.ToInt32(units.Substring(i, 4), 16));
+                map[pair.Groups[1].Value] = text.ToString();
+            }
+            return map;
+        }
+
+        private static string Stream(string body)
+        {
+            int start = body.IndexOf("stream\n", StringComparison.Ordinal) + 7;
+            return body.Substring(start, body.LastIndexOf("\nendstream", StringComparison.Ordinal) - start);
         }
     }
 }

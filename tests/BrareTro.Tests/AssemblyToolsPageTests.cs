@@ -94,7 +94,7 @@ namespace BrareTro.Tests
                 OpenPage(session);
                 string[] offered = null;
                 string[] listed = null;
-                AnswerEach(() => Click(session, "buttonIsolateByProperty"), modal =>
+                AddInSession.AnswerEach(() => Click(session, "buttonIsolateByProperty"), modal =>
                 {
                     if (modal.Name == "PropertyRuleDialog")
                     {
@@ -144,7 +144,7 @@ namespace BrareTro.Tests
                 List<string[]> rows = null;
                 string clipboard = null;
                 WhileProgressShows(session, progress => progressTitle = progress.Text);
-                AnswerEach(() => Click(session, button), modal =>
+                AddInSession.AnswerEach(() => Click(session, button), modal =>
                 {
                     rows = Rows(modal);
                     AddInSession.Press(modal, "Copy as table");
@@ -165,7 +165,7 @@ namespace BrareTro.Tests
                 // A clean assembly: nothing opens, nothing is hidden, the status says so.
                 OpenPage(session);
                 int modals = 0;
-                AnswerEach(() => Click(session, "buttonCheckMaterial"), modal => { modals++; modal.Close(); });
+                AddInSession.AnswerEach(() => Click(session, "buttonCheckMaterial"), modal => { modals++; modal.Close(); });
                 Assert.Equal(0, modals);
                 Assert.Equal("Material: 1 component(s) checked — nothing found.", Status(session));
                 Assert.Equal(new[] { "Good:1" }, Visible(session));
@@ -180,7 +180,7 @@ namespace BrareTro.Tests
                 OpenPage(session);
                 Select(session, Occurrence(session, "Bracket:1"));
                 string said = null;
-                AnswerEach(() => Click(session, "buttonMirror"), modal =>
+                AddInSession.AnswerEach(() => Click(session, "buttonMirror"), modal =>
                 {
                     said = AddInSession.Named(modal, "labelResult").Text;
                     ((RadioButton)AddInSession.Named(modal, "radioXz")).Checked = true;
@@ -273,7 +273,7 @@ namespace BrareTro.Tests
                 // The remembered rule fills the dialog; Cancel changes nothing.
                 string property = null, match = null;
                 bool valueEnabled = true;
-                AnswerEach(() => Click(session, "buttonIsolateByProperty"), modal =>
+                AddInSession.AnswerEach(() => Click(session, "buttonIsolateByProperty"), modal =>
                 {
                     property = AddInSession.Named(modal, "comboProperty").Text;
                     match = AddInSession.Named(modal, "comboMatch").Text;
@@ -286,7 +286,7 @@ namespace BrareTro.Tests
                 Assert.Equal(new[] { "Plate:1", "Bracket:1", "Plate:2" }, Visible(session));
 
                 // No match: said, nothing hidden.
-                AnswerEach(() => Click(session, "buttonIsolateByProperty"), modal =>
+                AddInSession.AnswerEach(() => Click(session, "buttonIsolateByProperty"), modal =>
                 {
                     ((ComboBox)AddInSession.Named(modal, "comboMatch")).SelectedIndex = 0;
                     AddInSession.Named(modal, "comboProperty").Text = "Part Number";
@@ -301,7 +301,7 @@ namespace BrareTro.Tests
                 Select(session, Occurrence(session, "Plate:2"));
                 Click(session, "buttonIsolate");
                 Assert.Equal(new[] { "Plate:2" }, Visible(session));
-                AnswerEach(() => Click(session, "buttonCheckConstraints"), modal => AddInSession.Press(modal, "Close"));
+                AddInSession.AnswerEach(() => Click(session, "buttonCheckConstraints"), modal => AddInSession.Press(modal, "Close"));
                 Assert.Equal(new[] { "Plate:1", "Bracket:1" }, Visible(session));
                 Click(session, "buttonIsolate");
                 Assert.Equal(new[] { "Plate:1", "Bracket:1", "Plate:2" }, Visible(session));
@@ -321,7 +321,7 @@ namespace BrareTro.Tests
                     AddInSession.Press(progress, "Cancel");
                 });
                 int modals = 0;
-                AnswerEach(() => Click(session, "buttonCheckConstraints"), modal => { modals++; modal.Close(); });
+                AddInSession.AnswerEach(() => Click(session, "buttonCheckConstraints"), modal => { modals++; modal.Close(); });
                 Assert.Equal("1 of 10: Good:1", progressSaid);
                 Assert.Equal("Not constrained: cancelled.", Status(session));
                 Assert.Equal(0, modals);
@@ -352,7 +352,7 @@ namespace BrareTro.Tests
                 Assert.Equal("Mirror works on a part. That component is an assembly — mirror its parts instead.", Status(session));
 
                 Select(session, Occurrence(session, "Bracket:1"));
-                AnswerEach(() => Click(session, "buttonMirror"), modal => AddInSession.Press(modal, "Cancel"));
+                AddInSession.AnswerEach(() => Click(session, "buttonMirror"), modal => AddInSession.Press(modal, "Cancel"));
                 Assert.False(File.Exists(Path.Combine(_folder, "Bracket-1.ipt")));
                 Assert.Equal(4, Assembly(session).ComponentDefinition.Occurrences.Count);
 
@@ -360,7 +360,7 @@ namespace BrareTro.Tests
                 Select(session, Occurrence(session, "Plate:1"));
                 bool mirrorEnabled = true;
                 string said = null;
-                AnswerEach(() => Click(session, "buttonMirror"), modal =>
+                AddInSession.AnswerEach(() => Click(session, "buttonMirror"), modal =>
                 {
                     mirrorEnabled = modal.AcceptButton is Button ok && ok.Enabled;
                     said = AddInSession.Named(modal, "labelResult").Text;
@@ -525,16 +525,6 @@ namespace BrareTro.Tests
                 Form progress = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "ProgressWindow" && f.Visible);
                 if (progress != null) act(progress);
             }));
-        }
-
-        /// <summary>Answers every modal window the action opens, each once.</summary>
-        private static void AnswerEach(Action act, Action<Form> answer)
-        {
-            var answered = new HashSet<Form>();
-            AddInSession.AnsweringModals(act, modal =>
-            {
-                if (answered.Add(modal)) answer(modal);
-            });
         }
 
         private static void Click(AddInSession session, string name)

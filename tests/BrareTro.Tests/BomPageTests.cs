@@ -219,7 +219,7 @@ namespace BrareTro.Tests
             using (AddInSession session = StartOnFrame(Ini(new[] { "OutputFolder=" + output })))
             {
                 OpenList(session);
-                string shellSays = WithoutShellHandlers(() =>
+                string shellSays = AddInSession.WithoutShellHandlers(_folder, () =>
                 {
                     Click(session, "buttonExport");
                     return CompanionFileLookup.OpenWithShell(Path.Combine(output, "Frame_BOM.xlsx")).Message;
@@ -229,7 +229,7 @@ namespace BrareTro.Tests
                 session.OpenSubPage("bom.columns");
                 ((CheckBox)AddInSession.Named(session.Shell, "checkOpenAfter")).Checked = false;
                 session.OpenSubPage("bom.list");
-                WithoutShellHandlers(() =>
+                AddInSession.WithoutShellHandlers(_folder, () =>
                 {
                     Click(session, "buttonExport");
                     return 0;
@@ -373,23 +373,6 @@ namespace BrareTro.Tests
             var field = box.GetType().GetField("msgbox_text",
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             return (field == null ? null : field.GetValue(box) as string) ?? box.Text;
-        }
-
-        // Runs act with no program on PATH, so that opening a file with the system's program fails here.
-        private T WithoutShellHandlers<T>(Func<T> act)
-        {
-            string path = Environment.GetEnvironmentVariable("PATH");
-            string empty = Path.Combine(_folder, "no-programs");
-            Directory.CreateDirectory(empty);
-            Environment.SetEnvironmentVariable("PATH", empty);
-            try
-            {
-                return act();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-            }
         }
 
         private static XDocument Part(ZipArchive zip, string name) { return XlsxTests.Part(zip, name); }

@@ -173,7 +173,7 @@ namespace BrareTro.Tests
                 Assert.Equal("Opened Plate.idw", Status(session));
 
                 int open = session.App.Documents.Count;
-                string shellSays = WithoutShellHandlers(() =>
+                string shellSays = AddInSession.WithoutShellHandlers(_folder, () =>
                 {
                     Click(Lamp(session, "PDF"));
                     return CompanionFileLookup.OpenWithShell(pdf).Message;
@@ -562,27 +562,6 @@ namespace BrareTro.Tests
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(control, new object[] { EventArgs.Empty });
             AddInSession.Pump();
-        }
-
-        /// <summary>
-        /// Runs <paramref name="act"/> with a PATH that holds no program, so that the shell finds no viewer to start
-        /// (xdg-open, gnome-open ...) and nothing is started: it reports why it could not open the file (Mono 6.8
-        /// refuses a file without the execute bit, "Access denied", before it looks for one).
-        /// </summary>
-        private T WithoutShellHandlers<T>(Func<T> act)
-        {
-            string path = Environment.GetEnvironmentVariable("PATH");
-            string empty = Path.Combine(_folder, "no-programs");
-            Directory.CreateDirectory(empty);
-            Environment.SetEnvironmentVariable("PATH", empty);
-            try
-            {
-                return act();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-            }
         }
 
         private static Control Named(AddInSession session, string name)

@@ -71,7 +71,7 @@ namespace BrareTro.Tests
             {
                 OpenPage(session);
                 string[] offered = null;
-                WithoutShellHandlers(() => AnswerEach(() => Click(session, "buttonBatchDrawings"), modal =>
+                AddInSession.WithoutShellHandlers(_folder, () => AddInSession.AnswerEach(() => Click(session, "buttonBatchDrawings"), modal =>
                 {
                     DataGridView grid = (DataGridView)AddInSession.Named(modal, "grid");
                     offered = grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[1].Value + "=" + r.Cells[0].Value).OrderBy(s => s).ToArray();
@@ -100,7 +100,7 @@ namespace BrareTro.Tests
             using (AddInSession session = Start("Plate.ipt"))
             {
                 OpenPage(session);
-                AnswerEach(() => Click(session, "buttonDrawingSettings"), modal =>
+                AddInSession.AnswerEach(() => Click(session, "buttonDrawingSettings"), modal =>
                 {
                     ComboBox paper = (ComboBox)AddInSession.Named(modal, "comboPaper");
                     paper.SelectedIndex = paper.Items.IndexOf("A3");
@@ -126,7 +126,7 @@ namespace BrareTro.Tests
                 Assert.Equal(new[] { "Plate.stp" }, step); // sheet metal gets flat outputs, the assembly no STEP
 
                 List<string> before = null, after = null;
-                AnswerEach(() => Click(session, "buttonManufacturingStatus"), modal =>
+                AddInSession.AnswerEach(() => Click(session, "buttonManufacturingStatus"), modal =>
                 {
                     ListView list = (ListView)AddInSession.Named(modal, "list");
                     before = Rows(list);
@@ -195,7 +195,7 @@ namespace BrareTro.Tests
             {
                 OpenPage(session);
                 string listed = null;
-                AnswerEach(() => Click(session, "buttonParameters"), modal =>
+                AddInSession.AnswerEach(() => Click(session, "buttonParameters"), modal =>
                 {
                     listed = AddInSession.Named(modal, "textParameters").Text;
                     AddInSession.Press(modal, "Close");
@@ -327,7 +327,7 @@ namespace BrareTro.Tests
             {
                 OpenPage(session);
                 int modals = 0;
-                AnswerEach(() => Click(session, button), modal => { modals++; modal.Close(); });
+                AddInSession.AnswerEach(() => Click(session, button), modal => { modals++; modal.Close(); });
                 Assert.Equal(0, modals);
                 Assert.Equal(message, Status(session));
                 Assert.Equal(3, Directory.GetFiles(_folder).Length);
@@ -356,7 +356,7 @@ namespace BrareTro.Tests
             {
                 OpenPage(session);
                 string[] ticked = null;
-                AnswerEach(() => Click(session, "buttonBatchDrawings"), modal =>
+                AddInSession.AnswerEach(() => Click(session, "buttonBatchDrawings"), modal =>
                 {
                     DataGridView grid = (DataGridView)AddInSession.Named(modal, "grid");
                     ticked = grid.Rows.Cast<DataGridViewRow>().Where(r => Equals(r.Cells[0].Value, true)).Select(r => (string)r.Cells[1].Value).ToArray();
@@ -426,31 +426,22 @@ namespace BrareTro.Tests
         private static void ExportFolder(AddInSession session, string source, string output)
         {
             var answers = new Queue<string>(new[] { source, output });
-            AnswerEach(() => Click(session, "buttonBatchExport"), modal => Choose(modal, answers.Dequeue()));
+            AddInSession.AnswerEach(() => Click(session, "buttonBatchExport"), modal => Choose(modal, answers.Dequeue()));
         }
 
         private static void Search(AddInSession session, string button, string folder)
         {
-            AnswerEach(() => Click(session, button), modal => Choose(modal, folder));
+            AddInSession.AnswerEach(() => Click(session, button), modal => Choose(modal, folder));
         }
 
         /// <summary>Clicks the button and answers its file dialog with <paramref name="path"/>.</summary>
         private static void PickFile(AddInSession session, string button, string path)
         {
-            AnswerEach(() => Click(session, button), modal =>
+            AddInSession.AnswerEach(() => Click(session, button), modal =>
             {
                 ComboBox name = AddInSession.AllControls(modal).OfType<ComboBox>().First(c => c.Name == "fileNameComboBox" || c.DropDownStyle == ComboBoxStyle.DropDown);
                 name.Text = path;
                 AddInSession.Press(modal, "Open");
-            });
-        }
-
-        private static void AnswerEach(Action act, Action<Form> answer)
-        {
-            var answered = new HashSet<Form>();
-            AddInSession.AnsweringModals(act, modal =>
-            {
-                if (answered.Add(modal)) answer(modal);
             });
         }
 
@@ -483,79 +474,6 @@ namespace BrareTro.Tests
                 return;
             }
             throw new InvalidOperationException("No dialog behind " + modal.GetType());
-        }
-
-        /// <summary>Runs <paramref name="act"/> with a PATH holding no program, so opening the written PDF starts nothing.</summary>
-        private void WithoutShellHandlers(Action act)
-        {
-            string path = Environment.GetEnvironmentVariable("PATH");
-            string empty = Path.Combine(_folder, "no-programs");
-            Directory.CreateDirectory(empty);
-            Environment.SetEnvironmentVariable("PATH", empty);
-            try
-            {
-                act();
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-            }
-        }
-
-        /// <summary>The text runs of each page of a PDF the report writer made (decoded through the ToUnicode maps).</summary>
-        private sealed class PdfText
-        {
-            public readonly List<List<string>> Pages = new List<List<string>>();
-
-            public PdfText(string path)
-            {
-                string file = Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(path));
-                Assert.StartsWith("%PDF-1.4", file);
-                Assert.EndsWith("%%EOF\n", file);
-                var objects = new Dictionary<int, string>();
-                foreach (Match match in Regex.Matches(file, @"(\d+) 0 obj\n(.*?)\nendobj\n", RegexOptions.Singleline))
-                    objects[int.Parse(match.Groups[1].Value)] = match.Groups[2].Value;
-
-                string pages = objects.Values.Single(b => b.StartsWith("<< /Type /Pages"));
-                foreach (Match kid in Regex.Matches(pages.Substring(pages.IndexOf('[')), @"(\d+) 0 R"))
-                {
-                    string page = objects[int.Parse(kid.Groups[1].Value)];
-                    var fonts = new Dictionary<string, Dictionary<string, string>>();
-                    foreach (Match font in Regex.Matches(page, @"/(F\d) (\d+) 0 R"))
-                        fonts[font.Groups[1].Value] = Map(objects, objects[int.Parse(font.Groups[2].Value)]);
-                    string content = Stream(objects[int.Parse(Regex.Match(page, @"/Contents (\d+) 0 R").Groups[1].Value)]);
-                    var runs = new List<string>();
-                    foreach (Match run in Regex.Matches(content, @"/(F\d) [\d.]+ Tf .*? <([0-9A-F]*)> Tj"))
-                    {
-                        Dictionary<string, string> map = fonts[run.Groups[1].Value];
-                        string hex = run.Groups[2].Value;
-                        var text = new StringBuilder();
-                        for (int i = 0; i < hex.Length; i += 4) text.Append(map[hex.Substring(i, 4)]);
-                        runs.Add(text.ToString());
-                    }
-                    Pages.Add(runs);
-                }
-            }
-
-            private static Dictionary<string, string> Map(Dictionary<int, string> objects, string font)
-            {
-                string cmap = Stream(objects[int.Parse(Regex.Match(font, @"/ToUnicode (\d+) 0 R").Groups[1].Value)]);
-                var map = new Dictionary<string, string>();
-                foreach (Match pair in Regex.Matches(cmap, @"<([0-9A-F]{4})> <([0-9A-F]+)>"))
-                {
-                    string units = pair.Groups[2].Value;
-                    var text = new StringBuilder();
-                    for (int i = 0; i < units.Length; i += 4) text.Append((char)Convert.ToInt32(units.Substring(i, 4), 16));
-                    map[pair.Groups[1].Value] = text.ToString();
-                }
-                return map;
-            }
-
-            private static string Stream(string body)
-            {
-                int start = body.IndexOf("stream\n", StringComparison.Ordinal) + 7;
-                return body.Substring(start, body.LastIndexOf("\nendstream", StringComparison.Ordinal) - start);
-            }
         }
     }
 }

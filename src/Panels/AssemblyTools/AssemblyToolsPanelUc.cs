@@ -120,6 +120,11 @@ namespace BrareTro.Panels.AssemblyTools
             {
                 return;
             }
+            Run(action, "an Assembly Tools action", Warn);
+        }
+
+        internal static void Run(Action action, string context, Action<string> warn)
+        {
             var prior = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
             try
@@ -128,8 +133,8 @@ namespace BrareTro.Panels.AssemblyTools
             }
             catch (Exception ex)
             {
-                ErrorLog.Write(ex, "an Assembly Tools action");
-                Warn(UiLanguage.F("Error: {0}", ex.Message));
+                ErrorLog.Write(ex, context);
+                warn(UiLanguage.F("Error: {0}", ex.Message));
             }
             finally
             { Cursor.Current = prior; }
@@ -373,16 +378,26 @@ namespace BrareTro.Panels.AssemblyTools
 
         private void Ok(string message)
         {
-            ErrorLog.Activity("ok", message);
-            labelStatus.ForeColor = Theme.Ok;
-            labelStatus.Text = message;
+            Ok(labelStatus, message);
         }
 
         private void Warn(string message)
         {
+            Warn(labelStatus, message);
+        }
+
+        internal static void Ok(Label status, string message)
+        {
+            ErrorLog.Activity("ok", message);
+            status.ForeColor = Theme.Ok;
+            status.Text = message;
+        }
+
+        internal static void Warn(Label status, string message)
+        {
             ErrorLog.Activity("warn", message);
-            labelStatus.ForeColor = Theme.Bad;
-            labelStatus.Text = message;
+            status.ForeColor = Theme.Bad;
+            status.Text = message;
         }
 
         // Isolate's hover text has to NAME the trap, because nothing else on
