@@ -380,9 +380,7 @@ namespace BrareTro.Panels.Rename
             if (_eventsHooked || _application == null) return;
             try
             {
-                _application.CommandManager.UserInputEvents.OnSelect += OnSelect;
-                _application.CommandManager.UserInputEvents.OnUnSelect += OnUnSelect;
-                _application.ApplicationEvents.OnActivateDocument += OnActivateDocument;
+                Cad.InventorEvents.Follow(_application, true, OnSelect, OnUnSelect, OnActivateDocument);
                 _eventsHooked = true;
             }
             catch (Exception exception) { ErrorLog.Write(exception, "attaching the rename panel to Inventor's events"); }
@@ -393,9 +391,7 @@ namespace BrareTro.Panels.Rename
             if (!_eventsHooked || _application == null) return;
             try
             {
-                _application.CommandManager.UserInputEvents.OnSelect -= OnSelect;
-                _application.CommandManager.UserInputEvents.OnUnSelect -= OnUnSelect;
-                _application.ApplicationEvents.OnActivateDocument -= OnActivateDocument;
+                Cad.InventorEvents.Follow(_application, false, OnSelect, OnUnSelect, OnActivateDocument);
             }
             catch (Exception exception) { ErrorLog.Write(exception, "detaching the rename panel from Inventor's events"); }
             _eventsHooked = false;

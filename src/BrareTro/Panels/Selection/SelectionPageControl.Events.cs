@@ -1,24 +1,15 @@
-using INV = Inventor;
-
 namespace BrareTro.Panels.Selection
 {
     // Inventor's selection and document events, attached once for the control's life and detached when
     // the shell disposes it (a page's control is made anew each time the page opens).
     sealed partial class SelectionPageControl
     {
-        INV.UserInputEvents _userInputEvents;
-        INV.ApplicationEvents _applicationEvents;
-
         void HookInventorEvents()
         {
             if (_eventsHooked)
                 return;
 
-            _userInputEvents = _application.CommandManager.UserInputEvents;
-            _applicationEvents = _application.ApplicationEvents;
-            _userInputEvents.OnSelect += OnSelect;
-            _userInputEvents.OnUnSelect += OnUnSelect;
-            _applicationEvents.OnActivateDocument += OnActivateDocument;
+            Cad.InventorEvents.Follow(_application, true, OnSelect, OnUnSelect, OnActivateDocument);
             _eventsHooked = true;
         }
 
@@ -27,11 +18,7 @@ namespace BrareTro.Panels.Selection
             if (!_eventsHooked)
                 return;
 
-            _userInputEvents.OnSelect -= OnSelect;
-            _userInputEvents.OnUnSelect -= OnUnSelect;
-            _applicationEvents.OnActivateDocument -= OnActivateDocument;
-            _userInputEvents = null;
-            _applicationEvents = null;
+            Cad.InventorEvents.Follow(_application, false, OnSelect, OnUnSelect, OnActivateDocument);
             _eventsHooked = false;
         }
 

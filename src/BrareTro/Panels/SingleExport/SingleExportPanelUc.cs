@@ -118,9 +118,7 @@ namespace BrareTro.Panels.SingleExport
          if (_eventsHooked || _application == null)
             return;
 
-         _application.CommandManager.UserInputEvents.OnSelect   += OnSelect;
-         _application.CommandManager.UserInputEvents.OnUnSelect += OnUnSelect;
-         _application.ApplicationEvents.OnActivateDocument      += OnActivateDocument;
+         Cad.InventorEvents.Follow(_application, true, OnSelect, OnUnSelect, OnActivateDocument);
          _eventsHooked = true;
       }
 
@@ -129,9 +127,7 @@ namespace BrareTro.Panels.SingleExport
          if (!_eventsHooked || _application == null)
             return;
 
-         _application.CommandManager.UserInputEvents.OnSelect   -= OnSelect;
-         _application.CommandManager.UserInputEvents.OnUnSelect -= OnUnSelect;
-         _application.ApplicationEvents.OnActivateDocument      -= OnActivateDocument;
+         Cad.InventorEvents.Follow(_application, false, OnSelect, OnUnSelect, OnActivateDocument);
          _eventsHooked = false;
       }
 
