@@ -477,25 +477,18 @@ namespace Inventor
     }
 
     /// <summary>A symbol placed on a sheet.</summary>
-    public partial class SketchedSymbol
+    public partial class SketchedSymbol : SheetPlaced
     {
-        private readonly Sheet _sheet;
 
         internal SketchedSymbol(Sheet sheet, string id, SketchedSymbolDefinition definition, double x, double y, double rotation, double scale, List<string> prompts)
+            : base(sheet, id, x, y)
         {
-            _sheet = sheet;
-            Id = id;
             Definition = definition;
-            X = x;
-            Y = y;
             Rotation = rotation;
             Scale = scale;
             Prompts = prompts;
         }
 
-        internal string Id { get; set; }
-        internal double X { get; set; }
-        internal double Y { get; set; }
         internal List<string> Prompts { get; }
 
         internal SketchedSymbolDefinition Definition { get; }
@@ -504,21 +497,6 @@ namespace Inventor
 
         internal double Scale { get; }
 
-        /// <summary>Where the symbol stands on the sheet, cm (a copy: set it to move the symbol).</summary>
-        public Point2d Position
-        {
-            get { return new Point2d(X, Y); }
-            set
-            {
-                if (value == null)
-                {
-                    throw new ArgumentNullException("value");
-                }
-                X = value.X;
-                Y = value.Y;
-                _sheet.Drawing.MarkDirty();
-            }
-        }
 
         public void Delete()
         {

@@ -64,30 +64,23 @@ namespace Inventor
     }
 
     /// <summary>A hole table: a row per hole of its view, tagged by size (A1, A2, B1 ...), measured from the origin.</summary>
-    public partial class HoleTable
+    public partial class HoleTable : SheetPlaced
     {
         internal const double RowHeight = 0.6;
         private static readonly string[] Titles = { "HOLE", "XDIM", "YDIM", "SIZE" };
         private static readonly double[] Widths = { 1.5, 2.5, 2.5, 3.0 };
-        private readonly Sheet _sheet;
         private bool _cuts;
         private bool _marks;
         private bool _punches;
 
         internal HoleTable(Sheet sheet, string id, DrawingView view, double x, double y)
+            : base(sheet, id, x, y)
         {
-            _sheet = sheet;
-            Id = id;
             ParentView = view;
-            X = x;
-            Y = y;
             Columns = Enumerable.Range(0, Titles.Length).Select(i => new HoleTableColumn((HolePropertyEnum)i, Titles[i], Widths[i])).ToList();
         }
 
-        internal string Id { get; set; }
 
-        internal double X { get; set; }
-        internal double Y { get; set; }
 
         internal List<HoleTableColumn> Columns { get; }
 
@@ -124,21 +117,6 @@ namespace Inventor
             get { return new HoleTableColumns(Columns); }
         }
 
-        /// <summary>The table's top left corner on the sheet, cm (a copy: set it to move the table).</summary>
-        public Point2d Position
-        {
-            get { return new Point2d(X, Y); }
-            set
-            {
-                if (value == null)
-                {
-                    throw new ArgumentNullException("value");
-                }
-                X = value.X;
-                Y = value.Y;
-                _sheet.Drawing.MarkDirty();
-            }
-        }
 
         public Box2d RangeBox
         {
@@ -394,31 +372,24 @@ namespace Inventor
     }
 
     /// <summary>A parts list: a row per row of the structured BOM (item, quantity, part number, description).</summary>
-    public partial class PartsList
+    public partial class PartsList : SheetPlaced
     {
         internal const double RowHeight = 0.6;
         private static readonly string[] Titles = { "ITEM", "QTY", "PART NUMBER", "DESCRIPTION" };
         private static readonly double[] Widths = { 1.5, 1.5, 4.0, 5.0 };
-        private readonly Sheet _sheet;
         private PartsListStyle _style;
 
         internal PartsList(Sheet sheet, string id, DrawingView view, double x, double y)
+            : base(sheet, id, x, y)
         {
-            _sheet = sheet;
-            Id = id;
             View = view;
-            X = x;
-            Y = y;
             Columns = Enumerable.Range(0, Titles.Length).Select(i => new PartsListColumn(sheet, Titles[i], Widths[i])).ToList();
             DataTextStyle = new TextStyle("Parts List Data", TextMetrics.Height, 1);
         }
 
-        internal string Id { get; set; }
 
         internal DrawingView View { get; }
 
-        internal double X { get; set; }
-        internal double Y { get; set; }
 
         internal List<PartsListColumn> Columns { get; }
 
@@ -445,21 +416,6 @@ namespace Inventor
             }
         }
 
-        /// <summary>The list's top right corner on the sheet, cm (a copy: set it to move the list).</summary>
-        public Point2d Position
-        {
-            get { return new Point2d(X, Y); }
-            set
-            {
-                if (value == null)
-                {
-                    throw new ArgumentNullException("value");
-                }
-                X = value.X;
-                Y = value.Y;
-                _sheet.Drawing.MarkDirty();
-            }
-        }
 
         public Box2d RangeBox
         {
@@ -772,24 +728,17 @@ namespace Inventor
     }
 
     /// <summary>A balloon: the item number it carries, where it stands and what it points at.</summary>
-    public partial class Balloon
+    public partial class Balloon : SheetPlaced
     {
-        private readonly Sheet _sheet;
 
         internal Balloon(Sheet sheet, string id, string value, double x, double y, GeometryIntent target)
+            : base(sheet, id, x, y)
         {
-            _sheet = sheet;
-            Id = id;
             Value = value;
-            X = x;
-            Y = y;
             Target = target;
         }
 
-        internal string Id { get; set; }
         internal string Value { get; }
-        internal double X { get; set; }
-        internal double Y { get; set; }
         /// <summary>What the balloon points at (null for one read back whose curve is gone).</summary>
         internal GeometryIntent Target { get; set; }
 
@@ -798,21 +747,6 @@ namespace Inventor
             get { return new BalloonValueSets(new List<BalloonValueSet> { new BalloonValueSet(Value) }); }
         }
 
-        /// <summary>The balloon's centre on the sheet, cm (a copy: set it to move the balloon).</summary>
-        public Point2d Position
-        {
-            get { return new Point2d(X, Y); }
-            set
-            {
-                if (value == null)
-                {
-                    throw new ArgumentNullException("value");
-                }
-                X = value.X;
-                Y = value.Y;
-                _sheet.Drawing.MarkDirty();
-            }
-        }
 
         public void Delete()
         {
