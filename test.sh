@@ -10,7 +10,7 @@ runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.conso
 status=0
 HOME="$scratch" XDG_CONFIG_HOME="$scratch/config" \
     xvfb-run -a mono "$runner" tests/BrareTro.Tests/bin/Debug/net48/BrareTro.Tests.dll -noshadow \
-    -xml "$scratch/results.xml" "$@" || status=$?
+    -appdomains denied -xml "$scratch/results.xml" "$@" || status=$?
 # The plain closing line: N passed, N failed.
 python3 - "$scratch/results.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET

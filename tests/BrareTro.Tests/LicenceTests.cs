@@ -14,7 +14,7 @@ namespace BrareTro.Tests
     {
         internal static string Repo
         {
-            get { return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..")); }
+            get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(LicenceTests).Assembly.Location), "..", "..", "..", "..", "..")); }
         }
 
         /// <summary>The licence server stand-in on a free loopback port.</summary>
