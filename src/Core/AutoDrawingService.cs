@@ -223,7 +223,7 @@ namespace BrareTro.Backend.AutoDrawing
                 var gap = LazerRowSpacing;
                 var mainLeft = DrawingRules.DimBandCm(Math.Max(1, mainRows.Item3));
                 var mainBelow = DrawingRules.DimBandCm(Math.Max(1, mainRows.Item2));
-                var between = DrawingRules.DimBandCm(sideRows.Item3) + DrawingRules.DimBandCm(mainRows.Item4);
+                var between = DrawingRules.DimBandCm(Math.Max(1, sideRows.Item3)) + DrawingRules.DimBandCm(mainRows.Item4);
                 var sideRight = DrawingRules.DimBandCm(sideRows.Item4);
                 var sideBelow = DrawingRules.DimBandCm(Math.Max(1, sideRows.Item2));
                 var above = DrawingRules.DimBandCm(Math.Max(sideRows.Item1, mainRows.Item1));

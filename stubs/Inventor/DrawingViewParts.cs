@@ -33,6 +33,18 @@ namespace Inventor
         internal double X { get; }
         internal double Y { get; }
 
+        /// <summary>The model direction the view shows to the sheet's right, its turn included.</summary>
+        internal double[] ShownRight
+        {
+            get { return Vec.Sub(Vec.Scale(Right, Math.Cos(Rotation)), Vec.Scale(Up, Math.Sin(Rotation))); }
+        }
+
+        /// <summary>The model direction the view shows towards the sheet's top, its turn included.</summary>
+        internal double[] ShownUp
+        {
+            get { return Vec.Add(Vec.Scale(Right, Math.Sin(Rotation)), Vec.Scale(Up, Math.Cos(Rotation))); }
+        }
+
         /// <summary>A model point on the sheet; with point false, a model direction (no move) on the sheet.</summary>
         internal double[] ToSheet(double[] p, bool point = true)
         {

@@ -511,9 +511,10 @@ namespace Inventor
         }
 
         /// <summary>
-        /// A view of the parent's model seen from the side the position lies on (third angle): to the right of the
-        /// parent its right side, above it its top, and so on; placed off both of the parent's bands (beside and
-        /// below, say) an isometric looking from that corner. It takes the parent's scale unless one is given.
+        /// A view of the parent's model seen from the side the position lies on (third angle) as the parent is shown,
+        /// its turn included: to the right of the parent its right side, above it its top, and so on; placed off both
+        /// of the parent's bands (beside and below, say) an isometric looking from that corner. It takes the parent's
+        /// scale, and follows it, unless one is given.
         /// </summary>
         public DrawingView AddProjectedView(DrawingView ParentView, Point2d Position, DrawingViewStyleEnum ViewStyle, object Scale = null)
         {
@@ -546,18 +547,20 @@ namespace Inventor
             double[] toward;
             if (beside)
             {
-                toward = Vec.Scale(parent.Right, Math.Sign(dx));
+                toward = Vec.Scale(parent.ShownRight, Math.Sign(dx));
             }
             else if (aboveOrBelow)
             {
-                toward = Vec.Scale(parent.Up, Math.Sign(dy));
+                toward = Vec.Scale(parent.ShownUp, Math.Sign(dy));
             }
             else
             {
-                toward = Vec.Unit(Vec.Add(parent.Toward, Vec.Add(Vec.Scale(parent.Right, Math.Sign(dx)), Vec.Scale(parent.Up, Math.Sign(dy)))));
+                toward = Vec.Unit(Vec.Add(parent.Toward, Vec.Add(Vec.Scale(parent.ShownRight, Math.Sign(dx)), Vec.Scale(parent.ShownUp, Math.Sign(dy)))));
             }
-            return AddChild(ParentView, Position, ViewStyle, scale, toward, new DrawingView(_sheet, _sheet.Drawing.NewViewId(),
+            DrawingView view = AddChild(ParentView, Position, ViewStyle, scale, toward, new DrawingView(_sheet, _sheet.Drawing.NewViewId(),
                 ParentView.NewLink(), _sheet.Drawing.NewViewName(), DrawingViewTypeEnum.kProjectedDrawingViewType));
+            view.ScaleFromBase = !(Scale is double || Scale is int);
+            return view;
         }
 
         /// <summary>
@@ -602,7 +605,7 @@ namespace Inventor
                 ny = -ny;
             }
             ViewFrame parent = ParentView.Frame;
-            double[] toward = Vec.Unit(Vec.Add(Vec.Scale(parent.Right, nx), Vec.Scale(parent.Up, ny)));
+            double[] toward = Vec.Unit(Vec.Add(Vec.Scale(parent.ShownRight, nx), Vec.Scale(parent.ShownUp, ny)));
             var section = new SectionDrawingView(_sheet, _sheet.Drawing.NewViewId(), ParentView.NewLink(), _sheet.Drawing.NewViewName(), SketchLine)
             {
                 ShowLabel = ShowLabel,
@@ -620,9 +623,10 @@ namespace Inventor
             where T : DrawingView
         {
             ViewFrame parent = parentView.Frame;
-            double[] up = Math.Abs(Vec.Dot(parent.Up, toward)) < 0.99
-                ? Vec.Unit(Vec.Sub(parent.Up, Vec.Scale(toward, Vec.Dot(parent.Up, toward))))
-                : Vec.Scale(parent.Toward, -Math.Sign(Vec.Dot(parent.Up, toward)));
+            double[] shownUp = parent.ShownUp;
+            double[] up = Math.Abs(Vec.Dot(shownUp, toward)) < 0.99
+                ? Vec.Unit(Vec.Sub(shownUp, Vec.Scale(toward, Vec.Dot(shownUp, toward))))
+                : Vec.Scale(parent.Toward, -Math.Sign(Vec.Dot(shownUp, toward)));
             view.ParentView = parentView;
             view.IsFlatPatternView = parentView.IsFlatPatternView;
             view.ViewStyle = style;
@@ -754,6 +758,7 @@ namespace Inventor
             get { return new Point2d(_x, _y); }
         }
 
+        /// <summary>A scale set on the view is its own; the projected views that take their scale from it follow.</summary>
         public double Scale
         {
             get { return _scale; }
@@ -763,8 +768,24 @@ namespace Inventor
                 {
                     throw new ArgumentException("The scale must be positive.");
                 }
-                _scale = value;
+                ScaleFromBase = false;
+                Rescale(value);
                 _sheet.Drawing.MarkDirty();
+            }
+        }
+
+        /// <summary>True while a projected view takes its parent's scale (made without a scale of its own).</summary>
+        internal bool ScaleFromBase { get; set; }
+
+        private void Rescale(double scale)
+        {
+            _scale = scale;
+            foreach (DrawingView child in _sheet.DrawingViews.Items)
+            {
+                if (child.ScaleFromBase && ReferenceEquals(child.ParentView, this))
+                {
+                    child.Rescale(scale);
+                }
             }
         }
 

@@ -54,10 +54,36 @@ namespace BrareTro.Tests
             Assert.Contains(Keys(idw, "view."), l => l.EndsWith(".file=" + model, StringComparison.Ordinal));
             Assert.False(string.IsNullOrWhiteSpace(result.Value.Summarize()));
             if (kind != DrawingKind.Assembly) Assert.NotEmpty(Keys(idw, "dim."));
+            // The side view is projected from the main view and keeps its scale when the layout changes the main view's.
+            Assert.Equal(Keys(idw, "view.1.scale=").Single().Split('=')[1], Keys(idw, "view.2.scale=").Single().Split('=')[1]);
 
             OperationResult<AutoDrawingReport> again = drawings.Create(_app.Documents.Open(In(model)), _options);
             Assert.False(again.Ok);
             Assert.Contains("already exists", again.Message);
+        }
+
+        [Fact]
+        public void Create_APlateTurnedOnTheSheet_ProjectsItsSideViewFromTheTurnedMainView()
+        {
+            // Seen along its thickness the plate stands 240 tall: the builder turns the main view a quarter.
+            OperationResult<AutoDrawingReport> result = new AutoDrawingOperations(_app).Create(_app.Documents.Open(Plate240()), _options);
+
+            Assert.True(result.Ok, result.Message);
+            var views = ((Inventor.DrawingDocument)_app.Documents.Open(In("Plate240.idw"))).Sheets[1].DrawingViews;
+            Assert.Equal(Math.PI / 2, views[1].Rotation, 6);
+            Assert.Equal(views[1].Height, views[2].Height, 6);
+        }
+
+        /// <summary>A 240 x 160 x 15 plate with four Ø12 holes near its corners and a Ø50 one in the middle.</summary>
+        private string Plate240()
+        {
+            return AddInSession.WriteDocument(_folder, "Plate240.ipt", "kind=part", "range.min=0 0 0", "range.max=240 160 15",
+                "volume=539762", "mass=4.237",
+                "curve.1=line 0 0 0 240 0 0", "curve.2=line 240 0 0 240 160 0", "curve.3=line 240 160 0 0 160 0", "curve.4=line 0 160 0 0 0 0",
+                "curve.5=line 0 0 15 240 0 15", "curve.6=line 240 0 15 240 160 15", "curve.7=line 240 160 15 0 160 15", "curve.8=line 0 160 15 0 0 15",
+                "curve.9=line 0 0 0 0 0 15", "curve.10=line 240 0 0 240 0 15", "curve.11=line 240 160 0 240 160 15", "curve.12=line 0 160 0 0 160 15",
+                "curve.13=circle 20 20 15 6|hole", "curve.14=circle 220 20 15 6|hole", "curve.15=circle 20 140 15 6|hole",
+                "curve.16=circle 220 140 15 6|hole", "curve.17=circle 120 80 15 25|hole");
         }
 
         [Fact]
