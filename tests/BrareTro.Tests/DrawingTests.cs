@@ -53,6 +53,7 @@ namespace BrareTro.Tests
             Assert.NotEmpty(Keys(idw, "sheet."));
             Assert.Contains(Keys(idw, "view."), l => l.EndsWith(".file=" + model, StringComparison.Ordinal));
             Assert.False(string.IsNullOrWhiteSpace(result.Value.Summarize()));
+            Assert.DoesNotContain(result.Value.Findings, f => f.Level == RuleLevel.Error);
             if (kind != DrawingKind.Assembly) Assert.NotEmpty(Keys(idw, "dim."));
             // The side view is projected from the main view and keeps its scale when the layout changes the main view's.
             Assert.Equal(Keys(idw, "view.1.scale=").Single().Split('=')[1], Keys(idw, "view.2.scale=").Single().Split('=')[1]);
@@ -72,6 +73,18 @@ namespace BrareTro.Tests
             var views = ((Inventor.DrawingDocument)_app.Documents.Open(In("Plate240.idw"))).Sheets[1].DrawingViews;
             Assert.Equal(Math.PI / 2, views[1].Rotation, 6);
             Assert.Equal(views[1].Height, views[2].Height, 6);
+        }
+
+        [Fact]
+        public void Create_APlate_LocatesItsHoles_AndNotesItsThickness_FinishingEveryStep()
+        {
+            OperationResult<AutoDrawingReport> result = new AutoDrawingOperations(_app).Create(_app.Documents.Open(Plate240()), _options);
+
+            Assert.True(result.Ok, result.Message);
+            Assert.DoesNotContain(result.Value.Findings, f => f.Id == "DIM-28");
+            Assert.Contains(Keys(In("Plate240.idw"), "dim."), l => l.Contains("|center @"));
+            Assert.Contains(Keys(In("Plate240.idw"), "note."), l => l.Contains(".text=") && l.Contains(" 15 mm"));
+            Assert.Empty(result.Value.Notes);
         }
 
         /// <summary>A 240 x 160 x 15 plate with four Ø12 holes near its corners and a Ø50 one in the middle.</summary>

@@ -450,12 +450,12 @@ namespace BrareTro.Backend.AutoDrawing
                 if (smcd == null)
                 {
                     if (partSinifi != PartSinifi.Mil)
-                        ctx.Step(delegate () { AddSheetMetalNotes(ctx, pdoc, hasBends, oFlatView, null); });
+                        ctx.Step(delegate () { PlaceThicknessNote(ctx, oSheet, pdoc, profileView); });
                     // With a hole table only slot notes are added; otherwise holes are dimensioned.
                     if (addHoleTable)
                         ctx.Step(delegate () { ProcessHoleAnnotations(app, oSheet, 0.6, true, oView1, profileView); });
                     else
-                        ctx.Step(delegate () { ProcessHoleAnnotations(app, oSheet, 0.6, false, oView1, profileView); });
+                        ctx.Step(delegate () { PlaceHoleDimensions(ctx, oSheet, pdoc, oView1, profileView); });
                     foreach (DrawingView v in new[] { oView2, oView3 }.Where(x => x != null))
                     {
                         bool tabled = viewHoleTables.ContainsKey(v);
@@ -477,7 +477,7 @@ namespace BrareTro.Backend.AutoDrawing
                     }
                 }
                 if (countersinkSection != null)
-                    ctx.Step(delegate () { ProcessHoleAnnotations(app, oSheet, 0.6, false, countersinkSection, null); });
+                    ctx.Step(delegate () { PlaceHoleDimensions(ctx, oSheet, pdoc, countersinkSection, null); });
 
                 AutoDrawingService.RunStep(ctx, UiLanguage.T("Could not align the views to the frame"),
                     delegate ()
@@ -915,10 +915,11 @@ namespace BrareTro.Backend.AutoDrawing
 
         /// <summary>
         /// The holes sit in chains: from the view's left end to every hole column in a row below
-        /// the view, and from its bottom end to every hole row in a column left of it.
+        /// the view, and from its bottom end to every hole row in a column left of it; with pastDimensions
+        /// the row and column stand past the dimensions already there.
         /// </summary>
         private static void PlaceFlatChainNote(DrawingContext ctx, Sheet sheet, PartDocument pdoc,
-            SheetMetalComponentDefinition smcd, DrawingView view)
+            SheetMetalComponentDefinition smcd, DrawingView view, bool pastDimensions = false)
         {
             if (view == null) return;
             TransientGeometry tg = ctx.App.TransientGeometry;
@@ -946,8 +947,9 @@ namespace BrareTro.Backend.AutoDrawing
                 stops = stops.OrderBy(s => s.Key).ToList();
                 DimensionTypeEnum type = alongX ? DimensionTypeEnum.kHorizontalDimensionType
                                                 : DimensionTypeEnum.kVerticalDimensionType;
-                double row = alongX ? view.Top - view.Height - DrawingRules.FirstDimensionRowCm
-                                    : view.Left - DrawingRules.FirstDimensionRowCm;
+                double first = pastDimensions ? AutoDrawingService.MarginPastDimensions(sheet, view, below: alongX)
+                                              : DrawingRules.FirstDimensionRowCm;
+                double row = alongX ? view.Top - view.Height - first : view.Left - first;
                 var chain = new List<LinearGeneralDimension>();
                 for (int i = 0; i + 1 < stops.Count; i++)
                 {
@@ -987,6 +989,31 @@ namespace BrareTro.Backend.AutoDrawing
             AutoDrawingService.AddOverallDimensions(ctx.App, sheet, view,
                 AutoDrawingService.MarginPastDimensions(sheet, view, below: !across),
                 includeHorizontal: !across, includeVertical: across);
+        }
+
+        /// <summary>
+        /// The holes dimensioned: their diameters and centre marks, then their places, in chains from
+        /// the view's ends to every hole column and row.
+        /// </summary>
+        private static void PlaceHoleDimensions(DrawingContext ctx, Sheet sheet, PartDocument pdoc,
+            DrawingView view, DrawingView profile)
+        {
+            ProcessHoleAnnotations(ctx.App, sheet, 0.6, false, view, profile);
+            PlaceFlatChainNote(ctx, sheet, pdoc, null, view, true);
+        }
+
+        /// <summary>
+        /// A plate's thickness note, where the sheet-metal one goes (bottom left of the sheet): the
+        /// part's own thickness, its thinnest side, as the plate has no thickness parameter.
+        /// </summary>
+        private static void PlaceThicknessNote(DrawingContext ctx, Sheet sheet, PartDocument pdoc, DrawingView profile)
+        {
+            TransientGeometry tg = ctx.App.TransientGeometry;
+            GeneralNote note = sheet.DrawingNotes.GeneralNotes.AddFitted(tg.CreatePoint2d(4, 1.5), " ");
+            note.FormattedText = "<StyleOverride FontSize='0,35'>" + DrawingPreferences.LabelXml("Thickness") + " "
+                + DrawingStock.Mm(GetPartThicknessMm(pdoc, null)) + " mm </StyleOverride>";
+            MoveNoteBox(tg, note, AutoDrawingService.FrameLeftCm(sheet) + ThicknessNoteLeftCm,
+                AutoDrawingService.FrameBottomCm(sheet) + ThicknessNoteBottomCm);
         }
 
         /// <summary>
