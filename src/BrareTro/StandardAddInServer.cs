@@ -148,7 +148,7 @@ namespace BrareTro
             NameValueMap context, out HandlingCodeEnum handlingCode)
         {
             handlingCode = HandlingCodeEnum.kEventNotHandled;
-            if (beforeOrAfter != EventTimingEnum.kAfter || !_settings.AutoSwitchPanels) return;
+            if (beforeOrAfter != EventTimingEnum.kAfter || !_settings.AutoSwitchPanels || _app.SilentOperation) return;
             ShellHostControl host = _shell.Host;
             if (host == null || host.ActivePageId == null || host.ActivePageId == CrossDocumentPageId) return;
 

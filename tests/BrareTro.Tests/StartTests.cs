@@ -42,7 +42,7 @@ namespace BrareTro.Tests
         }
 
         [Fact]
-        public void ActivatingADocument_SwitchesTheOpenPage_OnlyWhenFollowingIsOnAndThePanelIsOpen()
+        public void ActivatingADocument_SwitchesTheOpenPage_OnlyWhenFollowingIsOnAndThePanelIsOpen_NotWhileTheAddInWorksSilently()
         {
             string folder = AddInSession.NewFolder();
             string part = AddInSession.WriteDocument(folder, "Plate.ipt", "kind=part");
@@ -57,6 +57,9 @@ namespace BrareTro.Tests
                 AddInSession.Pump();
                 Assert.Equal("selection", shell.ActivePageId);
                 session.App.Documents.Open(part).Activate();
+                Assert.Equal("blocks", shell.ActivePageId);
+                using (Backend.SilentSession.For(session.App))
+                    session.App.Documents.Open(assembly).Activate();
                 Assert.Equal("blocks", shell.ActivePageId);
 
                 shell.OpenPage("home");
