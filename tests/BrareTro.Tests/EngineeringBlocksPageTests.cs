@@ -337,6 +337,7 @@ namespace BrareTro.Tests
 
                 ListBox references = Control<ListBox>(session, "listReferences");
                 Assert.Equal(new[] { "BrareTro Bearings.ipt" }, references.Items.Cast<object>().Select(i => i.ToString()));
+                Assert.Equal("Select a reference file, then a block, then Check Out.", Status(session, "labelStatus"));
                 references.SelectedIndex = 0;
                 AddInSession.Pump();
                 ListView blocks = Control<ListView>(session, "listBlocks");

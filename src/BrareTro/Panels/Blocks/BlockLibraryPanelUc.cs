@@ -246,6 +246,10 @@ namespace BrareTro.Panels.Blocks
                 ClearBlocks();
                 labelStatus.Text = UiLanguage.T("No reference files yet. Add some in the Files sub-page.");
             }
+            else if (listReferences.SelectedItem == null)
+            {
+                labelStatus.Text = UiLanguage.T("Select a reference file, then a block, then Check Out.");
+            }
         }
 
         private void OnReferenceSelected()
