@@ -99,6 +99,7 @@ namespace BrareTro.Backend
     public sealed class PartPlanesOutcome
     {
         public string ReferenceName { get; set; }
+        public string Planes { get; set; }
         public int Aligned { get; set; }
         public int PlanesConstrained { get; set; }
         public int SkippedNotComponents { get; set; }
@@ -116,8 +117,8 @@ namespace BrareTro.Backend
                     ReferenceName ?? UiLanguage.T("the first part"));
             }
 
-            string text = UiLanguage.F("{0} part(s) flushed to {1} on XY, XZ and YZ ({2} constraint(s)).",
-                Aligned, ReferenceName, PlanesConstrained);
+            string text = UiLanguage.F("{0} part(s) flushed to {1} on {2} ({3} constraint(s)).",
+                Aligned, ReferenceName, Planes, PlanesConstrained);
             if (Refused.Count > 0)
                 text += UiLanguage.F(" {0} refused: {1}", Refused.Count, Refused[0]);
             if (SkippedNotComponents > 0)
@@ -353,6 +354,8 @@ namespace BrareTro.Backend
                     MirrorPlaneChoice[] chosen = planesToFlush != null && planesToFlush.Length > 0
                         ? planesToFlush
                         : new MirrorPlaneChoice[] { MirrorPlaneChoice.Xy, MirrorPlaneChoice.Xz, MirrorPlaneChoice.Yz };
+                    outcome.Planes = chosen.Length == 1 ? Label(chosen[0])
+                        : string.Join(", ", Array.ConvertAll(chosen, Label), 0, chosen.Length - 1) + " and " + Label(chosen[chosen.Length - 1]);
 
                     foreach (MirrorPlaneChoice plane in chosen)
                     {

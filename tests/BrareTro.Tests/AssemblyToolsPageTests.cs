@@ -47,6 +47,7 @@ namespace BrareTro.Tests
                 Assert.Equal("1 part(s) flushed to Plate:1 on XY, XZ and YZ (3 constraint(s)).", Status(session));
                 Select(session, Occurrence(session, "Plate:2"), Occurrence(session, "Plate:1"));
                 Click(session, "buttonFlushXz");
+                Assert.Equal("1 part(s) flushed to Plate:2 on XZ (1 constraint(s)).", Status(session));
                 Assert.Equal(new[] { "flush Plate:1/XY Plane = Bracket:1/XY Plane @ 0", "flush Plate:1/XZ Plane = Bracket:1/XZ Plane @ 0",
                     "flush Plate:1/YZ Plane = Bracket:1/YZ Plane @ 0", "flush Plate:2/XZ Plane = Plate:1/XZ Plane @ 0" },
                     Constraints(session).Skip(5));
