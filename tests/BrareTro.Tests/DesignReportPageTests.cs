@@ -51,9 +51,9 @@ namespace BrareTro.Tests
         }
 
         [Fact]
-        public void Job2_DoubleClickZooms_IsolateHidesTheRest_UndoRestores_IgnoreHidesForTheSession()
+        public void Job2_DoubleClickZooms_IsolateHidesTheRest_UndoRestores_IgnoreHidesForTheSessionAndFromThePdf()
         {
-            using (AddInSession session = StartOnFrame())
+            using (AddInSession session = StartOnFrame(Settings("[DesignReport]", "OutputFolder=" + _folder)))
             {
                 OpenReport(session);
                 Run(session);
@@ -74,6 +74,8 @@ namespace BrareTro.Tests
                 Click(session, "buttonIgnore");
                 Assert.False(Tree(session).ContainsKey("Naming") && Tree(session)["Naming"].Length > 0);
                 Assert.Equal("Ignored: File name ≠ Part Number: Odd", Status(session));
+                AddInSession.WithoutShellHandlers(_folder, () => Click(session, "buttonExportPdf"));
+                Assert.DoesNotContain("File name ≠ Part Number: Odd", new PdfText(Directory.GetFiles(_folder, "*.pdf").Single()).Pages.SelectMany(p => p));
                 Run(session);
                 Assert.False(Tree(session).ContainsKey("Naming"));
             }

@@ -173,6 +173,7 @@ namespace BrareTro.Panels.DesignReport
             }
 
             _ignored.Add(issue.Key);
+            _lastResult = new DesignReportResult(_lastResult.Summary, _lastResult.Issues.Where(i => i != issue).ToList());
             TreeNode node = treeIssues.SelectedNode;
             if (node != null && node.Parent != null) node.Parent.Nodes.Remove(node);
             Info(UiLanguage.F("Ignored: {0}", issue.Title));
