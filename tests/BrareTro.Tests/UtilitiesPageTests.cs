@@ -190,7 +190,7 @@ namespace BrareTro.Tests
         public void Job8_Parameters_AreListed_AndReferenceParametersDeleted()
         {
             AddInSession.WriteDocument(_folder, "Params.ipt", "kind=part", "param.Width=100 mm|mm|user",
-                "param.d0=20 mm|mm|model", "param.Ref1=5 mm|mm|reference");
+                "param.d0=20 mm|mm|model", "param.Ref1=5 mm|mm|reference", "derived.1.file=Plate.ipt");
             using (AddInSession session = Start("Params.ipt"))
             {
                 OpenPage(session);
@@ -206,7 +206,7 @@ namespace BrareTro.Tests
                 Assert.Equal("3 parameter(s) in Params.ipt.", Status(session));
 
                 Click(session, "buttonDeleteReference");
-                Assert.Equal("1 reference parameter(s) deleted.", Status(session));
+                Assert.Equal("1 reference parameter(s) deleted. 1 link(s) to another file broken.", Status(session));
                 session.App.ActiveDocument.Save();
                 Assert.Empty(Keys(In("Params.ipt"), "param.Ref1"));
                 Assert.NotEmpty(Keys(In("Params.ipt"), "param.Width"));
