@@ -161,7 +161,7 @@ namespace BrareTro.Backend
                 }
             }
 
-            FillFromDisk(report, job);
+            FillFromDisk(report, scope == null ? job : (ManufacturingJob?)null);
             return OperationResult<ManufacturingReport>.Success(report, report.Summarize());
         }
 

@@ -145,6 +145,31 @@ namespace BrareTro.Tests
         }
 
         [Fact]
+        public void ManufacturingStatus_ExportingTheSelectedRow_StillShowsTheOtherRowsFilesOnDisk()
+        {
+            File.Copy(In("Bracket.ipt"), In("Angle.ipt"));
+            File.AppendAllLines(In("Frame.iam"), new[] { "occ.4.file=Angle.ipt", "occ.4.name=Angle:1" });
+            Directory.CreateDirectory(In("Manufacturing/DXF"));
+            File.WriteAllText(In("Manufacturing/DXF/Angle.dxf"), "0\nEOF\n");
+            using (AddInSession session = Start("Frame.iam"))
+            {
+                OpenPage(session);
+                List<string> after = null;
+                AddInSession.AnswerEach(() => Click(session, "buttonManufacturingStatus"), modal =>
+                {
+                    ListView list = (ListView)AddInSession.Named(modal, "list");
+                    list.Items.Cast<ListViewItem>().First(i => i.Text.StartsWith("Bracket", StringComparison.Ordinal)).Selected = true;
+                    AddInSession.Pump();
+                    AddInSession.Press(modal, "Export DXF from selected");
+                    after = Rows(list);
+                    AddInSession.Press(modal, "Close");
+                });
+                Assert.Contains(after, r => r.StartsWith("Bracket|Sheet metal|NO|–|–|✓|", StringComparison.Ordinal));
+                Assert.Contains(after, r => r.StartsWith("Angle|Sheet metal|NO|–|–|✓|", StringComparison.Ordinal));
+            }
+        }
+
+        [Fact]
         public void Job6_Nesting_WritesOneSheetPerThicknessUnderTheManufacturingFolder()
         {
             using (AddInSession session = Start("Frame.iam"))
