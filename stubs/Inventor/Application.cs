@@ -154,7 +154,7 @@ namespace Inventor
         kSmootherDisplayQuality
     }
 
-    /// <summary>Inventor's user-interface theme ("LightTheme" or "DarkTheme").</summary>
+    /// <summary>Inventor's user-interface theme ("LightTheme" or "DarkTheme"; the host's theme choice sets it).</summary>
     public partial class ThemeManager
     {
         internal ThemeManager()
@@ -162,7 +162,7 @@ namespace Inventor
             ActiveTheme = new InterfaceTheme("LightTheme");
         }
 
-        public InterfaceTheme ActiveTheme { get; }
+        public InterfaceTheme ActiveTheme { get; internal set; }
     }
 
     /// <summary>One user-interface theme (Inventor's own type is named Theme; the add-in has a Theme class of its own).</summary>

@@ -1,9 +1,12 @@
 // Stand-in for Autodesk Inventor's API: the user-interface manager and its dockable windows.
 // A dockable window is shown as a plain top-level form holding its child control (filled), made when the
 // window is first visible with a child; docking is imitated by placing the form at that side of the screen.
+// As Inventor keeps its layout, each window's last docking state and size are kept per user, for kDockLastKnown in
+// a later session: <application data>/InventorHost/dockable-windows.txt, one <internal name>=<state>|<width>|<height>.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Inventor
 {
@@ -135,12 +138,18 @@ namespace Inventor
             get { return false; }
         }
 
+        /// <summary>Set to kDockLastKnown: the state and size kept from an earlier session, else the default (floating).</summary>
         public DockingStateEnum DockingState
         {
             get { return _dockingState; }
             set
             {
                 _dockingState = value;
+                if (value == DockingStateEnum.kDockLastKnown)
+                {
+                    Recall();
+                }
+                Remember();
                 Place();
             }
         }
@@ -156,6 +165,7 @@ namespace Inventor
                     _form.Width = value;
                     Place();
                 }
+                Remember();
             }
         }
 
@@ -170,6 +180,7 @@ namespace Inventor
                     _form.Height = value;
                     Place();
                 }
+                Remember();
             }
         }
 
@@ -275,10 +286,64 @@ namespace Inventor
             _form.Controls.Add(child);
         }
 
+        private static string LayoutPath
+        {
+            get
+            {
+                return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                    "InventorHost", "dockable-windows.txt");
+            }
+        }
+
+        /// <summary>The places kept from earlier sessions, by internal name: &lt;state&gt;|&lt;width&gt;|&lt;height&gt;.</summary>
+        private static Dictionary<string, string> Kept()
+        {
+            var kept = new Dictionary<string, string>(StringComparer.Ordinal);
+            if (System.IO.File.Exists(LayoutPath))
+            {
+                foreach (KeyValuePair<string, string> entry in DocumentFile.ReadPairs(LayoutPath))
+                {
+                    kept[entry.Key] = entry.Value;
+                }
+            }
+            return kept;
+        }
+
+        /// <summary>Takes the state and size kept for this window; without them the window floats (its default).</summary>
+        private void Recall()
+        {
+            string place;
+            string[] parts = Kept().TryGetValue(InternalName, out place) ? place.Split('|') : new string[0];
+            DockingStateEnum state;
+            int width, height;
+            if (parts.Length != 3 || !Enum.TryParse(parts[0], out state)
+                || !int.TryParse(parts[1], out width) || !int.TryParse(parts[2], out height))
+            {
+                _dockingState = DockingStateEnum.kFloat;
+                return;
+            }
+            _dockingState = state;
+            _width = width;
+            _height = height;
+            if (_form != null)
+            {
+                _form.Size = new System.Drawing.Size(width, height);
+            }
+        }
+
+        /// <summary>Keeps this window's state and size for a later session.</summary>
+        private void Remember()
+        {
+            Dictionary<string, string> kept = Kept();
+            kept[InternalName] = _dockingState + "|" + Width + "|" + Height;
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(LayoutPath));
+            System.IO.File.WriteAllLines(LayoutPath, kept.Select(k => k.Key + "=" + k.Value));
+        }
+
         // Docking imitated: the form is put at that side of the primary screen's working area.
         private void Place()
         {
-            if (_form == null || _dockingState == DockingStateEnum.kDockLastKnown)
+            if (_form == null)
             {
                 return;
             }

@@ -918,6 +918,10 @@ namespace Inventor
                 {
                     foreach (Property property in set)
                     {
+                        if (property.Computed != null)
+                        {
+                            continue; // read from the model (Mass), not kept in the file
+                        }
                         string key = "prop." + set.Name + "." + property.Name;
                         string value = property.Value == null ? string.Empty
                             : property.Value is DateTime ? ((DateTime)property.Value).ToString("yyyy-MM-dd HH:mm:ss", Invariant)

@@ -21,6 +21,12 @@ namespace Inventor
             Add("Design Tracking Properties", "{32853F0F-3444-11D1-9E93-0060B03C1CA6}",
                 "Part Number", "Description", "Stock Number", "Project", "Designer", "Engineer", "Checked By",
                 "Material", "Vendor", "Cost Center", "Creation Time");
+            if (document is PartDocument || document is AssemblyDocument)
+            {
+                // Mass (g): the model's mass as the document computes it, read each time.
+                this["Design Tracking Properties"].FindOrAdd("Mass").Computed =
+                    () => ComponentDefinition.Of((Document)document).MassProperties.Mass * 1000.0;
+            }
             Add("Inventor User Defined Properties", "{D5CDD505-2E9C-101B-9397-08002B2CF9AE}");
         }
 
@@ -128,7 +134,7 @@ namespace Inventor
         }
     }
 
-    /// <summary>One iProperty: its name and value.</summary>
+    /// <summary>One iProperty: its name and value (stored, or computed from the model).</summary>
     public partial class Property
     {
         internal Property(string name)
@@ -143,7 +149,7 @@ namespace Inventor
 
         public object Value
         {
-            get { return _value; }
+            get { return Computed != null ? Computed() : _value; }
             set
             {
                 _value = value;
@@ -155,5 +161,8 @@ namespace Inventor
         }
 
         internal PropertySet Set { get; set; }
+
+        /// <summary>What gives a value the model holds (Mass); null for a value the document stores.</summary>
+        internal Func<object> Computed { get; set; }
     }
 }

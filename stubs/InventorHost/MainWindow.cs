@@ -1,6 +1,7 @@
 // Stand-in for Autodesk Inventor itself: its main window, reduced to what an add-in's jobs need.
-// It lists the open documents (click: activate) and the active assembly's occurrences (click: select,
-// raising the selection events), opens documents and shows the add-in's hidden panels again.
+// It lists the open documents (click: activate) and the active assembly's occurrences with their parts' faces
+// (click: select, raising the selection events), opens documents and project files (.ipj: the active project),
+// offers Inventor's theme choice (light / dark) and shows the add-in's hidden panels again.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -20,6 +21,7 @@ namespace InventorHost
             IntegralHeight = false,
             SelectionMode = SelectionMode.MultiExtended
         };
+        private readonly Label _documentsLabel = new Label { Dock = DockStyle.Fill, AutoSize = true };
         private readonly Label _occurrencesLabel = new Label { Dock = DockStyle.Fill, AutoSize = true };
         private string _lastFolder;
         private bool _refreshing;
@@ -36,9 +38,16 @@ namespace InventorHost
             open.Click += (s, e) => OpenDocument();
             var panels = new Button { Text = "Show panels", AutoSize = true };
             panels.Click += (s, e) => ShowPanels();
+            // Inventor's options: its user-interface theme, light or dark.
+            var theme = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 110 };
+            theme.Items.AddRange(new object[] { "Light theme", "Dark theme" });
+            theme.SelectedIndex = _app.ThemeManager.ActiveTheme.Name == "DarkTheme" ? 1 : 0;
+            theme.SelectedIndexChanged += (s, e) =>
+                _app.ThemeManager.ActiveTheme = new InterfaceTheme(theme.SelectedIndex == 1 ? "DarkTheme" : "LightTheme");
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true };
             buttons.Controls.Add(open);
             buttons.Controls.Add(panels);
+            buttons.Controls.Add(theme);
 
             var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1, RowCount = 5, Padding = new Padding(6) };
             layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
@@ -47,7 +56,7 @@ namespace InventorHost
             layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             layout.RowStyles.Add(new RowStyle(SizeType.Percent, 60F));
             layout.Controls.Add(buttons, 0, 0);
-            layout.Controls.Add(new Label { Text = "Open documents (click: activate)", Dock = DockStyle.Fill, AutoSize = true }, 0, 1);
+            layout.Controls.Add(_documentsLabel, 0, 1);
             layout.Controls.Add(_documents, 0, 2);
             layout.Controls.Add(_occurrencesLabel, 0, 3);
             layout.Controls.Add(_occurrences, 0, 4);
@@ -78,6 +87,7 @@ namespace InventorHost
             try
             {
                 Document active = _app.ActiveDocument;
+                _documentsLabel.Text = "Open documents, project " + _app.DesignProjectManager.ActiveDesignProject.Name + " (click: activate)";
                 _documents.BeginUpdate();
                 _documents.Items.Clear();
                 foreach (Document document in _app.Documents)
@@ -99,16 +109,21 @@ namespace InventorHost
                 }
                 else
                 {
-                    _occurrencesLabel.Text = "Occurrences of " + FileName(assembly) + " (click: select)";
+                    _occurrencesLabel.Text = "Occurrences of " + FileName(assembly) + " and their faces (click: select, Ctrl+click: add)";
                     List<object> selected = assembly.SelectSet.Cast<object>().ToList();
                     foreach (ComponentOccurrence occurrence in assembly.ComponentDefinition.Occurrences)
                     {
                         Document placed = occurrence.Definition == null ? null : occurrence.Definition.Document as Document;
-                        _occurrences.Items.Add(new Item(occurrence,
-                            occurrence.Name + "  (" + (placed == null ? "file not found" : FileName(placed)) + ")"));
-                        if (selected.Contains(occurrence))
+                        var rows = new List<Item> { new Item(occurrence,
+                            occurrence.Name + "  (" + (placed == null ? "file not found" : FileName(placed)) + ")") };
+                        rows.AddRange(Faces(occurrence, selected).Select(f => new Item(f, "      " + occurrence.Name + "  face " + f.TransientKey)));
+                        foreach (Item row in rows)
                         {
-                            _occurrences.SetSelected(_occurrences.Items.Count - 1, true);
+                            _occurrences.Items.Add(row);
+                            if (selected.Contains(row.Target))
+                            {
+                                _occurrences.SetSelected(_occurrences.Items.Count - 1, true);
+                            }
                         }
                     }
                 }
@@ -138,7 +153,49 @@ namespace InventorHost
                 return;
             }
             List<object> picked = _occurrences.SelectedItems.Cast<Item>().Select(i => i.Target).ToList();
-            _app.CommandManager.UserInputEvents.SelectByUser(picked);
+            // As in Inventor, what was picked earlier stays first (the first face picked is the one the others line up with).
+            List<object> earlier = _app.ActiveDocument.SelectSet.Cast<object>().Where(picked.Contains).ToList();
+            _app.CommandManager.UserInputEvents.SelectByUser(earlier.Concat(picked.Except(earlier)).ToList());
+        }
+
+        /// <summary>A placed part's faces as the assembly sees them (proxies), the selected ones as they are selected.</summary>
+        private static IEnumerable<FaceProxy> Faces(ComponentOccurrence occurrence, List<object> selected)
+        {
+            var part = occurrence.Definition as PartComponentDefinition;
+            if (part == null || part.SurfaceBodies.Count == 0)
+            {
+                yield break;
+            }
+            foreach (Face face in part.SurfaceBodies[1].Faces)
+            {
+                FaceProxy picked = selected.OfType<FaceProxy>().FirstOrDefault(f =>
+                    ReferenceEquals(f.ContainingOccurrence, occurrence) && f.TransientKey == face.TransientKey);
+                if (picked == null)
+                {
+                    object proxy;
+                    occurrence.CreateGeometryProxy(face, out proxy);
+                    picked = (FaceProxy)proxy;
+                }
+                yield return picked;
+            }
+        }
+
+        /// <summary>Opens a document; a project file (.ipj) becomes the active project, as Inventor does.</summary>
+        internal static void Open(Inventor.Application app, string path)
+        {
+            if (IsProject(path))
+            {
+                app.DesignProjectManager.ActivateFile(path);
+            }
+            else
+            {
+                app.Documents.Open(path);
+            }
+        }
+
+        internal static bool IsProject(string path)
+        {
+            return string.Equals(System.IO.Path.GetExtension(path), ".ipj", StringComparison.OrdinalIgnoreCase);
         }
 
         private void OpenDocument()
@@ -146,7 +203,7 @@ namespace InventorHost
             using (var dialog = new OpenFileDialog
             {
                 Title = "Open",
-                Filter = "Inventor documents (*.ipt;*.iam;*.idw)|*.ipt;*.iam;*.idw|All files (*.*)|*.*",
+                Filter = "Inventor documents and projects (*.ipt;*.iam;*.idw;*.ipj)|*.ipt;*.iam;*.idw;*.ipj|All files (*.*)|*.*",
                 InitialDirectory = _lastFolder ?? Environment.CurrentDirectory
             })
             {
@@ -157,7 +214,7 @@ namespace InventorHost
                 _lastFolder = System.IO.Path.GetDirectoryName(dialog.FileName);
                 try
                 {
-                    _app.Documents.Open(dialog.FileName);
+                    Open(_app, dialog.FileName);
                 }
                 catch (Exception ex)
                 {

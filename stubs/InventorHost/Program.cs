@@ -1,5 +1,5 @@
 // Stand-in for Autodesk Inventor itself: the program that loads an add-in.
-// InventorHost.exe <path to the add-in dll> [documents...]
+// InventorHost.exe <path to the add-in dll> [documents...] (a project file, .ipj, becomes the active project)
 using System;
 using System.IO;
 using System.Linq;
@@ -33,14 +33,15 @@ namespace InventorHost
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
 
-            // What Inventor supplies: the session, its templates folder and the documents asked for (the last one active).
+            // What Inventor supplies: the session, its templates folder, the project asked for and the documents asked for
+            // (the last one active); the project comes first, as its folders are where documents look for their parts.
             var app = new Inventor.Application();
             app.FileOptions.TemplatesPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates");
-            foreach (string document in args.Skip(1))
+            foreach (string document in args.Skip(1).OrderBy(a => !MainWindow.IsProject(a)))
             {
                 try
                 {
-                    app.Documents.Open(document);
+                    MainWindow.Open(app, document);
                 }
                 catch (Exception ex)
                 {
@@ -85,7 +86,8 @@ namespace InventorHost
             }
             Console.WriteLine("Activated " + server.GetType().FullName + " (first time: " + firstTime + "), "
                               + app.UserInterfaceManager.DockableWindows.Count + " dockable window(s), "
-                              + app.Documents.Count + " document(s) open.");
+                              + app.Documents.Count + " document(s) open, project "
+                              + app.DesignProjectManager.ActiveDesignProject.Name + ".");
 
             System.Windows.Forms.Application.Run(window);
 

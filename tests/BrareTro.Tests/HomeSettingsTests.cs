@@ -68,5 +68,17 @@ namespace BrareTro.Tests
                 Assert.Equal(100, UiScale.Percent);
             }
         }
+
+        [Fact]
+        public void AutomaticTheme_FollowsInventorsThemeChoice()
+        {
+            using (AddInSession session = new AddInSession())
+            {
+                Assert.False(Theme.IsDark);
+                session.App.ThemeManager.ActiveTheme = new Inventor.InterfaceTheme("DarkTheme");
+                Assert.True(AddInSession.WaitFor(() => Theme.IsDark));
+                Assert.Equal(ThemePalette.DarkMode.Head, session.Shell.BackColor);
+            }
+        }
     }
 }

@@ -62,6 +62,7 @@ namespace BrareTro.Tests
                     shown.Keys.OrderBy(n => n));
                 Assert.Equal("Base plate", shown["Description"]);
                 Assert.Equal("PL-1", shown["Part Number"]);
+                Assert.Equal("1.545 kg", shown["Mass"]);
                 Assert.Equal("Plate.ipt  —  1 selected", Status(session));
 
                 Edit(session, "Description", "Base plate, milled");
@@ -467,7 +468,7 @@ namespace BrareTro.Tests
             AddInSession.WriteDocument(_folder, "Plate.ipt", "kind=part",
                 "prop.Design Tracking Properties.Part Number=PL-1",
                 "prop.Design Tracking Properties.Description=Base plate",
-                "thumbnail=Plate.png");
+                "thumbnail=Plate.png", "mass=1.545");
             AddInSession.WriteDocument(_folder, "Bracket.ipt", "kind=part",
                 "prop.Design Tracking Properties.Description=Angle bracket");
             string frame = AddInSession.WriteDocument(_folder, "Frame.iam", "kind=assembly",

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -39,6 +40,35 @@ namespace BrareTro.Tests
                 session.Dispose();
             }
             Assert.False(session.App.UserInterfaceManager.DockableWindows["braretro.shell.main"].Visible);
+        }
+
+        [Fact]
+        public void ALaterStart_PutsEachPanelWhereTheFirstStartDockedIt()
+        {
+            Rectangle[] first;
+            using (new AddInSession())
+                first = PanelBounds();
+
+            // The next start, as the host makes it once the add-in has been activated before (same user folder).
+            StandardAddInServer server = new StandardAddInServer();
+            server.Activate(new Inventor.ApplicationAddInSite(new Inventor.Application()), false);
+            try
+            {
+                AddInSession.Pump();
+                Assert.Equal(first, PanelBounds());
+            }
+            finally
+            {
+                server.Deactivate();
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
+            }
+        }
+
+        /// <summary>Where the windows holding the shell and the Liste panel stand.</summary>
+        private static Rectangle[] PanelBounds()
+        {
+            return new[] { "ShellHostControl", "DataListPanelControl" }.Select(name => Application.OpenForms.Cast<Form>()
+                .First(f => AddInSession.AllControls(f).Any(c => c.GetType().Name == name)).Bounds).ToArray();
         }
 
         [Fact]
