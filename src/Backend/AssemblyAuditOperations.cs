@@ -136,7 +136,7 @@ namespace BrareTro.Backend
                     new Dictionary<string, Dictionary<string, ComponentOccurrence>>(StringComparer.Ordinal);
 
                 // One entry per file, so that a part placed ten times is listed once.
-                _progress.Report(0, 0, UiLanguage.T("Analysing interference..."));
+                _progress.Report(0, 0, UiLanguage.T("Comparing part geometry..."));
                 foreach (ComponentOccurrence occurrence in assembly.ComponentDefinition.Occurrences.AllLeafOccurrences)
                 {
                     if (_progress.Cancelled) break;
@@ -1071,13 +1071,14 @@ namespace BrareTro.Backend
         }
 
         /// <summary>
-        /// Adds the occurrence to the offenders unless one with the same name is already there.
+        /// Adds the occurrence to the offenders unless one at the same place in the tree is already
+        /// there: a name is unique only within its parent, so it is told apart by its path, as isolating names it.
         /// </summary>
         private static void Offend(AuditResult result, ComponentOccurrence occurrence)
         {
             if (occurrence == null) return;
-            string name = SafeName(occurrence);
-            if (result.Offenders.Any(delegate(ComponentOccurrence o) { return string.Equals(SafeName(o), name, StringComparison.Ordinal); })) return;
+            string path = VisibilityOperations.PathOf(occurrence);
+            if (result.Offenders.Any(delegate(ComponentOccurrence o) { return string.Equals(VisibilityOperations.PathOf(o), path, StringComparison.Ordinal); })) return;
             result.Offenders.Add(occurrence);
         }
 

@@ -226,12 +226,7 @@ namespace Inventor
                 {
                     foreach (ComponentOccurrence occurrence in Occurrences.Natives)
                     {
-                        if (occurrence.Suppressed || !occurrence.Visible || occurrence.Definition == null)
-                        {
-                            continue;
-                        }
-                        Box placed = occurrence.Definition.RangeBox.Transformed(occurrence.Transformation);
-                        box = box == null ? placed : box.Union(placed.Min, placed.Max);
+                        box = Enclose(box, occurrence);
                     }
                 }
                 finally
@@ -240,6 +235,36 @@ namespace Inventor
                 }
                 return box ?? new Box(new double[3], new double[3]);
             }
+        }
+
+        /// <summary>
+        /// The box grown by a visible, unsuppressed occurrence; a sub-assembly's by its occurrences in this placement
+        /// (their visibility is the placement's own), each where the placement puts it.
+        /// </summary>
+        private static Box Enclose(Box box, ComponentOccurrence occurrence)
+        {
+            if (occurrence.Suppressed || !occurrence.Visible || occurrence.Definition == null)
+            {
+                return box;
+            }
+            if (!(occurrence.Definition is AssemblyComponentDefinition) || _depth > 32)
+            {
+                Box placed = occurrence.Definition.RangeBox.Transformed(occurrence.Transformation);
+                return box == null ? placed : box.Union(placed.Min, placed.Max);
+            }
+            _depth++;
+            try
+            {
+                foreach (ComponentOccurrence sub in occurrence.SubOccurrences)
+                {
+                    box = Enclose(box, sub);
+                }
+            }
+            finally
+            {
+                _depth--;
+            }
+            return box;
         }
 
         /// <summary>The sum over the unsuppressed occurrences (reference components left out).</summary>
@@ -969,6 +994,7 @@ namespace Inventor
     {
         private readonly ComponentOccurrence _parent;
         private readonly ComponentOccurrence _native;
+        private bool? _visible;   // this placement's own, once set; until then the sub-assembly's
 
         internal ComponentOccurrenceProxy(ComponentOccurrence parent, ComponentOccurrence native)
             : base(native.Owner, native.Id, native.Link, native.Name)
@@ -1013,10 +1039,23 @@ namespace Inventor
             get { return _native.ReferencedFileDescriptor; }
         }
 
+        /// <summary>Seen in this placement (in-context): hiding it here leaves the sub-assembly's other placements as they are.</summary>
         public override bool Visible
         {
-            get { return _native.Visible; }
-            set { _native.Visible = value; }
+            get { return _visible ?? _native.Visible; }
+            set
+            {
+                if (Visible != value)
+                {
+                    _visible = value;
+                    ComponentOccurrence top = _parent;
+                    while (top.ParentOccurrence != null)
+                    {
+                        top = top.ParentOccurrence;
+                    }
+                    top.Owner.OwnerDocument.MarkDirty();
+                }
+            }
         }
 
         public override bool Suppressed

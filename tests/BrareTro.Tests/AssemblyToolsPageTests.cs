@@ -124,6 +124,38 @@ namespace BrareTro.Tests
             }
         }
 
+        [Fact]
+        public void Job2_IsolateByProperty_ASubAssemblyPlacedTwice_KeepsTheMatchesOfBothPlacements_UnIsolateBringsAllBack()
+        {
+            Box("Pin.ipt", 5, 5, 20, 1, "prop.Design Tracking Properties.Description=Dowel pin");
+            Box("Washer.ipt", 10, 10, 2, 1, "prop.Design Tracking Properties.Description=Flat washer");
+            AddInSession.WriteDocument(_folder, "Sub.iam", "kind=assembly", "occ.1.file=Pin.ipt", "occ.1.name=Pin:1",
+                "occ.2.file=Pin.ipt", "occ.2.name=Pin:2", "occ.3.file=Washer.ipt", "occ.3.name=Washer:1");
+            using (AddInSession session = StartOnFrame(null, "occ.4.file=Sub.iam", "occ.4.name=Sub:1", "occ.5.file=Sub.iam", "occ.5.name=Sub:2"))
+            {
+                OpenPage(session);
+                string[] before = Shown(session);
+                AddInSession.AnswerEach(() => Click(session, "buttonIsolateByProperty"), modal =>
+                {
+                    if (modal.Name == "PropertyRuleDialog")
+                    {
+                        AddInSession.Named(modal, "comboProperty").Text = "Description";
+                        ComboBox match = (ComboBox)AddInSession.Named(modal, "comboMatch");
+                        match.SelectedIndex = match.Items.IndexOf("contains");
+                        AddInSession.Named(modal, "textValue").Text = "washer";
+                        AddInSession.Press(modal, "Isolate");
+                        return;
+                    }
+                    AddInSession.Press(modal, "Close");
+                });
+
+                Assert.Equal(new[] { "Sub:1", "Sub:1/Washer:1", "Sub:2", "Sub:2/Washer:1" }, Shown(session));
+                Click(session, "buttonIsolate");
+                Assert.Equal(11, before.Length);   // everything, at every depth
+                Assert.Equal(before, Shown(session));
+            }
+        }
+
         [Theory]
         [InlineData("buttonCheckConstraints", "Not constrained", "Loose:1", "Loose:1: Can still move")]
         [InlineData("buttonCheckInterference", "Interference", "Good:1|Touch:1", "Good:1: Overlaps Touch:1")]
@@ -499,6 +531,15 @@ namespace BrareTro.Tests
         {
             return Assembly(session).ComponentDefinition.Occurrences.Cast<ComponentOccurrence>()
                 .Where(o => o.Visible).Select(o => o.Name).ToArray();
+        }
+
+        /// <summary>The paths of the occurrences seen, at every depth (a hidden one's children are not seen), in order.</summary>
+        private static string[] Shown(AddInSession session)
+        {
+            Func<System.Collections.IEnumerable, string, IEnumerable<string>> shown = null;
+            shown = (occurrences, above) => occurrences.Cast<ComponentOccurrence>().Where(o => o.Visible)
+                .SelectMany(o => new[] { above + o.Name }.Concat(shown(o.SubOccurrences, above + o.Name + "/")));
+            return shown(Assembly(session).ComponentDefinition.Occurrences, "").ToArray();
         }
 
         private static string StatePath(AddInSession session)

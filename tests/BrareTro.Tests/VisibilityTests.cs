@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using BrareTro.Backend;
 using Xunit;
 
@@ -95,6 +96,26 @@ namespace BrareTro.Tests
             Assert.True(restored.Ok, restored.Message);
             Assert.Equal("1111001", Visibility());
             Assert.False(File.Exists(StateFile));
+        }
+
+        [Fact]
+        public void IsolateAndRestore_TellASubAssemblysPlacementsApart()
+        {
+            AddInSession.WriteDocument(_folder, "Twice.iam", "kind=assembly",
+                "occ.1.file=Sub.iam", "occ.1.name=Sub:1", "occ.2.file=Sub.iam", "occ.2.name=Sub:2");
+            var twice = (Inventor.AssemblyDocument)_app.Documents.Open(Path.Combine(_folder, "Twice.iam"));
+            var one = twice.ComponentDefinition.Occurrences[1].SubOccurrences;
+            var two = twice.ComponentDefinition.Occurrences[2].SubOccurrences;
+            Func<string> visibility = () => string.Concat(Array.ConvertAll(new[] { one[1], one[2], two[1], two[2] }, o => o.Visible ? "1" : "0"));
+            twice.SelectSet.Select(one[1]);   // Sub:1/Plate:1
+            twice.SelectSet.Select(two[2]);   // Sub:2/Bolt:1
+
+            Assert.True(_visibility.IsolateSelected().Ok);
+            Assert.Equal("1001", visibility());
+            Assert.Equal(new[] { "h\tSub:1/Bolt:1", "h\tSub:2/Plate:1" }, File.ReadAllLines(StateFile).Skip(3));
+
+            Assert.True(_visibility.Restore(VisibilityMemory.Load()).Ok);
+            Assert.Equal("1111", visibility());
         }
 
         [Fact]

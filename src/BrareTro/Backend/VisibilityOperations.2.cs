@@ -213,15 +213,11 @@ namespace BrareTro.Backend
         ///  assembly when it is not itself selected: the subtree under a selected assembly
         ///  is left exactly as it is, which is what isolating usually means.
         /// </summary>
-        private void Walk(ComponentOccurrences occurrences, string parentPath,
+        private void Walk(System.Collections.IEnumerable occurrences, string parentPath,
                           HashSet<string> selected, HashSet<string> keep, VisibilityMemory memory)
         {
-            for (int i = 1; i <= occurrences.Count; i++)
+            foreach (ComponentOccurrence occurrence in occurrences)
             {
-                ComponentOccurrence occurrence;
-                try { occurrence = occurrences[i]; }
-                catch (Exception) { continue; }
-
                 try
                 {
                     if (occurrence.Suppressed) continue;   // nothing to see, nothing to remember
@@ -246,29 +242,25 @@ namespace BrareTro.Backend
 
                     if (selected.Contains(path)) continue;
                     var sub = occurrence.Definition as AssemblyComponentDefinition;
-                    if (sub != null) Walk(sub.Occurrences, path, selected, keep, memory);
+                    if (sub != null) Walk(occurrence.SubOccurrences, path, selected, keep, memory);   // this placement's, not the shared document's
                 }
                 catch (Exception) { /* one unreadable occurrence must not stop the walk */ }
             }
         }
 
         /// <summary>Maps the recorded paths back onto the occurrences in the open document.</summary>
-        private static void Collect(ComponentOccurrences occurrences, string parentPath,
+        private static void Collect(System.Collections.IEnumerable occurrences, string parentPath,
                                     Dictionary<string, ComponentOccurrence> into)
         {
-            for (int i = 1; i <= occurrences.Count; i++)
+            foreach (ComponentOccurrence occurrence in occurrences)
             {
-                ComponentOccurrence occurrence;
-                try { occurrence = occurrences[i]; }
-                catch (Exception) { continue; }
-
                 try
                 {
                     string path = parentPath == null ? occurrence.Name : parentPath + "/" + occurrence.Name;
                     into[path] = occurrence;
 
                     var sub = occurrence.Definition as AssemblyComponentDefinition;
-                    if (sub != null) Collect(sub.Occurrences, path, into);
+                    if (sub != null) Collect(occurrence.SubOccurrences, path, into);
                 }
                 catch (Exception) { }
             }
@@ -289,7 +281,7 @@ namespace BrareTro.Backend
             catch (Exception) { return null; }
         }
 
-        private static string PathOf(ComponentOccurrence occurrence)
+        internal static string PathOf(ComponentOccurrence occurrence)
         {
             try
             {
