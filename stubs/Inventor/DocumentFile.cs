@@ -29,6 +29,7 @@
 // - Model edges, which drawing views draw: curve.<id>=line x1 y1 z1 x2 y2 z2 | circle cx cy cz r [nx ny nz] |
 //   arc cx cy cz r start end [nx ny nz] (counter-clockwise about the normal, default 0 0 1), marked after "|" with
 //   bendup, benddown, thread [designation] or hole; flat.curve.<id>= likewise for a flat pattern (in its X-Y plane).
+//   Arcs marked bendup or benddown are a bend's edges: the n-th axis they turn about is the n-th flat bend line's.
 //   feature.<id>=<name>[|<kind>[|<thread designation>]] (hole, thread, base, face, flange, contourflange, hem, fold,
 //   punch, emboss ...; else from the name); bom=normal|phantom|reference|purchased|inseparable (own BOM structure).
 // - Drawing (positions on the sheet in mm): sheet.<id>.name=, .size=A0..A4 [landscape|portrait] | <w> x <h>,

@@ -561,12 +561,16 @@ namespace Inventor
     /// <summary>An edge of a part: a curve the part file lists (or one of the edges= count, which has no curve).</summary>
     public partial class Edge
     {
-        internal Edge(ModelCurve curve)
+        internal Edge(ModelCurve curve, ComponentDefinition definition)
         {
             Curve = curve;
+            Definition = definition;
         }
 
         internal ModelCurve Curve { get; }
+
+        /// <summary>The part (or flat pattern's part) whose file lists the curve.</summary>
+        internal ComponentDefinition Definition { get; }
 
         public CurveTypeEnum GeometryType
         {
@@ -592,10 +596,26 @@ namespace Inventor
             get { return Curve == null || Curve.EndPoint == null ? null : new Vertex(Curve.EndPoint); }
         }
 
-        /// <summary>The faces that meet at the edge: none, as the stand-in keeps no face topology.</summary>
+        /// <summary>The faces that meet at the edge, of those the stand-in knows: the bend's face an arc of a bend bounds.</summary>
         public Faces Faces
         {
-            get { return new Faces(new List<Face>()); }
+            get
+            {
+                var faces = new List<Face>();
+                var sheetMetal = Definition as SheetMetalComponentDefinition;
+                if (sheetMetal != null && Curve != null)
+                {
+                    foreach (Bend bend in sheetMetal.Bends)
+                    {
+                        Face face = bend.FaceAt(Curve);
+                        if (face != null)
+                        {
+                            faces.Add(face);
+                        }
+                    }
+                }
+                return new Faces(faces);
+            }
         }
     }
 
@@ -603,7 +623,7 @@ namespace Inventor
     public partial class EdgeProxy : Edge
     {
         internal EdgeProxy(Edge native, ComponentOccurrence occurrence)
-            : base(native.Curve)
+            : base(native.Curve, native.Definition)
         {
             NativeObject = native;
             ContainingOccurrence = occurrence;

@@ -1044,7 +1044,7 @@ namespace Inventor
             {
                 foreach (ModelCurve curve in sheetMetal.FlatPattern.Curves)
                 {
-                    _curves.Add(new DrawingCurve(this, curve, null, EdgeOf(curve), curve.Id));
+                    _curves.Add(new DrawingCurve(this, curve, null, EdgeOf(curve, sheetMetal), curve.Id));
                 }
                 return _curves;
             }
@@ -1055,7 +1055,7 @@ namespace Inventor
             }
             foreach (ModelCurve curve in definition.Curves)
             {
-                _curves.Add(new DrawingCurve(this, curve, null, EdgeOf(curve), curve.Id));
+                _curves.Add(new DrawingCurve(this, curve, null, EdgeOf(curve, definition), curve.Id));
             }
             var assembly = definition as AssemblyComponentDefinition;
             if (assembly != null)
@@ -1070,7 +1070,7 @@ namespace Inventor
                     Matrix transform = occurrence.Transformation;
                     foreach (ModelCurve curve in placed.Curves)
                     {
-                        _curves.Add(new DrawingCurve(this, curve, transform, new EdgeProxy(EdgeOf(curve), occurrence),
+                        _curves.Add(new DrawingCurve(this, curve, transform, new EdgeProxy(EdgeOf(curve, placed), occurrence),
                             occurrence.PathName + "/" + curve.Id));
                     }
                 }
@@ -1084,11 +1084,11 @@ namespace Inventor
             return Curves().Find(c => c.Key == key);
         }
 
-        private static Edge EdgeOf(ModelCurve curve)
+        private static Edge EdgeOf(ModelCurve curve, ComponentDefinition definition)
         {
             if (curve.ModelEdge == null)
             {
-                curve.ModelEdge = new Edge(curve);
+                curve.ModelEdge = new Edge(curve, definition);
             }
             return curve.ModelEdge;
         }

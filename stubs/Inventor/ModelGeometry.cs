@@ -1,7 +1,8 @@
 // Stand-in for Autodesk Inventor's API: what the drawing code asks of a model beyond its box: face geometry (none:
-// a face is known by its number only, so its surface is kUnknownSurface), the kinds of its features (hole, thread,
-// sheet metal features ... from feature.<id>=), its bends (the bend lines of its flat pattern), its listed edges
-// (curve.<id>=), its own BOM structure (bom=), and the undo transactions of the application (recorded only).
+// a face is known by its number only, so its surface is kUnknownSurface; a bend's faces are cylinders about the
+// model arcs it is bent along), the kinds of its features (hole, thread, sheet metal features ... from
+// feature.<id>=), its bends (the bend lines of its flat pattern), its listed edges (curve.<id>=), its own BOM
+// structure (bom=), and the undo transactions of the application (recorded only).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,16 +27,19 @@ namespace Inventor
 
     public partial class Face
     {
-        /// <summary>kUnknownSurface: the stand-in has no face geometry.</summary>
+        /// <summary>A bend's face: its cylinder; null for any other face.</summary>
+        internal Cylinder Surface { get; set; }
+
+        /// <summary>kCylinderSurface for a bend's face, else kUnknownSurface: the stand-in has no other face geometry.</summary>
         public SurfaceTypeEnum SurfaceType
         {
-            get { return SurfaceTypeEnum.kUnknownSurface; }
+            get { return Surface != null ? SurfaceTypeEnum.kCylinderSurface : SurfaceTypeEnum.kUnknownSurface; }
         }
 
-        /// <summary>The surface (a Plane, Cylinder, Cone or Torus in Inventor); null, as the stand-in has none.</summary>
+        /// <summary>The surface (a Plane, Cylinder, Cone or Torus in Inventor): a bend's cylinder, else null.</summary>
         public object Geometry
         {
-            get { return null; }
+            get { return Surface; }
         }
 
         public SurfaceEvaluator Evaluator
@@ -120,7 +124,7 @@ namespace Inventor
         }
     }
 
-    /// <summary>A cylindrical surface (the stand-in makes none: faces have no geometry).</summary>
+    /// <summary>A cylindrical surface (the stand-in makes those of bends only).</summary>
     public partial class Cylinder
     {
         internal Cylinder(Point basePoint, UnitVector axis, double radius)
@@ -457,7 +461,10 @@ namespace Inventor
 
     public partial class SheetMetalComponentDefinition
     {
-        /// <summary>The part's bends: one per bend line of its flat pattern (flat.curve.&lt;id&gt;=... | bendup or benddown).</summary>
+        /// <summary>
+        /// The part's bends: one per bend line of its flat pattern (flat.curve.&lt;id&gt;=... | bendup or benddown), the
+        /// n-th bent along the n-th axis that the model's arcs marked bendup or benddown turn about (curve.&lt;id&gt;=arc).
+        /// </summary>
         public Bends Bends
         {
             get
@@ -465,16 +472,43 @@ namespace Inventor
                 var bends = new List<Bend>();
                 if (Flat != null)
                 {
+                    List<List<ModelCurve>> arcs = BendArcs();
+                    int faces = OwnSolid == null ? 0 : OwnSolid.Faces;
                     foreach (ModelCurve curve in Flat.Curves)
                     {
                         if (curve.Edge == DrawingEdgeTypeEnum.kBendUpEdge || curve.Edge == DrawingEdgeTypeEnum.kBendDownEdge)
                         {
-                            bends.Add(new Bend(curve));
+                            // Its faces are numbered after the part's own.
+                            bends.Add(new Bend(curve, bends.Count < arcs.Count ? arcs[bends.Count] : new List<ModelCurve>(),
+                                this, faces + 2 * bends.Count + 1));
                         }
                     }
                 }
                 return new Bends(bends);
             }
+        }
+
+        /// <summary>The model's arcs marked bendup or benddown, grouped by the axis they turn about, in the file's order.</summary>
+        private List<List<ModelCurve>> BendArcs()
+        {
+            var groups = new List<List<ModelCurve>>();
+            foreach (ModelCurve curve in Curves)
+            {
+                if (curve.Kind != ModelCurveKind.Arc
+                    || curve.Edge != DrawingEdgeTypeEnum.kBendUpEdge && curve.Edge != DrawingEdgeTypeEnum.kBendDownEdge)
+                {
+                    continue;
+                }
+                List<ModelCurve> group = groups.Find(g => Math.Abs(Math.Abs(Vec.Dot(g[0].Normal, curve.Normal)) - 1) < 1e-9
+                                                          && Vec.Length(Vec.Cross(Vec.Sub(curve.A, g[0].A), g[0].Normal)) < 1e-6);
+                if (group == null)
+                {
+                    group = new List<ModelCurve>();
+                    groups.Add(group);
+                }
+                group.Add(curve);
+            }
+            return groups;
         }
     }
 
@@ -504,24 +538,65 @@ namespace Inventor
         }
     }
 
-    /// <summary>A bend: its faces are unknown to the stand-in (none).</summary>
+    /// <summary>
+    /// A bend: a bend line of the flat pattern and the model's arcs it is bent along. Its faces are two cylinders about
+    /// the arcs' axis, the inner as large as the smallest arc, the outer a sheet thickness larger; the front face is the
+    /// inner one of a bend up, the outer one of a bend down. Without arcs its faces are unknown (none).
+    /// </summary>
     public partial class Bend
     {
-        internal Bend(ModelCurve line)
+        private readonly List<ModelCurve> _arcs;
+        private readonly Face _inner;
+        private readonly Face _outer;
+
+        internal Bend(ModelCurve line, List<ModelCurve> arcs, SheetMetalComponentDefinition definition, int key)
         {
             Line = line;
+            _arcs = arcs;
+            if (arcs.Count > 0)
+            {
+                double thickness = 0;
+                try
+                {
+                    thickness = definition.Thickness.ModelValue;
+                }
+                catch (Exception)
+                {
+                    // A thickness that does not evaluate leaves the outer face on the inner one.
+                }
+                double radius = arcs.Min(a => a.Radius);
+                var centre = new Point(arcs[0].A[0], arcs[0].A[1], arcs[0].A[2]);
+                var axis = new UnitVector(arcs[0].Normal[0], arcs[0].Normal[1], arcs[0].Normal[2]);
+                _inner = new Face(definition, key) { Surface = new Cylinder(centre, axis, radius) };
+                _outer = new Face(definition, key + 1) { Surface = new Cylinder(centre, axis, radius + thickness) };
+            }
         }
 
         internal ModelCurve Line { get; }
 
         public Faces FrontFaces
         {
-            get { return new Faces(new List<Face>()); }
+            get { return Side(Line.Edge == DrawingEdgeTypeEnum.kBendUpEdge ? _inner : _outer); }
         }
 
         public Faces BackFaces
         {
-            get { return new Faces(new List<Face>()); }
+            get { return Side(Line.Edge == DrawingEdgeTypeEnum.kBendUpEdge ? _outer : _inner); }
+        }
+
+        private static Faces Side(Face face)
+        {
+            return new Faces(face == null ? new List<Face>() : new List<Face> { face });
+        }
+
+        /// <summary>The face of the bend an edge bounds: the cylinder nearest the radius of one of its arcs; null for another edge.</summary>
+        internal Face FaceAt(ModelCurve edge)
+        {
+            if (!_arcs.Contains(edge))
+            {
+                return null;
+            }
+            return Math.Abs(edge.Radius - _inner.Surface.Radius) <= Math.Abs(edge.Radius - _outer.Surface.Radius) ? _inner : _outer;
         }
     }
 

@@ -64,7 +64,7 @@ namespace BrareTro.Tests
         }
 
         [Fact]
-        public void Create_APlateTurnedOnTheSheet_ProjectsItsSideViewFromTheTurnedMainView()
+        public void Create_APartTurnedOnTheSheet_ProjectsItsSideViewFromTheTurnedMainView()
         {
             // Seen along its thickness the plate stands 240 tall: the builder turns the main view a quarter.
             OperationResult<AutoDrawingReport> result = new AutoDrawingOperations(_app).Create(_app.Documents.Open(Plate240()), _options);
@@ -73,6 +73,12 @@ namespace BrareTro.Tests
             var views = ((Inventor.DrawingDocument)_app.Documents.Open(In("Plate240.idw"))).Sheets[1].DrawingViews;
             Assert.Equal(Math.PI / 2, views[1].Rotation, 6);
             Assert.Equal(views[1].Height, views[2].Height, 6);
+
+            // A U channel turned so: its side view looks along the bends, and that profile notes their radius.
+            Assert.True(new AutoDrawingOperations(_app).Create(_app.Documents.Open(UChannel()), _options).Ok);
+            string[] dims = Keys(In("UChannel.idw"), "dim.");
+            string radius = dims.Single(l => l.EndsWith(".text=R4.0", StringComparison.Ordinal)).Split('.')[1];
+            Assert.StartsWith("dim." + radius + ".intent1=2|", dims.Single(l => l.StartsWith("dim." + radius + ".intent1=", StringComparison.Ordinal)));
         }
 
         [Fact]
@@ -97,6 +103,25 @@ namespace BrareTro.Tests
                 "curve.9=line 0 0 0 0 0 15", "curve.10=line 240 0 0 240 0 15", "curve.11=line 240 160 0 240 160 15", "curve.12=line 0 160 0 0 160 15",
                 "curve.13=circle 20 20 15 6|hole", "curve.14=circle 220 20 15 6|hole", "curve.15=circle 20 140 15 6|hole",
                 "curve.16=circle 220 140 15 6|hole", "curve.17=circle 120 80 15 25|hole");
+        }
+
+        /// <summary>A U channel 200 long, 60 wide and 40 high, bent up from 3 mm sheet about two R4 bends.</summary>
+        private string UChannel()
+        {
+            var lines = new System.Collections.Generic.List<string> { "kind=sheetmetal", "sheetmetal.thickness=3 mm",
+                "feature.1=Face1|face", "feature.2=Flange1|flange", "range.min=0 0 0", "range.max=200 60 40", "volume=77566", "faces=14",
+                "flat.width=200", "flat.length=128.71", "flat.curve.1=line 0 37.18 0 200 37.18 0|bendup", "flat.curve.2=line 0 91.53 0 200 91.53 0|bendup" };
+            // The profile (y z) at both ends, its bends' arcs about X, and its corners along X.
+            foreach (int x in new[] { 0, 200 })
+            {
+                foreach (string[] n in new[] { "7 0 53 0", "7 3 53 3", "0 7 0 40", "3 7 3 40", "0 40 3 40", "60 7 60 40", "57 7 57 40", "57 40 60 40" }.Select(l => l.Split(' ')))
+                    lines.Add($"line {x} {n[0]} {n[1]} {x} {n[2]} {n[3]}");
+                foreach (string arc in new[] { "7 7 4 180 270", "7 7 7 180 270", "53 7 4 270 360", "53 7 7 270 360" })
+                    lines.Add($"arc {x} {arc} 1 0 0|bendup");
+            }
+            foreach (string yz in new[] { "0 7", "3 7", "7 0", "7 3", "53 0", "53 3", "57 7", "60 7", "0 40", "3 40", "57 40", "60 40" })
+                lines.Add($"line 0 {yz} 200 {yz}");
+            return AddInSession.WriteDocument(_folder, "UChannel.ipt", lines.Select((l, i) => l.Contains("=") ? l : "curve." + i + "=" + l).ToArray());
         }
 
         [Fact]
