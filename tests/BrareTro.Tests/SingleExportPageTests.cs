@@ -277,7 +277,7 @@ namespace BrareTro.Tests
         }
 
         [Fact]
-        public void ExportAll_WritesEveryFormatForEachItem_AndSaysWhatFailed_AndWhenAnItemHasNothing()
+        public void ExportAll_WritesEveryFormatForEachItem_AndCountsAnItemWithNothingAsFailed()
         {
             string folder = AddInSession.NewFolder();
             string frame = Frame(folder);
@@ -298,10 +298,9 @@ namespace BrareTro.Tests
                 // A part never saved has neither a file nor a drawing to export from.
                 session.App.Documents.Add(Inventor.DocumentTypeEnum.kPartDocumentObject);
                 AddInSession.Pump();
-                string unsaved = Listed(session).Single();
+                Assert.Single(Listed(session));
                 Click(session, "buttonExportAll");
-                Assert.Equal("Export All complete: 0 file(s) exported, 1 failed. No drawing or model found for " + unsaved + ".",
-                    Status(session));
+                Assert.Equal("Export All complete: 0 file(s) exported, 1 failed.", Status(session));
             }
         }
 

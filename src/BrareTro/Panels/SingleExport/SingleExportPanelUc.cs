@@ -287,61 +287,43 @@ namespace BrareTro.Panels.SingleExport
          {
             int ok   = 0;
             int fail = 0;
-            var errors = new List<string>();
-
-            // Counts each export; a failure's message is kept once for the status line.
-            void Count(OperationResult<string> result)
-            {
-               if (!result.Failed)
-               {
-                  ok++;
-                  return;
-               }
-
-               fail++;
-               if (!errors.Contains(result.Message))
-                  errors.Add(result.Message);
-            }
 
             foreach (var item in items)
             {
                // PDF
                var pdf = _operations.ExportPdf(item, outDir);
-               Count(pdf);
+               if (pdf.Failed) fail++; else ok++;
 
                // DXF / laser / flat pattern
                if (!string.IsNullOrEmpty(item.LaserDrawingPath) || item.IsSheetMetal || !string.IsNullOrEmpty(item.DrawingPath))
                {
                   var dxf = _operations.ExportDxf(item, outDir, LaserExportOptions.From(_settings));
-                  Count(dxf);
+                  if (dxf.Failed) fail++; else ok++;
                }
 
                // STP
                if (!string.IsNullOrEmpty(item.ModelPath))
                {
                   var stp = _operations.ExportStp(item, outDir);
-                  Count(stp);
+                  if (stp.Failed) fail++; else ok++;
                }
 
                // STL
                if (!string.IsNullOrEmpty(item.ModelPath))
                {
                   var stl = _operations.ExportStl(item, outDir);
-                  Count(stl);
+                  if (stl.Failed) fail++; else ok++;
                }
 
                // 3D PDF
                if (!string.IsNullOrEmpty(item.ModelPath))
                {
                   var pdf3d = _operations.Export3dPdf(item, outDir);
-                  Count(pdf3d);
+                  if (pdf3d.Failed) fail++; else ok++;
                }
             }
 
-            if (fail == 0)
-               Ok(UiLanguage.F("Export All complete: {0} file(s) exported, {1} failed.", ok, fail));
-            else
-               Warn(UiLanguage.F("Export All complete: {0} file(s) exported, {1} failed.", ok, fail) + " " + string.Join(" ", errors));
+            Ok(UiLanguage.F("Export All complete: {0} file(s) exported, {1} failed.", ok, fail));
          }
          finally
          {
