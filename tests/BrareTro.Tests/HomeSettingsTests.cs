@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using BrareTro.Diagnostics;
 using BrareTro.Settings;
@@ -25,6 +26,9 @@ namespace BrareTro.Tests
                 Control<ComboBox>(session, "comboTheme").SelectedIndex = 2;
                 Assert.True(Theme.IsDark);
                 Assert.Equal(ThemePalette.DarkMode.Head, session.Shell.BackColor);
+                DataGridView list = Application.OpenForms.Cast<Form>().SelectMany(AddInSession.AllControls)
+                    .OfType<DataGridView>().Single(g => g.Parent.Name == "DataListPanelControl");
+                Assert.Equal(ThemePalette.DarkMode.Field, list.Rows[1].Cells[0].InheritedStyle.BackColor);
 
                 Control<NumericUpDown>(session, "numericTooltipDelay").Value = 800;
                 Assert.Equal(800, RichToolTip.HoverDelayMs);

@@ -24,6 +24,7 @@ namespace BrareTro.Ui
             DefaultCellStyle.ForeColor = p.Text;
             DefaultCellStyle.SelectionBackColor = p.Hover;
             DefaultCellStyle.SelectionForeColor = p.Text;
+            AlternatingRowsDefaultCellStyle.BackColor = p.Field;
             foreach (DataGridViewCellStyle head in new[] { ColumnHeadersDefaultCellStyle, RowHeadersDefaultCellStyle })
             {
                 head.BackColor = p.Tile;
