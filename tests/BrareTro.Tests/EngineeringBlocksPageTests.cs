@@ -285,6 +285,8 @@ namespace BrareTro.Tests
 
                 string[] offered = null, libraries = null;
                 string said = null, title = null;
+                Rectangle list = Rectangle.Empty, path = Rectangle.Empty;
+                int listMinimum = 0, tableHeight = 0;
                 AddInSession.AnsweringModals(
                     () => Control<Button>(session, "buttonSendToLibrary").PerformClick(),
                     modal =>
@@ -298,6 +300,10 @@ namespace BrareTro.Tests
                         ticks.SetItemChecked(0, true);
                         ticks.SetItemChecked(1, true);
                         targets.SelectedIndex = 1;
+                        list = targets.Bounds;
+                        listMinimum = targets.MinimumSize.Height + targets.Margin.Bottom;
+                        path = AddInSession.Named(modal, "labelTargetPath").Bounds;
+                        tableHeight = targets.Parent.Height;
                         AddInSession.Press(modal, "Send to library");
                         said = AddInSession.Named(modal, "labelStatus").Text;
                         AddInSession.Press(modal, "Close");
@@ -306,6 +312,7 @@ namespace BrareTro.Tests
                 Assert.Equal("Send blocks to library", title);
                 Assert.Equal(new[] { "Flange", "Slot", "Rib" }, offered);
                 Assert.Equal(new[] { "Other.ipt", "Lib.ipt" }, libraries);
+                Assert.True(path.Top >= list.Top + listMinimum && path.Bottom <= tableHeight, list + " " + path + " " + tableHeight);
                 Assert.Equal("1 block(s) written to Lib.ipt. Skipped (already in the library, not overwritten): Slot.", said);
 
                 string written = File.ReadAllText(library);

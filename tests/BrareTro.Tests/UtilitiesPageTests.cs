@@ -350,6 +350,29 @@ namespace BrareTro.Tests
         }
 
         [Fact]
+        public void DrawingSettings_ATemplateNotAnIdw_IsRefused_AndItsGroupGrowsToShowWhy()
+        {
+            using (AddInSession session = Start("Plate.ipt"))
+            {
+                OpenPage(session);
+                string said = null;
+                int room = -1;
+                AddInSession.AnswerEach(() => Click(session, "buttonDrawingSettings"), modal =>
+                {
+                    AddInSession.Named(modal, "textPart").Text = In("Plate.ipt");
+                    AddInSession.Press(modal, "OK");
+                    Control error = AddInSession.Named(modal, "labelTemplatesError");
+                    said = error.Visible ? error.Text : null;
+                    room = error.Parent.Height - error.Bottom;   // its table fills the group
+                    AddInSession.Press(modal, "Cancel");
+                });
+                Assert.Equal("Part template must be an .idw file.", said);
+                Assert.True(room >= 0, "the error is cut off by " + -room + " px");
+                Assert.Equal(Template, ShellSettings.Load(session.SettingsPath).DrawingTemplatePath);
+            }
+        }
+
+        [Fact]
         public void BatchDrawings_Cancelled_DrawsNothing_AndTheRememberedKindsAreTicked()
         {
             using (AddInSession session = Start("Frame.iam", "[Drawing]", "TemplatePath=" + Template, "BatchKinds=top", "BatchOverwrite=false"))

@@ -96,7 +96,7 @@ namespace BrareTro.Ui
                     continue;
                 }
                 int h = c.GetPreferredSize(new Size(Math.Max(1, width - c.Margin.Horizontal), 0)).Height
-                        + c.Margin.Vertical;
+                        + c.Margin.Vertical + PercentRowsMinimum(c as TableLayoutPanel);
                 if (c.Dock == DockStyle.Top || c.Dock == DockStyle.Bottom)
                 {
                     stacked += h;
@@ -111,6 +111,29 @@ namespace BrareTro.Ui
             {
                 group.Height = height;
             }
+        }
+
+        // A table measures its percent rows as empty; each needs at least the MinimumSize of what it holds.
+        private static int PercentRowsMinimum(TableLayoutPanel table)
+        {
+            int sum = 0;
+            for (int row = 0; table != null && row < table.RowStyles.Count; row++)
+            {
+                if (table.RowStyles[row].SizeType != SizeType.Percent)
+                {
+                    continue;
+                }
+                int tallest = 0;
+                foreach (Control c in table.Controls)
+                {
+                    if (c.Visible && table.GetRow(c) == row)
+                    {
+                        tallest = Math.Max(tallest, c.MinimumSize.Height + c.Margin.Vertical);
+                    }
+                }
+                sum += tallest;
+            }
+            return sum;
         }
 
         private static int ColumnWidth(TableLayoutPanel table, Control group)

@@ -103,6 +103,7 @@ namespace BrareTro.Panels.Utilities
             labelTemplatesError.TextChanged += delegate
             {
                 labelTemplatesError.Visible = labelTemplatesError.Text.Length > 0;
+                FitGroups();
             };
 
             comboPaper.Items.AddRange(new object[]
