@@ -63,6 +63,12 @@ namespace BrareTro.Tests
                     Directory.GetFiles(tables).Select(Path.GetFileName).OrderBy(n => n));
                 ComboBox combo = Control<ComboBox>(session, "comboTable");
                 Assert.Equal(10, combo.Items.Count);
+                Control top = Control<Control>(session, "tableTop"), filterRow = Control<Control>(session, "tableFilter");
+                foreach (StandardTable table in combo.Items.Cast<StandardTable>().ToList())
+                {
+                    Choose(combo, table.Key);   // the filter row stands below the wrapped note, inside the top panel
+                    Assert.True(filterRow.Top >= Control<Control>(session, "labelNote").Bottom && filterRow.Bottom <= top.ClientSize.Height, table.Key);
+                }
 
                 Choose(combo, "iso15-ball-bearings");
                 ListView rows = Control<ListView>(session, "listRows");

@@ -32,6 +32,8 @@ namespace BrareTro.Panels.EngTools
         public TablesPanelUc()
         {
             InitializeComponent();
+            // The note wraps at the column's width, so the top panel grows to hold it and the filter row below.
+            tableTop.SizeChanged += delegate { labelNote.MaximumSize = new Size(tableTop.ClientSize.Width - tableTop.Padding.Horizontal, 0); };
             LoadTables();
         }
 
