@@ -363,6 +363,9 @@ namespace BrareTro.Tests
                 Select(session, "Plate:1");
                 Assert.True(Named(session, "bomSection").Visible);
                 Assert.Equal("BOM structure", Named(session, "bomSection").Text);
+                int height = Named(session, "bomSection").Height;
+                for (int i = 0; i < 4; i++) Select(session, i % 2 == 0 ? "Bracket:1" : "Plate:1");
+                Assert.Equal(height, Named(session, "bomSection").Height);
                 Select(session, "Plate:1", "Bracket:1");
                 Assert.Equal("BOM structure — 2 components", Named(session, "bomSection").Text);
 

@@ -649,7 +649,7 @@ namespace BrareTro.Panels.Selection
             this.tableBom.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.AutoSize));
             this.tableBom.Controls.Add(this.comboBom, 0, 0);
             this.tableBom.Controls.Add(this.buttonBomApply, 1, 0);
-            this.tableBom.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.tableBom.Dock = System.Windows.Forms.DockStyle.Top;
             this.tableBom.Margin = new System.Windows.Forms.Padding(0);
             this.tableBom.Name = "tableBom";
             this.tableBom.RowCount = 1;
