@@ -162,7 +162,7 @@ namespace BrareTro.Backend.AutoDrawing
             var p = f.PointOnFace; var b = cy.BasePoint.Copy(); var a = cy.AxisVector;
             var s = (p.X - b.X) * a.X + (p.Y - b.Y) * a.Y + (p.Z - b.Z) * a.Z;
             var v = a.AsVector(); v.ScaleBy(s); b.TranslateBy(v);
-            var o = p.VectorTo(b);
+            var o = b.VectorTo(p);
             if (o.Length < 1E-9) return false;
             o.ScaleBy(0.01 / o.Length);
             var inside = p.Copy(); inside.TranslateBy(o);
