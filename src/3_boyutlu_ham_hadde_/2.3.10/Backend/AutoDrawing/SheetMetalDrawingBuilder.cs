@@ -155,7 +155,7 @@ namespace BrareTro.Backend.AutoDrawing
                 try
                 {
                     oView1 = oSheet.DrawingViews.AddBaseView((_Document)ctx.Model, grid.Front, scale,
-                        ViewOrientationTypeEnum.kArbitraryViewOrientation,
+                        camera != null ? ViewOrientationTypeEnum.kArbitraryViewOrientation : bestOrientation,
                         DrawingViewStyleEnum.kHiddenLineRemovedDrawingViewStyle, "", camera);
                 }
                 catch (COMException) when (camera != null)
@@ -266,7 +266,7 @@ namespace BrareTro.Backend.AutoDrawing
                         // Bend profile shows in the top view, so the side view goes.
                         oView2.Delete(); oView2 = null;
                     }
-                    if (oView2 != null && oView3 != null)
+                    if (oView2 != null && oView3 != null && dimensionedHoleView == null)
                     {
                         // Both views remain: keep the one with the profile.
                         if (c3 > 0 && c2 == 0) { oView2.Delete(); oView2 = null; }
