@@ -619,7 +619,7 @@ namespace BrareTro.Backend
 
         private static bool SameOccurrence(Inventor.ComponentOccurrence a, Inventor.ComponentOccurrence b)
         {
-            try { return string.Equals(a.Name, b.Name, StringComparison.Ordinal); }
+            try { return string.Equals(OccurrenceKey(a), OccurrenceKey(b), StringComparison.Ordinal); }
             catch (Exception) { return false; }
         }
 
