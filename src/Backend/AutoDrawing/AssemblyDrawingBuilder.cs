@@ -402,9 +402,6 @@ namespace BrareTro.Backend.AutoDrawing
             double leftBottom = m;
             double rightBottom = m;
             double rightTop = upper;
-            // The right column stops below the parts list when it runs past it.
-            if (bomBox != null && right + BalloonRadius >= bomBox.MinPoint.X && right - BalloonRadius <= bomBox.MaxPoint.X)
-                rightTop = Math.Min(rightTop, bomBox.MinPoint.Y - BalloonRadius - 0.3);
             // A column that runs past the title block starts above it.
             try
             {
@@ -416,6 +413,17 @@ namespace BrareTro.Backend.AutoDrawing
                     rightBottom = Math.Max(rightBottom, rungTop);
             }
             catch { }
+            // When the right column runs past the parts list it keeps to the larger free span,
+            // below or above the list.
+            if (bomBox != null && right + BalloonRadius >= bomBox.MinPoint.X && right - BalloonRadius <= bomBox.MaxPoint.X)
+            {
+                double belowTop = bomBox.MinPoint.Y - BalloonRadius - 0.3;
+                double aboveBottom = bomBox.MaxPoint.Y + BalloonRadius + 0.3;
+                if (belowTop - rightBottom >= rightTop - aboveBottom)
+                    rightTop = Math.Min(rightTop, belowTop);
+                else
+                    rightBottom = Math.Max(rightBottom, aboveBottom);
+            }
             MoveOverflow(ts, true, (int)((upper - leftBottom) / BalloonSpacing) + 1, cx);
             MoveOverflow(ts, false, (int)((rightTop - rightBottom) / BalloonSpacing) + 1, cx);
             PlaceColumn(ts.Where(t => t.Left).ToList(), left, leftBottom, upper);
@@ -426,7 +434,7 @@ namespace BrareTro.Backend.AutoDrawing
         // centre moves to the other side.
         private static void MoveOverflow(List<BalloonTarget> ts, bool fromLeft, int cap, double cx)
         {
-            while (ts.Count(t => t.Left == fromLeft) > cap)
+            while (ts.Count(t => t.Left == fromLeft) > Math.Max(cap, 0))
                 ts.Where(t => t.Left == fromLeft).OrderBy(t => Math.Abs(t.Attach.X - cx)).First().Left = !fromLeft;
         }
 
