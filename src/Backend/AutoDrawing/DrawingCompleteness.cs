@@ -273,7 +273,8 @@ namespace BrareTro.Backend.AutoDrawing
             {
                 bool onX = positions.Any(q => q != null && Math.Abs(q.X - h.X) < CentreTolerance);
                 bool onY = positions.Any(q => q != null && Math.Abs(q.Y - h.Y) < CentreTolerance);
-                if (!onX || !onY) missing++;
+                int hits = positions.Count(q => q != null && (Math.Abs(q.X - h.X) < CentreTolerance || Math.Abs(q.Y - h.Y) < CentreTolerance));
+                if (!onX || !onY || hits < 2) missing++;
             }
             return missing;
         }
