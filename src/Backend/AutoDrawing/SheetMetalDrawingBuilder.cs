@@ -62,10 +62,14 @@ namespace BrareTro.Backend.AutoDrawing
             Point2d start = curve.StartPoint;
             double chordLength = Dist(mid, start);
             double radius = chordLength / Math.Sqrt(2);
+            Point2d end = curve.EndPoint;
+            Point2d center = start.Copy();
+            center.X = (start.X + end.X) / 2.0;
+            center.Y = (start.Y + end.Y) / 2.0;
 
             return new SlotEnd
             {
-                Center = mid,
+                Center = center,
                 Radius = radius,
                 FreeEnd1 = start,
                 FreeEnd2 = curve.EndPoint,
