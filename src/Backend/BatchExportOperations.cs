@@ -36,6 +36,7 @@ namespace BrareTro.Backend
     {
         private readonly Application _application;
         private readonly ExportOperations _export;
+        private readonly HashSet<string> _targets = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public BatchExportOperations(Application application)
         {
@@ -58,6 +59,7 @@ namespace BrareTro.Backend
                                      bool recursive, Action<int, int, string> progress = null)
         {
             var report = new BatchExportReport();
+            _targets.Clear();
 
             if (string.IsNullOrWhiteSpace(sourceFolder) || !Directory.Exists(sourceFolder))
             {
@@ -71,7 +73,7 @@ namespace BrareTro.Backend
             }
             if (!Directory.Exists(outputFolder)) Directory.CreateDirectory(outputFolder);
 
-            List<string> files = EligibleFiles(sourceFolder, format, recursive);
+            List<string> files = EligibleFiles(sourceFolder, format, recursive, report);
 
             int index = 0;
             foreach (string file in files)
@@ -101,6 +103,11 @@ namespace BrareTro.Backend
 
                 string target = Path.Combine(outputFolder,
                     Path.GetFileNameWithoutExtension(sourcePath) + ExtensionFor(format));
+                if (!_targets.Add(target))
+                {
+                    report.Fail(Path.GetFileName(sourcePath), UiLanguage.T("an export with this name already exists in this batch"));
+                    return;
+                }
 
                 OperationResult result = Export(format, document, target);
 
@@ -158,7 +165,7 @@ namespace BrareTro.Backend
             }
         }
 
-        private static List<string> EligibleFiles(string folder, BatchFormat format, bool recursive)
+        private static List<string> EligibleFiles(string folder, BatchFormat format, bool recursive, BatchExportReport report)
         {
             SearchOption option = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
 
@@ -181,7 +188,7 @@ namespace BrareTro.Backend
             foreach (string extension in wanted)
             {
                 try { files.AddRange(Directory.EnumerateFiles(folder, "*" + extension, option)); }
-                catch (Exception) { }
+                catch (Exception ex) { report.Fail(folder, ex.Message); }
             }
             return files.Distinct(StringComparer.OrdinalIgnoreCase)
                         .OrderBy(f => f, StringComparer.OrdinalIgnoreCase)
