@@ -54,7 +54,7 @@ namespace BrareTro.Backend
 
                 try
                 {
-                    foreach (FileDescriptor file in document.File.ReferencedFileDescriptors)
+                    foreach (File file in document.File.AllReferencedFiles)
                     {
                         string path;
                         try

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Inventor;
+using File = System.IO.File;
 using BrareTro.Cad;
 
 namespace BrareTro.Report

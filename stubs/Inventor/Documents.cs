@@ -225,7 +225,7 @@ namespace Inventor
             PropertySets = new PropertySets(this);
             SelectSet = new SelectSet();
             Views = new Views(this);
-            File = new DiskFile(this);
+            File = new File(this);
             UnitsOfMeasure = new UnitsOfMeasure(this);
             DocumentInterests = new DocumentInterests();
         }
@@ -259,7 +259,7 @@ namespace Inventor
         public Views Views { get; }
 
         /// <summary>The file on disk behind the document, with the files it refers to.</summary>
-        public DiskFile File { get; }
+        public File File { get; }
 
         public UnitsOfMeasure UnitsOfMeasure { get; }
 

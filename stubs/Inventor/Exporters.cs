@@ -264,7 +264,7 @@ namespace Inventor
             pair(0, "EOF");
 
             string content = (dwg ? "AC1032\r\n" : string.Empty) + s;
-            File.WriteAllBytes(path, Latin1(content));
+            System.IO.File.WriteAllBytes(path, Latin1(content));
         }
 
         // ------------------------------------------------------------------ PDF
@@ -368,7 +368,7 @@ namespace Inventor
             }
             file.Append("trailer\n<< /Size ").Append(objects.Count + 1).Append(" /Root 1 0 R /Info ").Append(objects.Count)
                 .Append(" 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
-            File.WriteAllBytes(path, Latin1(file.ToString()));
+            System.IO.File.WriteAllBytes(path, Latin1(file.ToString()));
         }
 
         private static string Pdf(double value)
@@ -434,7 +434,7 @@ namespace Inventor
                 }
             }
             s.Append("ENDSEC;\nEND-ISO-10303-21;\n");
-            File.WriteAllBytes(path, Latin1(s.ToString()));
+            System.IO.File.WriteAllBytes(path, Latin1(s.ToString()));
         }
 
         private static void PlaceInStep(StringBuilder s, AssemblyDocument assembly, int parent, Func<Document, int> product, ref int next)
@@ -532,7 +532,7 @@ namespace Inventor
 
             record(("S" + start.ToString(Invariant).PadLeft(7) + "G" + global.ToString(Invariant).PadLeft(7)
                     + "D" + directory.ToString(Invariant).PadLeft(7) + "P" + parameter.ToString(Invariant).PadLeft(7)), 'T');
-            File.WriteAllBytes(path, Latin1(file.ToString()));
+            System.IO.File.WriteAllBytes(path, Latin1(file.ToString()));
         }
 
         /// <summary>An ACIS text file: the header and end marker (the stand-in has no B-rep to write).</summary>
@@ -545,7 +545,7 @@ namespace Inventor
             s.Append('@').Append(product.Length).Append(' ').Append(product).Append(" @8 ACIS 7.0 @").Append(stamp.Length).Append(' ').Append(stamp).Append('\n');
             s.Append("10 9.9999999999999995e-007 1e-010\n");
             s.Append("End-of-ACIS-data\n");
-            File.WriteAllBytes(path, Latin1(s.ToString()));
+            System.IO.File.WriteAllBytes(path, Latin1(s.ToString()));
         }
 
         /// <summary>An ASCII STL of the boxes (12 triangles each), in mm.</summary>
@@ -575,7 +575,7 @@ namespace Inventor
                 }
             }
             s.Append("endsolid ").Append(name).Append('\n');
-            File.WriteAllBytes(path, Latin1(s.ToString()));
+            System.IO.File.WriteAllBytes(path, Latin1(s.ToString()));
         }
 
         // ------------------------------------------------------------------ helpers

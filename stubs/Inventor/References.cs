@@ -138,15 +138,12 @@ namespace Inventor
         }
     }
 
-    /// <summary>
-    /// The file on disk behind a document (Inventor's own type is named File; System.IO.File is used beside
-    /// using Inventor), with the files it refers to.
-    /// </summary>
-    public partial class DiskFile
+    /// <summary>The file on disk behind a document, with the files it refers to.</summary>
+    public partial class File
     {
         private readonly _Document _document;
 
-        internal DiskFile(_Document document)
+        internal File(_Document document)
         {
             _document = document;
         }
@@ -167,6 +164,29 @@ namespace Inventor
                     list.Add(new FileDescriptor(_document, link));
                 }
                 return new FileDescriptors(list);
+            }
+        }
+
+        /// <summary>Every document file the document refers to, directly or through another, each once.</summary>
+        public IEnumerable AllReferencedFiles
+        {
+            get
+            {
+                var files = new List<File>();
+                Collect(_document, files, new HashSet<string>(StringComparer.OrdinalIgnoreCase) { _document.FullFileName ?? string.Empty });
+                return files;
+            }
+        }
+
+        private static void Collect(_Document document, List<File> files, HashSet<string> seen)
+        {
+            foreach (FileLink link in Distinct(document))
+            {
+                if (link.Target != null && seen.Add(link.FullFileName))
+                {
+                    files.Add(link.Target.File);
+                    Collect(link.Target, files, seen);
+                }
             }
         }
 
@@ -264,7 +284,7 @@ namespace Inventor
 
         internal ReferencedFileDescriptors(_Document document)
         {
-            foreach (FileLink link in DiskFile.Distinct(document))
+            foreach (FileLink link in File.Distinct(document))
             {
                 _items.Add(new ReferencedFileDescriptor(document, link));
             }

@@ -9,6 +9,7 @@ using BrareTro.Diagnostics;
 using BrareTro.Settings;
 using BrareTro.Ui;
 using Inventor;
+using File = System.IO.File;
 
 namespace BrareTro.Panels.Blocks
 {
