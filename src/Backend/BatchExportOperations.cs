@@ -133,7 +133,7 @@ namespace BrareTro.Backend
             {
                 foreach (Document document in _application.Documents)
                 {
-                    if (string.Equals(document.FullFileName, path, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(document.FullFileName, Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase))
                         return document;
                 }
             }

@@ -386,7 +386,7 @@ namespace BrareTro.Backend
                 foreach (Inv.Document candidate in _application.Documents)
                 {
                     if (candidate.DocumentType == Inv.DocumentTypeEnum.kPartDocumentObject
-                        && string.Equals(candidate.FullFileName, path, StringComparison.OrdinalIgnoreCase))
+                        && string.Equals(Normalise(candidate.FullFileName), Normalise(path), StringComparison.OrdinalIgnoreCase))
                         return (Inv.PartDocument)candidate;
                 }
             }
