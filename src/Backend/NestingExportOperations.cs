@@ -347,6 +347,13 @@ namespace BrareTro.Backend
             {
                 doc = _application.Documents.Open(part.ModelPath, false);
                 if (opened != null) opened.Add(doc);
+                // Measure closed it unsaved: a flat pattern it created there is created again.
+                var definition = ((PartDocument)doc).ComponentDefinition as SheetMetalComponentDefinition;
+                if (definition != null && !definition.HasFlatPattern)
+                {
+                    definition.Unfold();
+                    ManufacturingExportOperations.LeaveFlatPatternEdit((PartDocument)doc, definition);
+                }
             }
 
             DrawingView view = sheet.DrawingViews.AddBaseView(
