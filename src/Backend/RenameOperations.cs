@@ -75,7 +75,10 @@ namespace BrareTro.Backend
             if (DrawingCopied) line += UiLanguage.F("  +  Drawing: {0}", System.IO.Path.GetFileName(NewDrawingPath));
             else if (DrawingProblem != null) line += UiLanguage.F("  (drawing: {0})", DrawingProblem);
             if (OccurrenceReplaced) line += UiLanguage.T("  —  the selected component now uses the copy.");
-            else if (OccurrenceProblem != null) line += UiLanguage.F("  —  component not switched: {0}", OccurrenceProblem);
+            if (OccurrenceProblem != null)
+                line += OccurrenceReplaced
+                    ? UiLanguage.F("  —  {0}", OccurrenceProblem)
+                    : UiLanguage.F("  —  component not switched: {0}", OccurrenceProblem);
             return line;
         }
     }
@@ -455,6 +458,12 @@ namespace BrareTro.Backend
             string newDrawingPath = System.IO.Path.Combine(
                 destinationFolder,
                 newBareName + System.IO.Path.GetExtension(drawing));
+
+            if (System.IO.File.Exists(newDrawingPath))
+            {
+                outcome.DrawingProblem = "one with that name already exists";
+                return null;
+            }
 
             Inventor.DrawingDocument doc = null;
             bool openedHere = false;
