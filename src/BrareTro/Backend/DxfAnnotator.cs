@@ -172,6 +172,7 @@ namespace BrareTro.Backend
             maxX = maxY = double.MinValue;
             string entity = null; // group 0 resets the current entity type
             double cx = 0, cy = 0; // the last 10/20 point, a CIRCLE's or ARC's centre when its radius (40) follows
+            double ax = 0, ay = 0; // an ELLIPSE's major axis end (11/21), relative to its centre, when its ratio (40) follows
             for (int i = from; i + 1 < to; i += 2)
             {
                 var code = lines[i].Trim();
@@ -180,11 +181,19 @@ namespace BrareTro.Backend
                 bool number = double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d);
                 if (code == "0") { entity = value; }
                 else if (!number) { }
+                else if ((code == "11" || code == "21") && entity == "MTEXT") { } // direction vector, not a point
+                else if (code == "11" && entity == "ELLIPSE") { ax = d; }
+                else if (code == "21" && entity == "ELLIPSE") { ay = d; }
                 else if (code == "10" || code == "11") { minX = Math.Min(minX, d); maxX = Math.Max(maxX, d); if (code == "10") cx = d; }
                 else if (code == "20" || code == "21") { minY = Math.Min(minY, d); maxY = Math.Max(maxY, d); if (code == "20") cy = d; }
                 else if (code == "40" && (entity == "CIRCLE" || entity == "ARC"))
                 {
                     minX = Math.Min(minX, cx - d); maxX = Math.Max(maxX, cx + d); minY = Math.Min(minY, cy - d); maxY = Math.Max(maxY, cy + d);
+                }
+                else if (code == "40" && entity == "ELLIPSE")
+                {
+                    double hx = Math.Sqrt(ax * ax + d * d * ay * ay), hy = Math.Sqrt(ay * ay + d * d * ax * ax);
+                    minX = Math.Min(minX, cx - hx); maxX = Math.Max(maxX, cx + hx); minY = Math.Min(minY, cy - hy); maxY = Math.Max(maxY, cy + hy);
                 }
             }
             return minX <= maxX && minY <= maxY;
