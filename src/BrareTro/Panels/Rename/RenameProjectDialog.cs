@@ -153,6 +153,7 @@ namespace BrareTro.Panels.Rename
             {
                 _suppressEvents = false;
             }
+            comboProfile_SelectedIndexChanged(comboProfile, EventArgs.Empty);
         }
 
         private NamingProfile GetCurrentProfile()
@@ -297,6 +298,7 @@ namespace BrareTro.Panels.Rename
 
         private void checkAllowStandard_CheckedChanged(object sender, EventArgs e)
         {
+            SaveGridEdits();
             foreach (ProjectRenameItem item in _items)
             {
                 if (item.IsStandard || item.IsPurchased)
