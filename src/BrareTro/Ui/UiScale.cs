@@ -184,11 +184,15 @@ namespace BrareTro.Ui
             }
         }
 
-        // Drops the list of replacement fonts when the window is disposed.
+        // Disposes the replacement fonts when the window is disposed.
         private static void DisposeFontsWith(Control root, List<Font> fonts)
         {
             root.Disposed += (sender, e) =>
             {
+                foreach (Font font in fonts)
+                {
+                    font.Dispose();
+                }
                 fonts.Clear();
             };
         }
