@@ -364,8 +364,12 @@ namespace BrareTro.Settings {
             IniFile ini;
             try {
                 ini = IniFile.Load(settings.FilePath);
-            } catch (Exception) {
+            } catch (Exception ex) {
+                Diagnostics.ErrorLog.Write(ex, "reading the settings");
                 settings.DisplayProperties.AddRange(CreateDefaultProperties());
+                settings.WorkProfiles.AddRange(WorkProfile.CreateBuiltIns());
+                settings.NamingProfiles.AddRange(NamingProfile.CreateDefaultProfiles());
+                settings.BomColumns.AddRange(BomColumn.CreateDefaults());
                 return settings;
             }
 
@@ -794,6 +798,8 @@ namespace BrareTro.Settings {
                 RenameDestinationFolder = RenameDestinationFolder,
                 RenameCommonPartsFolder = RenameCommonPartsFolder,
                 RenameDynamic = RenameDynamic,
+                RenameDestinationChoice = RenameDestinationChoice,
+                RenameAll = RenameAll,
                 RenameCompanyCode = RenameCompanyCode,
                 RenameProjectCode = RenameProjectCode,
                 RenameMirrorFindSuffix = RenameMirrorFindSuffix,
@@ -827,6 +833,7 @@ namespace BrareTro.Settings {
             clone.BearingLibraryOffered = BearingLibraryOffered;
             clone.WorkspaceFolders.AddRange(WorkspaceFolders);
             clone.WorkspaceIncludeSubfolders = WorkspaceIncludeSubfolders;
+            clone.WorkspaceCopyWholeTree = WorkspaceCopyWholeTree;
             foreach (KeyValuePair<string, bool> panel in _panelEnabled) {
                 clone._panelEnabled[panel.Key] = panel.Value;
             }
@@ -926,12 +933,15 @@ namespace BrareTro.Settings {
             IsolateRuleMatch = other.IsolateRuleMatch;
             IsolateRuleValue = other.IsolateRuleValue;
             RenameProcessDrawing = other.RenameProcessDrawing;
+            RenameDestinationChoice = other.RenameDestinationChoice;
+            RenameAll = other.RenameAll;
             BomOutputFolder = other.BomOutputFolder;
             BomFileName = other.BomFileName;
             BomOpenAfterExport = other.BomOpenAfterExport;
             BomExcludePhantomAndReference = other.BomExcludePhantomAndReference;
             BomIncludeSubAssemblies = other.BomIncludeSubAssemblies;
             BomRequireAuthority = other.BomRequireAuthority;
+            BomRenderMissingThumbnails = other.BomRenderMissingThumbnails;
             BomIncludeMass = other.BomIncludeMass;
             BomMassColumnsSeeded = other.BomMassColumnsSeeded;
             BomColumns.Clear();
@@ -946,6 +956,7 @@ namespace BrareTro.Settings {
             WorkspaceFolders.Clear();
             WorkspaceFolders.AddRange(other.WorkspaceFolders);
             WorkspaceIncludeSubfolders = other.WorkspaceIncludeSubfolders;
+            WorkspaceCopyWholeTree = other.WorkspaceCopyWholeTree;
             _panelEnabled.Clear();
             foreach (KeyValuePair<string, bool> panel in other._panelEnabled) {
                 _panelEnabled[panel.Key] = panel.Value;
