@@ -565,7 +565,7 @@ namespace BrareTro.Cad
                 case DisplayModeKind.Wireframe: return DisplayModeEnum.kWireframeRendering;
                 case DisplayModeKind.HiddenEdge: return DisplayModeEnum.kHiddenEdgeRendering;
                 case DisplayModeKind.ShadedWithEdges: return DisplayModeEnum.kShadedWithEdgesRendering;
-                case DisplayModeKind.ShadedWithHiddenEdges: return DisplayModeEnum.kHiddenEdgeRendering;
+                case DisplayModeKind.ShadedWithHiddenEdges: return DisplayModeEnum.kShadedWithHiddenEdgesRendering;
                 case DisplayModeKind.Realistic: return DisplayModeEnum.kRealisticRendering;
                 case DisplayModeKind.Monochrome: return DisplayModeEnum.kMonochromeRendering;
                 case DisplayModeKind.Illustration: return DisplayModeEnum.kIllustrationRendering;

@@ -9,6 +9,7 @@ namespace Inventor
         kShadedRendering,
         kShadedWithEdgesRendering,
         kHiddenEdgeRendering,
+        kShadedWithHiddenEdgesRendering,
         kWireframeRendering,
         kRealisticRendering,
         kMonochromeRendering,
