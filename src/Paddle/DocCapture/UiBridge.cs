@@ -597,7 +597,7 @@ namespace BrareTro.DocCapture
 
         private static string TextOf(Control c)
         {
-            if (c is TextBoxBase t && !(t is TextBox plain && plain.UseSystemPasswordChar))
+            if (c is TextBoxBase t && !(t is TextBox plain && (plain.UseSystemPasswordChar || plain.PasswordChar != '\0')))
                 return t.Text;
             return c is TextBoxBase ? "••••" : c.Text;
         }
