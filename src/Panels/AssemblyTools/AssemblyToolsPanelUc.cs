@@ -265,12 +265,15 @@ namespace BrareTro.Panels.AssemblyTools
         // than stacking on it.
         private void Isolate(AuditResult found)
         {
+            string unrestored = null;
             if (_isolated != null)
             {
-                _backend.Visibility.Restore(_isolated);
-                _isolated = null;
+                var restored = _backend.Visibility.Restore(_isolated);
+                if (restored.Failed) { unrestored = restored.Message; }
+                else { _isolated = null; }
             }
-            var done = _backend.Visibility.IsolateOccurrences(found.Offenders);
+            var done = unrestored == null ? _backend.Visibility.IsolateOccurrences(found.Offenders)
+                                          : OperationResult<VisibilityMemory>.Fail(unrestored);
             string line;
             if (done.Ok)
             {
