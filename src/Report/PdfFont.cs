@@ -102,7 +102,7 @@ namespace BrareTro.Report
                 map.Append(chunk.Count).Append(" beginbfchar\n");
                 foreach (KeyValuePair<int, int> pair in chunk)
                 {
-                    string unicode = string.Concat(char.ConvertFromUtf32(pair.Value)
+                    string unicode = string.Concat(char.ConvertFromUtf32(pair.Value >= 0xD800 && pair.Value <= 0xDFFF ? '?' : pair.Value)
                         .Select(c => ((int)c).ToString("X4", CultureInfo.InvariantCulture)).ToArray());
                     map.Append('<').Append(pair.Key.ToString("X4", CultureInfo.InvariantCulture)).Append("> <")
                         .Append(unicode).Append(">\n");
