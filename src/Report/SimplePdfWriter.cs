@@ -166,7 +166,7 @@ namespace BrareTro.Report
         /// </summary>
         public void Rect(double x, double y, double width, double height, double gray, bool fill, double lineWidth)
         {
-            _pages[_current].Append("q ").Append(Num(gray)).Append(fill ? " g " : " ").Append(Num(gray)).Append(" G ")
+            _pages[_current].Append("q ").Append(fill ? Num(gray) + " g " : string.Empty).Append(Num(gray)).Append(" G ")
                 .Append(Num(lineWidth)).Append(" w ")
                 .Append(Num(x)).Append(' ').Append(Num(y)).Append(' ').Append(Num(width)).Append(' ').Append(Num(height))
                 .Append(fill ? " re B Q\n" : " re S Q\n");
