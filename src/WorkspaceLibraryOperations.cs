@@ -264,6 +264,7 @@ namespace BrareTro.Backend
             try
             {
                 File.Copy(path, target, false);
+                File.SetAttributes(target, File.GetAttributes(target) & ~FileAttributes.ReadOnly);
                 outcome.Log.Copied(path, target);
             }
             catch (IOException ex)
@@ -519,6 +520,7 @@ namespace BrareTro.Backend
                         : FreeTargetPath(targetFolder, Path.GetFileName(reference.Path));
 
                     File.Copy(reference.Path, name, false);
+                    File.SetAttributes(name, File.GetAttributes(name) & ~FileAttributes.ReadOnly);
                     copies[reference.Path] = name;
                     outcome.CopiedChildren++;
                     outcome.Log.Copied(reference.Path, name);
