@@ -185,5 +185,22 @@ namespace BrareTro.Tests
             Assert.Empty(Keys(In("Plate.idw"), "dim."));
             Assert.False(drawings.ClearDimensions(_app.Documents.Open(In("Plate.ipt"))).Ok);
         }
+
+        // Bent parts whose holes show in another view than the bend profile.
+
+        [Fact]
+        public void Create_ABentPartWithHolesInItsWalls_KeepsTheViewThatShowsThem()
+        {
+            // The U channel with a Ø10 hole across both walls: the side view shows the profile, the top view the hole.
+            string model = UChannel();
+            File.AppendAllLines(model, new[] { 0, 3, 57, 60 }.Select((y, i) => $"curve.{100 + i}=circle 100 {y} 20 5 0 1 0|hole"));
+
+            OperationResult<AutoDrawingReport> result = new AutoDrawingOperations(_app).Create(_app.Documents.Open(model), _options);
+
+            Assert.True(result.Ok, result.Message);
+            var views = ((Inventor.DrawingDocument)_app.Documents.Open(In("UChannel.idw"))).Sheets[1].DrawingViews;
+            Assert.Contains(views.Cast<Inventor.DrawingView>(), v => v.get_DrawingCurves(Type.Missing).Cast<Inventor.DrawingCurve>()
+                .Any(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kCircleCurve2d));
+        }
     }
 }
