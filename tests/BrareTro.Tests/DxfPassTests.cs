@@ -167,6 +167,20 @@ namespace BrareTro.Tests
         }
 
         [Fact]
+        public void Annotate_MeasuresAnEllipseOutlineByItsAxes_AndSkipsTheDirectionOfMultilineText()
+        {
+            // An ellipse about (100, 50), 120 wide and 60 high; its 11/21 pairs are vectors, not points.
+            string path = Write(Utf8, Header("AC1027", 4).Concat(Entities(
+                "0", "ELLIPSE", "8", "0", "10", "100.0", "20", "50.0", "11", "60.0", "21", "0.0", "40", "0.5",
+                "0", "MTEXT", "8", "0", "10", "80.0", "20", "55.0", "11", "1.0", "21", "0.0", "1", "A")));
+
+            Assert.Equal(1, DxfAnnotator.Annotate(path, new[] { "SCALE: 1:1" }));
+
+            List<string[]> text = Records(path, Utf8).Single(r => r[0][1] == "TEXT");
+            Assert.Equal(new[] { 40.0, 20.0 - 8 - 5 }, Numbers(text, "10", "20")); // ellipse left x = 40, bottom y = 20
+        }
+
+        [Fact]
         public void Annotate_BeforeR2007_WritesTheCodePage_ScalesTheTextToInches_AndAddsNoHandlesWithoutASeed()
         {
             string path = Write(Ansi, Header("AC1015", 1).Concat(Entities(
