@@ -202,5 +202,29 @@ namespace BrareTro.Tests
             Assert.Contains(views.Cast<Inventor.DrawingView>(), v => v.get_DrawingCurves(Type.Missing).Cast<Inventor.DrawingCurve>()
                 .Any(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kCircleCurve2d));
         }
+
+        // --- Balloons beside the parts list ---------------------------------------------
+
+        [Fact]
+        public void Create_AnAssemblyWhosePartsListMovesAboveTheTitleBlock_KeepsItsRightBalloonColumnAboveTheList()
+        {
+            // Twelve 20 mm blocks in two rows 300 mm apart: the parts list moves down beside the isometric.
+            var assembly = new System.Collections.Generic.List<string> { "kind=assembly" };
+            for (int i = 1; i <= 12; i++)
+            {
+                AddInSession.WriteDocument(_folder, "B" + i + ".ipt", "kind=part", "range.min=0 0 0", "range.max=20 20 20",
+                    "curve.1=line 0 0 0 20 0 0", "curve.2=line 20 0 0 20 20 0", "curve.3=line 20 20 0 0 20 0", "curve.4=line 0 20 0 0 0 0");
+                assembly.AddRange(new[] { $"occ.{i}.file=B{i}.ipt", $"occ.{i}.name=B{i}:1", $"occ.{i}.transform={i % 2 * 300} {i * 25} 0" });
+            }
+            string model = AddInSession.WriteDocument(_folder, "Blocks.iam", assembly.ToArray());
+
+            Assert.True(new AutoDrawingOperations(_app).Create(_app.Documents.Open(model), _options).Ok);
+            var sheet = ((Inventor.DrawingDocument)_app.Documents.Open(In("Blocks.idw"))).Sheets[1];
+            double listTop = sheet.PartsLists[1].RangeBox.MaxPoint.Y;
+            Assert.True(listTop < sheet.Height / 2);
+            var right = sheet.Balloons.Cast<Inventor.Balloon>().Where(b => b.Position.X > sheet.DrawingViews[4].Position.X).ToList();
+            Assert.Equal(6, right.Count);
+            Assert.All(right, b => Assert.True(b.Position.Y > listTop));
+        }
     }
 }
