@@ -203,6 +203,26 @@ namespace BrareTro.Tests
                 .Any(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kCircleCurve2d));
         }
 
+        [Fact]
+        public void Completeness_AHoleDimensionedOnOneAxisOnly_CountsAsNotLocated()
+        {
+            AutoDrawingOperations drawings = new AutoDrawingOperations(_app);
+            Assert.True(drawings.Create(_app.Documents.Open(In("Plate.ipt")), _options).Ok);
+            Inventor.Document idw = _app.Documents.Open(In("Plate.idw"));
+            Assert.True(drawings.ClearDimensions(idw).Ok);
+            var sheet = ((Inventor.DrawingDocument)idw).Sheets[1];
+            var curves = sheet.DrawingViews[1].get_DrawingCurves(Type.Missing).Cast<Inventor.DrawingCurve>().ToList();
+            var hole = curves.First(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kCircleCurve2d);
+            var edge = curves.First(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kLineSegmentCurve2d);
+
+            // One horizontal dimension from a corner to the first hole's centre: both holes still lack a location.
+            sheet.DrawingDimensions.GeneralDimensions.AddLinear(_app.TransientGeometry.CreatePoint2d(hole.CenterPoint.X, hole.CenterPoint.Y + 3),
+                sheet.CreateGeometryIntent(edge, Inventor.PointIntentEnum.kStartPointIntent), sheet.CreateGeometryIntent(hole, Inventor.PointIntentEnum.kCenterPointIntent),
+                Inventor.DimensionTypeEnum.kHorizontalDimensionType);
+
+            Assert.StartsWith("2 hole(s)", DrawingCompleteness.Measure(sheet, DrawingKind.Plate).Single(f => f.Rule == "DIM-28").Message);
+        }
+
         // --- Balloons beside the parts list ---------------------------------------------
 
         [Fact]
