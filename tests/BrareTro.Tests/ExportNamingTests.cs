@@ -158,5 +158,20 @@ namespace BrareTro.Tests
             Assert.Equal("2 exported, 0 failed.", dxf.Summarize());
             Assert.Equal(0, _app.Documents.Count); // what the batch opened is closed again
         }
+
+        // ------------------------------------------------------------------ batch export, same names
+
+        [Fact]
+        public void BatchExport_TwoSubfoldersHoldingOneName_WritesOneAndReportsTheOther()
+        {
+            Write(Path.Combine("a", "Same.ipt"), "kind=part", "range.min=0 0 0", "range.max=10 10 10");
+            Write(Path.Combine("b", "Same.ipt"), "kind=part", "range.min=0 0 0", "range.max=20 20 20");
+
+            BatchExportReport report = new BatchExportOperations(_app).Run(BatchFormat.Step, _folder, In("step"), true);
+
+            Assert.Single(report.Succeeded, "Same.ipt");
+            Assert.Single(report.Failed, f => f.StartsWith("Same.ipt — ", StringComparison.Ordinal));
+            Assert.Equal("5 exported, 1 failed.", report.Summarize());
+        }
     }
 }
