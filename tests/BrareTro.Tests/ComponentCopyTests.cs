@@ -101,5 +101,20 @@ namespace BrareTro.Tests
             Assert.StartsWith(Target("Plate - BrareTro copy log 2"), result.Value.LogPath);
             Assert.Contains("Copied files (source  ->  copy) (1)", File.ReadAllLines(result.Value.LogPath));
         }
+
+        // ------------------------------------------------------------------ read-only library files
+
+        [Fact]
+        public void CopyAssembly_OfReadOnlyLibraryFiles_MakesWritableCopies()
+        {
+            foreach (string name in new[] { "Frame.iam", "Plate.ipt", "Bolt.ipt" })
+                File.SetAttributes(Source(name), FileAttributes.ReadOnly);
+
+            var result = Copy(Source("Frame.iam"), "FR-2");
+
+            Assert.True(result.Ok, result.Message);
+            foreach (string name in new[] { "FR-2.iam", "Plate.ipt", "Bolt.ipt" })
+                Assert.Equal((FileAttributes)0, File.GetAttributes(Target(name)) & FileAttributes.ReadOnly);
+        }
     }
 }
