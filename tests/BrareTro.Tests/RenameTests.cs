@@ -176,5 +176,33 @@ namespace BrareTro.Tests
             Assert.Equal(In("Bracket.ipt"), Reference(In("Frame.iam"), "occ.1.file"));
             Assert.Equal("BR-OLD", Value(In("Bracket.ipt"), PartNumber));
         }
+
+        // --- a drawing already under the new name; an assembly that cannot be saved ---------------
+
+        [Fact]
+        public void Rename_LeavesADrawingAlreadyUnderTheNewName_AndSaysSo()
+        {
+            AddInSession.WriteDocument(_folder, "BR-200.idw", "kind=drawing", "view.1.sheet=1", "view.1.file=Other.ipt");
+            Inventor.Document part = _app.Documents.Open(In("Bracket.ipt"));
+
+            var result = new RenameOperations(_app).Rename(part, "BR-200", _folder, true);
+
+            Assert.True(result.Ok, result.Message);
+            Assert.Equal(In("Other.ipt"), Reference(In("BR-200.idw"), "view.1.file"));
+            Assert.NotNull(result.Value.DrawingProblem);
+        }
+
+        [Fact]
+        public void RenameOccurrence_SaysWhichAssemblyCouldNotBeSaved()
+        {
+            var frame = (Inventor.AssemblyDocument)_app.Documents.Open(In("Frame.iam"));
+            File.Delete(In("Frame.iam"));
+            Directory.CreateDirectory(In("Frame.iam"));   // no longer writable as a file
+
+            var result = new RenameOperations(_app).RenameOccurrence(frame.ComponentDefinition.Occurrences[2], "BR-300", _folder, false);
+
+            Assert.True(result.Value.OccurrenceReplaced);
+            Assert.Contains("could not save Frame.iam", result.Value.ToString());
+        }
     }
 }
