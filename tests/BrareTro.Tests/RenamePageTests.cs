@@ -629,5 +629,26 @@ namespace BrareTro.Tests
             Assert.Contains("already exists", status);
             Assert.Single(Directory.GetFiles(In("DataCopy")));
         }
+
+        // --- the project dialog's profile and grid edits --------------------------------------------
+
+        [Fact]
+        public void RenameProject_OpensOnTheActiveProfilesOptions_AndKeepsGridEditsWhenRenameStandardPartsIsTicked()
+        {
+            decimal locked = -1;
+            string kept = null;
+            using (AddInSession session = Start(null, "Frame.iam"))
+            {
+                InProjectDialog(session, dialog =>
+                {
+                    locked = Control<NumericUpDown>(dialog, "numericLockDigits").Value;
+                    Preview(dialog).Rows[1].Cells["colProposed"].Value = "MINE";
+                    Control<CheckBox>(dialog, "checkAllowStandard").Checked = true;
+                    kept = Proposed(dialog)[1];
+                });
+            }
+            Assert.Equal(4, locked);   // the active profile, Hierarchy Standard 7-Digit, locks four digits
+            Assert.Equal("MINE", kept);
+        }
     }
 }
