@@ -84,5 +84,22 @@ namespace BrareTro.Tests
                 Assert.Equal(ThemePalette.DarkMode.Head, session.Shell.BackColor);
             }
         }
+
+        // ------------------------------------------------------------------ a settings file that cannot be read
+
+        [Fact]
+        public void ASettingsFileThatCannotBeRead_GivesTheDefaultProfilesAndBomColumns()
+        {
+            string path = System.IO.Path.Combine(AddInSession.NewFolder(), "settings.ini");
+            System.IO.File.WriteAllText(path, "[Shell]\nUiScalePercent=125\n");
+            ShellSettings settings;
+            using (new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None))
+            {
+                settings = ShellSettings.Load(path);
+            }
+            Assert.Equal(NamingProfile.CreateDefaultProfiles().Select(p => p.Id), settings.NamingProfiles.Select(p => p.Id));
+            Assert.Equal(WorkProfile.CreateBuiltIns().Select(p => p.Name), settings.WorkProfiles.Select(p => p.Name));
+            Assert.Equal(BomColumn.CreateDefaults().Select(c => c.Field), settings.BomColumns.Select(c => c.Field));
+        }
     }
 }
