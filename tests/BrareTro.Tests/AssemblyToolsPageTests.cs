@@ -595,5 +595,28 @@ namespace BrareTro.Tests
         {
             return path => File.WriteAllLines(path, new[] { "[Licence]", "ServerUrl=", "UpdateUrl=" }.Concat(lines));
         }
+
+        // ------------------------------------------------------------------ one part in two placements of a sub-assembly
+
+        [Fact]
+        public void FlushFaces_TheSamePartInTwoPlacementsOfASubAssembly_IsNotSkippedAsTheReferencesOwn()
+        {
+            Box("Pin.ipt", 5, 5, 20, 1);
+            AddInSession.WriteDocument(_folder, "Sub.iam", "kind=assembly", "occ.1.file=Pin.ipt", "occ.1.name=Pin:1");
+            using (AddInSession session = StartOnFrame(null, "occ.4.file=Sub.iam", "occ.4.name=Sub:1", "occ.5.file=Sub.iam", "occ.5.name=Sub:2"))
+            {
+                OpenPage(session);
+                Func<string, object> pinFace = sub =>
+                {
+                    ComponentOccurrence pin = Occurrence(session, sub).SubOccurrences.Cast<ComponentOccurrence>().First();
+                    object proxy;
+                    pin.CreateGeometryProxy(((PartComponentDefinition)pin.Definition).SurfaceBodies[1].Faces[1], out proxy);
+                    return proxy;
+                };
+                Select(session, pinFace("Sub:1"), pinFace("Sub:2"));
+                Click(session, "buttonFlushFaces");
+                Assert.Equal(new[] { "flush Sub:1/Pin:1/face 1 = Sub:2/Pin:1/face 1 @ 0" }, Constraints(session));
+            }
+        }
     }
 }
