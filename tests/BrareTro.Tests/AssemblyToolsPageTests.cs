@@ -405,6 +405,35 @@ namespace BrareTro.Tests
             }
         }
 
+        // ------------------------------------------------------------------ mended faults
+
+        [Fact]
+        public void ACheckInAnotherAssembly_KeepsTheEarlierIsolation_SoUnIsolateStillBringsItBack()
+        {
+            using (AddInSession session = StartOnFrame())
+            {
+                OpenPage(session);
+                Select(session, Occurrence(session, "Plate:2"));
+                Click(session, "buttonIsolate");
+                string other = AddInSession.WriteDocument(_folder, "Other.iam", "kind=assembly", "occ.1.file=Bracket.ipt");
+                session.App.Documents.Open(other);
+                AddInSession.Pump();
+
+                string summary = null;
+                AddInSession.AnswerEach(() => Click(session, "buttonCheckConstraints"), modal =>
+                {
+                    summary = AddInSession.Named(modal, "labelSummary").Text;
+                    AddInSession.Press(modal, "Close");
+                });
+                Assert.Contains("Could not isolate", summary);
+
+                Assembly(session).Activate();
+                AddInSession.Pump();
+                Click(session, "buttonIsolate");
+                Assert.Equal(new[] { "Plate:1", "Bracket:1", "Plate:2" }, Visible(session));
+            }
+        }
+
         // ------------------------------------------------------------------ the program as the host starts it
 
         /// <summary>Frame.iam: Plate:1 (placed at 0 0 10), Bracket:1 (at 20 0 10), Plate:2 (grounded), and the lines given.</summary>
