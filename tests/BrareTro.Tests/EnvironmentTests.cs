@@ -112,5 +112,20 @@ namespace BrareTro.Tests
                     + string.Join(" ", Directory.GetFiles(shots)));
             }
         }
+
+        // ------------------------------------------------------------------ mended faults
+
+        [Fact]
+        public void DesignControl_SetsShadedWithHiddenEdges()
+        {
+            string folder = AddInSession.NewFolder();
+            string part = AddInSession.WriteDocument(folder, "Plate.ipt", "kind=part");
+            using (AddInSession session = new AddInSession(folder: folder, documents: new[] { part }))
+            {
+                session.OpenSubPage("home.environment");
+                Apply(session, "Design Control");
+                Assert.Equal(DisplayModeEnum.kShadedWithHiddenEdgesRendering, session.App.ActiveView.DisplayMode);
+            }
+        }
     }
 }
