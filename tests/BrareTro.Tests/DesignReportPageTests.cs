@@ -305,6 +305,18 @@ namespace BrareTro.Tests
             Assert.Equal(new[] { string.Empty }, writer.Wrap(string.Empty, 50, 9, false, 3));
         }
 
+        // ------------------------------------------------------------------ mended faults
+
+        [Fact]
+        public void Pdf_TextCutBetweenTheHalvesOfAPair_IsWrittenWithAQuestionMark()
+        {
+            string pdf = Path.Combine(_folder, "cut.pdf");
+            var writer = new SimplePdfWriter();
+            writer.Text(50, 800, "Plate \uD83D", 9, false, 0);
+            writer.Save(pdf);
+            Assert.Contains("Plate ?", new PdfText(pdf).Pages[0]);
+        }
+
         // ------------------------------------------------------------------ the program as the host starts it
 
         private sealed class BrokenCheck : IDesignCheck
