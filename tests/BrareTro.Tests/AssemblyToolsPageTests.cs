@@ -405,6 +405,35 @@ namespace BrareTro.Tests
             }
         }
 
+        // ------------------------------------------------------------------ mended faults
+
+        [Fact]
+        public void ACheckInAnotherAssembly_KeepsTheEarlierIsolation_SoUnIsolateStillBringsItBack()
+        {
+            using (AddInSession session = StartOnFrame())
+            {
+                OpenPage(session);
+                Select(session, Occurrence(session, "Plate:2"));
+                Click(session, "buttonIsolate");
+                string other = AddInSession.WriteDocument(_folder, "Other.iam", "kind=assembly", "occ.1.file=Bracket.ipt");
+                session.App.Documents.Open(other);
+                AddInSession.Pump();
+
+                string summary = null;
+                AddInSession.AnswerEach(() => Click(session, "buttonCheckConstraints"), modal =>
+                {
+                    summary = AddInSession.Named(modal, "labelSummary").Text;
+                    AddInSession.Press(modal, "Close");
+                });
+                Assert.Contains("Could not isolate", summary);
+
+                Assembly(session).Activate();
+                AddInSession.Pump();
+                Click(session, "buttonIsolate");
+                Assert.Equal(new[] { "Plate:1", "Bracket:1", "Plate:2" }, Visible(session));
+            }
+        }
+
         // ------------------------------------------------------------------ the program as the host starts it
 
         /// <summary>Frame.iam: Plate:1 (placed at 0 0 10), Bracket:1 (at 20 0 10), Plate:2 (grounded), and the lines given.</summary>
@@ -594,6 +623,29 @@ namespace BrareTro.Tests
         private static Action<string> Settings(params string[] lines)
         {
             return path => File.WriteAllLines(path, new[] { "[Licence]", "ServerUrl=", "UpdateUrl=" }.Concat(lines));
+        }
+
+        // ------------------------------------------------------------------ one part in two placements of a sub-assembly
+
+        [Fact]
+        public void FlushFaces_TheSamePartInTwoPlacementsOfASubAssembly_IsNotSkippedAsTheReferencesOwn()
+        {
+            Box("Pin.ipt", 5, 5, 20, 1);
+            AddInSession.WriteDocument(_folder, "Sub.iam", "kind=assembly", "occ.1.file=Pin.ipt", "occ.1.name=Pin:1");
+            using (AddInSession session = StartOnFrame(null, "occ.4.file=Sub.iam", "occ.4.name=Sub:1", "occ.5.file=Sub.iam", "occ.5.name=Sub:2"))
+            {
+                OpenPage(session);
+                Func<string, object> pinFace = sub =>
+                {
+                    ComponentOccurrence pin = Occurrence(session, sub).SubOccurrences.Cast<ComponentOccurrence>().First();
+                    object proxy;
+                    pin.CreateGeometryProxy(((PartComponentDefinition)pin.Definition).SurfaceBodies[1].Faces[1], out proxy);
+                    return proxy;
+                };
+                Select(session, pinFace("Sub:1"), pinFace("Sub:2"));
+                Click(session, "buttonFlushFaces");
+                Assert.Equal(new[] { "flush Sub:1/Pin:1/face 1 = Sub:2/Pin:1/face 1 @ 0" }, Constraints(session));
+            }
         }
     }
 }

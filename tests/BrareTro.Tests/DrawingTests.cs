@@ -185,5 +185,66 @@ namespace BrareTro.Tests
             Assert.Empty(Keys(In("Plate.idw"), "dim."));
             Assert.False(drawings.ClearDimensions(_app.Documents.Open(In("Plate.ipt"))).Ok);
         }
+
+        // Bent parts whose holes show in another view than the bend profile.
+
+        [Fact]
+        public void Create_ABentPartWithHolesInItsWalls_KeepsTheViewThatShowsThem()
+        {
+            // The U channel with a Ø10 hole across both walls: the side view shows the profile, the top view the hole.
+            string model = UChannel();
+            File.AppendAllLines(model, new[] { 0, 3, 57, 60 }.Select((y, i) => $"curve.{100 + i}=circle 100 {y} 20 5 0 1 0|hole"));
+
+            OperationResult<AutoDrawingReport> result = new AutoDrawingOperations(_app).Create(_app.Documents.Open(model), _options);
+
+            Assert.True(result.Ok, result.Message);
+            var views = ((Inventor.DrawingDocument)_app.Documents.Open(In("UChannel.idw"))).Sheets[1].DrawingViews;
+            Assert.Contains(views.Cast<Inventor.DrawingView>(), v => v.get_DrawingCurves(Type.Missing).Cast<Inventor.DrawingCurve>()
+                .Any(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kCircleCurve2d));
+        }
+
+        [Fact]
+        public void Completeness_AHoleDimensionedOnOneAxisOnly_CountsAsNotLocated()
+        {
+            AutoDrawingOperations drawings = new AutoDrawingOperations(_app);
+            Assert.True(drawings.Create(_app.Documents.Open(In("Plate.ipt")), _options).Ok);
+            Inventor.Document idw = _app.Documents.Open(In("Plate.idw"));
+            Assert.True(drawings.ClearDimensions(idw).Ok);
+            var sheet = ((Inventor.DrawingDocument)idw).Sheets[1];
+            var curves = sheet.DrawingViews[1].get_DrawingCurves(Type.Missing).Cast<Inventor.DrawingCurve>().ToList();
+            var hole = curves.First(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kCircleCurve2d);
+            var edge = curves.First(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kLineSegmentCurve2d);
+
+            // One horizontal dimension from a corner to the first hole's centre: both holes still lack a location.
+            sheet.DrawingDimensions.GeneralDimensions.AddLinear(_app.TransientGeometry.CreatePoint2d(hole.CenterPoint.X, hole.CenterPoint.Y + 3),
+                sheet.CreateGeometryIntent(edge, Inventor.PointIntentEnum.kStartPointIntent), sheet.CreateGeometryIntent(hole, Inventor.PointIntentEnum.kCenterPointIntent),
+                Inventor.DimensionTypeEnum.kHorizontalDimensionType);
+
+            Assert.StartsWith("2 hole(s)", DrawingCompleteness.Measure(sheet, DrawingKind.Plate).Single(f => f.Rule == "DIM-28").Message);
+        }
+
+        // --- Balloons beside the parts list ---------------------------------------------
+
+        [Fact]
+        public void Create_AnAssemblyWhosePartsListMovesAboveTheTitleBlock_KeepsItsRightBalloonColumnAboveTheList()
+        {
+            // Twelve 20 mm blocks in two rows 300 mm apart: the parts list moves down beside the isometric.
+            var assembly = new System.Collections.Generic.List<string> { "kind=assembly" };
+            for (int i = 1; i <= 12; i++)
+            {
+                AddInSession.WriteDocument(_folder, "B" + i + ".ipt", "kind=part", "range.min=0 0 0", "range.max=20 20 20",
+                    "curve.1=line 0 0 0 20 0 0", "curve.2=line 20 0 0 20 20 0", "curve.3=line 20 20 0 0 20 0", "curve.4=line 0 20 0 0 0 0");
+                assembly.AddRange(new[] { $"occ.{i}.file=B{i}.ipt", $"occ.{i}.name=B{i}:1", $"occ.{i}.transform={i % 2 * 300} {i * 25} 0" });
+            }
+            string model = AddInSession.WriteDocument(_folder, "Blocks.iam", assembly.ToArray());
+
+            Assert.True(new AutoDrawingOperations(_app).Create(_app.Documents.Open(model), _options).Ok);
+            var sheet = ((Inventor.DrawingDocument)_app.Documents.Open(In("Blocks.idw"))).Sheets[1];
+            double listTop = sheet.PartsLists[1].RangeBox.MaxPoint.Y;
+            Assert.True(listTop < sheet.Height / 2);
+            var right = sheet.Balloons.Cast<Inventor.Balloon>().Where(b => b.Position.X > sheet.DrawingViews[4].Position.X).ToList();
+            Assert.Equal(6, right.Count);
+            Assert.All(right, b => Assert.True(b.Position.Y > listTop));
+        }
     }
 }
