@@ -73,11 +73,11 @@ namespace BrareTro.Backend.AutoDrawing
         /// </summary>
         internal static double RungAtOrBelow(double wanted)
         {
-            double rungity = PreferredScales[0];
+            double best = PreferredScales[0];
             foreach (var rung in PreferredScales)
-                if (rung <= wanted + 1e-9 && rung > rungity)
-                    rungity = rung;
-            return Math.Min(rungity, wanted) > 0 ? rungity : PreferredScales[0];
+                if (rung <= wanted + 1e-9 && rung > best)
+                    best = rung;
+            return Math.Min(best, wanted) > 0 ? best : PreferredScales[0];
         }
 
         internal static bool IsPreferredScale(double scale)
