@@ -69,10 +69,10 @@ namespace BrareTro.Backend.AutoDrawing
                 }
 
                 var assembly = (AssemblyDocument)active;
-                var me2 = Describe(root, assembly.ComponentDefinition, true);
-                me2.IsTopAssembly = true;
-                list.Add(me2);
-                byPath[root] = me2;
+                var top = Describe(root, assembly.ComponentDefinition, true);
+                top.IsTopAssembly = true;
+                list.Add(top);
+                byPath[root] = top;
 
                 // A component can appear many times; each appearance adds to its quantity.
                 Collect(assembly.ComponentDefinition.Occurrences, list, byPath, nonReference);
