@@ -78,14 +78,14 @@ namespace BrareTro.Backend.AutoDrawing
             AxisMap map = BuildMap(view, prof, curves);
             double s = view.Scale;
             double yAxis = view.Position.Y;
-            double topYmm = yAxis - prof.MaxRadius * s;
+            double viewBottomY = yAxis - prof.MaxRadius * s;
 
             // shoulder X targets, datum first
-            List<double> xsMm = new List<double>();
+            List<double> shoulderXs = new List<double>();
             foreach (double a in prof.ShoulderPositions())
-                xsMm.Add(map.X(a));
-            xsMm.Add(map.XRight);
-            xsMm.Sort();
+                shoulderXs.Add(map.X(a));
+            shoulderXs.Add(map.XRight);
+            shoulderXs.Sort();
 
             // datum: bottom vertex at the left end
             PointRef left = FindBottomPoint(curves, map.XLeft, yAxis);
@@ -96,7 +96,7 @@ namespace BrareTro.Backend.AutoDrawing
             List<PointRef> picks = new List<PointRef>();
             List<double> pickX = new List<double>();
             double lastX = double.MinValue;
-            foreach (double x in xsMm)
+            foreach (double x in shoulderXs)
             {
                 if (x - map.XLeft < 0.02) continue;        // = datum, skip near-dups
                 if (Math.Abs(x - lastX) < 0.001) continue;
@@ -114,7 +114,7 @@ namespace BrareTro.Backend.AutoDrawing
                 {
                     double x = pickX[i];
                     PointRef pr = picks[i];
-                    double yDim = topYmm - LenFirstGap - LenStep * i;
+                    double yDim = viewBottomY - LenFirstGap - LenStep * i;
                     double mid = 0.5 * (map.XLeft + x);
                     try
                     {
@@ -144,7 +144,7 @@ namespace BrareTro.Backend.AutoDrawing
             }
             try
             {
-                double yOrd = topYmm - LenFirstGap;
+                double yOrd = viewBottomY - LenFirstGap;
                 double xOrd = map.XLeft;
                 Inventor.OrdinateDimensionSet set =
                     sheet.DrawingDimensions.OrdinateDimensionSets.Add(
@@ -173,7 +173,7 @@ namespace BrareTro.Backend.AutoDrawing
                 double xLast = pickX[pickX.Count - 1];
                 Inventor.GeometryIntent gLast = sheet.CreateGeometryIntent(
                     last.Curve, last.Intent);
-                double yDim = topYmm - LenFirstGap - LenStep;
+                double yDim = viewBottomY - LenFirstGap - LenStep;
                 if (minY != double.MaxValue)
                     yDim = Math.Min(yDim, minY - 3.5 * 0.1 - 0.2);
                 double mid = 0.5 * (map.XLeft + xLast);
