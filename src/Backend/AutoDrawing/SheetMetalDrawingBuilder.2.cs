@@ -521,8 +521,8 @@ namespace BrareTro.Backend.AutoDrawing
             double dimX = bounds.MaxPoint.X - bounds.MinPoint.X;
             double dimY = bounds.MaxPoint.Y - bounds.MinPoint.Y;
             double dimZ = bounds.MaxPoint.Z - bounds.MinPoint.Z;
-            double maximalSpanStreckenlaenge = Math.Max(dimX, Math.Max(dimY, dimZ));
-            double distance = maximalSpanStreckenlaenge * 2.0;
+            double largestExtent = Math.Max(dimX, Math.Max(dimY, dimZ));
+            double distance = largestExtent * 2.0;
 
             viewDirection.Normalize();
             Inventor.Vector cameraOffset = tg.CreateVector(-viewDirection.X, -viewDirection.Y, -viewDirection.Z);
