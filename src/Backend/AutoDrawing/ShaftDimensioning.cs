@@ -175,7 +175,7 @@ namespace BrareTro.Backend.AutoDrawing
                     last.Curve, last.Intent);
                 double yDim = viewBottomY - LenFirstGap - LenStep;
                 if (minY != double.MaxValue)
-                    yDim = Math.Min(yDim, minY - 3.5 * 0.1 - 0.2);
+                    yDim = Math.Min(yDim, minY - DrawingRules.TextHeightCm - 0.2);
                 double mid = 0.5 * (map.XLeft + xLast);
                 sheet.DrawingDimensions.GeneralDimensions.AddLinear(
                     tg.CreatePoint2d(mid, yDim), leftG, gLast,
