@@ -315,9 +315,9 @@ namespace BrareTro.Backend.AutoDrawing
             double total = 0;
             foreach(var c in curves)
             {
-                if(!c.IsLine || Math.Abs(c.A.Y - c.B.Y) > 0.002)
+                if(!c.IsLine || Math.Abs(c.A.Y - c.B.Y) > ViewCurves.CurveTol)
                     continue;
-                if(Math.Abs(c.A.Y - y) > 0.002)
+                if(Math.Abs(c.A.Y - y) > ViewCurves.CurveTol)
                     continue;
                 var ol = Math.Min(Math.Max(c.A.X, c.B.X), x2) - Math.Max(Math.Min(c.A.X, c.B.X), x1);
                 if(ol > 0)
