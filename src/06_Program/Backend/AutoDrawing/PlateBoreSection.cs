@@ -255,7 +255,7 @@ namespace BrareTro.Backend.AutoDrawing
             var k = 0;
             foreach (var w in nests.OrderBy(w => w.Item1))
             {
-                var x = right + 6 * Mm + (k++) * (7 * Mm);    // one lane per diameter
+                var x = right + DrawingRules.FirstOffsetCm + (k++) * DrawingRules.StepCm;    // one lane per diameter
                 try
                 {
                     dd.AddLinear(tg.CreatePoint2d(x, yAxis),
