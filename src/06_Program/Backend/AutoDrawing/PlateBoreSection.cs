@@ -293,12 +293,12 @@ namespace BrareTro.Backend.AutoDrawing
                 }
             }
 
-            AutoDrawingService.AddOverallDimensions(app, sheet, sec, TS, true,  false);
-            AutoDrawingService.AddOverallDimensions(app, sheet, sec, TS, false, true);
+            AutoDrawingService.AddOverallDimensions(app, sheet, sec, OverallMarginCm, true,  false);
+            AutoDrawingService.AddOverallDimensions(app, sheet, sec, OverallMarginCm, false, true);
 
         }
 
-        const double TS = 6 * Mm;
+        const double OverallMarginCm = 6 * Mm;
 
         sealed class Seg
         {
