@@ -229,23 +229,23 @@ namespace BrareTro.Backend.AutoDrawing
             var right = sec.Left + sec.Width;
 
             // Every straight edge of the section.
-            var holes = new List<Seg>();
+            var edges = new List<Seg>();
             foreach (DrawingCurve c in sec.get_DrawingCurves())
             {
                 Point2d a, b;
-                if (ShaftDrawingBuilder.TryGetLine(c, out a, out b)) holes.Add(new Seg { Curve = c, A = a, B = b });
+                if (ShaftDrawingBuilder.TryGetLine(c, out a, out b)) edges.Add(new Seg { Curve = c, A = a, B = b });
             }
 
             // A horizontal edge above the axis, paired with an overlapping one the same distance below it.
             var nests = new List<Tuple<double, Seg, Seg>>();
-            var levels = holes
+            var levels = edges
                 .Where(l => l.Horizontal && l.A.Y > yAxis + LineTol && l.A.Y < top - LineTol);
 
             foreach (var up in levels)
             {
                 var h = up.A.Y - yAxis;
                 if (nests.Any(w => Math.Abs(w.Item1 - h) < LineTol)) continue;  // one pair per height
-                var down = holes.FirstOrDefault(l => l.Horizontal && Math.Abs(l.A.Y - (yAxis - h)) < LineTol
+                var down = edges.FirstOrDefault(l => l.Horizontal && Math.Abs(l.A.Y - (yAxis - h)) < LineTol
                                                         && l.MinX < up.MaxX - LineTol && l.MaxX > up.MinX + LineTol);
                 if (down == null) continue;
                 nests.Add(Tuple.Create(h, up, down));
@@ -270,7 +270,7 @@ namespace BrareTro.Backend.AutoDrawing
 
             // The vertical edges that reach into the band above the axis, one per position, left to right.
             var pitch = new List<Seg>();
-            foreach (var l in holes.Where(l => l.Vertical && l.MaxY > yAxis + LineTol && l.MinY < yAxis + chainTop - LineTol)
+            foreach (var l in edges.Where(l => l.Vertical && l.MaxY > yAxis + LineTol && l.MinY < yAxis + chainTop - LineTol)
                                    .OrderBy(l => l.A.X))
             {
                 if (pitch.Any(p => Math.Abs(p.A.X - l.A.X) < LineTol)) continue;
