@@ -70,9 +70,9 @@ namespace BrareTro.Backend.AutoDrawing
         if (active.SelectSet.Count == 0)
             return (Inventor.Document)active;
 
-        var selectionType = active.SelectSet[1];
+        var selected = active.SelectSet[1];
 
-        if (selectionType is ComponentOccurrence oc) {
+        if (selected is ComponentOccurrence oc) {
             try {
                 return (Inventor.Document)oc.Definition.Document;
             } catch (Exception ex) {
