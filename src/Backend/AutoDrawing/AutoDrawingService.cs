@@ -95,16 +95,14 @@ namespace BrareTro.Backend.AutoDrawing
             return false;
         }
 
-        string useTemplate = templatePath;
-
         switch (selectedDoc.DocumentType) {
             case DocumentTypeEnum.kPartDocumentObject:
-                return HandlePartDrawing((PartDocument)selectedDoc, useTemplate, log, kind);
+                return HandlePartDrawing((PartDocument)selectedDoc, templatePath, log, kind);
 
             case DocumentTypeEnum.kAssemblyDocumentObject:
                 if (kind != null) kind(DrawingKind.Assembly, null);
                 return AssemblyDrawingBuilder.CreateAssemblyDrawing(
-                    DrawingApp.Current, (Inventor.AssemblyDocument)selectedDoc, useTemplate, log);
+                    DrawingApp.Current, (Inventor.AssemblyDocument)selectedDoc, templatePath, log);
 
             default:
                 if (log != null) log(UiLanguage.T("Only a part or an assembly can be drawn."));
