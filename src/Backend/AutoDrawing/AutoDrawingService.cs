@@ -728,15 +728,15 @@ namespace BrareTro.Backend.AutoDrawing
         double colIso    = sheet.Width  / 3.7125;
         double colBack   = sheet.Width  / 1.916129;
         double rowTop   = sheet.Height / 2.625;
-        double col1Front = sheet.Height / 1.44827;
-        double rowFront = Math.Min(col1Front * frontRowFactor, sheet.Height * 0.78);
+        double rowFrontBase = sheet.Height / 1.44827;
+        double rowFront = Math.Min(rowFrontBase * frontRowFactor, sheet.Height * 0.78);
 
         return new SheetGrid {
             Front = tg.CreatePoint2d(colRight, rowFront),
             Right = tg.CreatePoint2d(colBack , rowFront),
             Top   = tg.CreatePoint2d(colRight, rowTop),
             Iso   = tg.CreatePoint2d(colIso * 3, rowTop),
-            Flat  = tg.CreatePoint2d(colIso * 3, col1Front)
+            Flat  = tg.CreatePoint2d(colIso * 3, rowFrontBase)
         };
     }
 
