@@ -106,11 +106,11 @@ namespace BrareTro.Backend.AutoDrawing
             {
                 if (!IsLaserPlateShape(part)) return false;
                 var box = part.ComponentDefinition.RangeBox;
-                var raw = new[] { box.MinPoint.X, box.MinPoint.Y, box.MinPoint.Z };
-                var via = new[] { box.MaxPoint.X, box.MaxPoint.Y, box.MaxPoint.Z };
+                var min = new[] { box.MinPoint.X, box.MinPoint.Y, box.MinPoint.Z };
+                var max = new[] { box.MaxPoint.X, box.MaxPoint.Y, box.MaxPoint.Z };
                 var thinAxis = 0;
                 for (var i = 1; i < 3; i++)
-                    if (via[i] - raw[i] < via[thinAxis] - raw[thinAxis]) thinAxis = i;
+                    if (max[i] - min[i] < max[thinAxis] - min[thinAxis]) thinAxis = i;
                 foreach (SurfaceBody body in part.ComponentDefinition.SurfaceBodies)
                     foreach (Face face in body.Faces)
                         switch (face.SurfaceType)
@@ -127,7 +127,7 @@ namespace BrareTro.Backend.AutoDrawing
                                 if (!(Math.Abs(axis[thinAxis]) < 0.999))
                                 {
                                     var rootArr = new[] { plane.RootPoint.X, plane.RootPoint.Y, plane.RootPoint.Z };
-                                    if (rootArr[thinAxis] > raw[thinAxis] + 1e-3 && rootArr[thinAxis] < via[thinAxis] - 1e-3)
+                                    if (rootArr[thinAxis] > min[thinAxis] + 1e-3 && rootArr[thinAxis] < max[thinAxis] - 1e-3)
                                         return false;               // a recess
                                 }
                                 break;
