@@ -566,12 +566,12 @@ namespace BrareTro.Backend.AutoDrawing
                 var camera = view.Camera;
                 double cx = camera.Target.X - camera.Eye.X, cy = camera.Target.Y - camera.Eye.Y,
                     cz = camera.Target.Z - camera.Eye.Z;
-                var half = Math.Sqrt(cx * cx + cy * cy + cz * cz);
-                if (half < 1e-9) return false;
+                var length = Math.Sqrt(cx * cx + cy * cy + cz * cz);
+                if (length < 1e-9) return false;
                 foreach (Bend bend in smcd.Bends)
                 {
                     var axis = ((Cylinder)bend.FrontFaces[1].Geometry).AxisVector;
-                    if (Math.Abs(cx * axis.X + cy * axis.Y + cz * axis.Z) / half < 0.99) return false;
+                    if (Math.Abs(cx * axis.X + cy * axis.Y + cz * axis.Z) / length < 0.99) return false;
                 }
                 return true;
             }
