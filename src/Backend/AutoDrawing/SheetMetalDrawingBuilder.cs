@@ -412,8 +412,8 @@ namespace BrareTro.Backend.AutoDrawing
                 if (!(creator is HoleFeature hole)) return false;
                 Parameter d = hole.HoleDiameter;
                 if (d == null || d.Tolerance == null) return false;
-                string tat = d.Tolerance.HoleTolerance;
-                return !string.IsNullOrEmpty(tat) && tat.Trim().Contains("H7");
+                string tolerance = d.Tolerance.HoleTolerance;
+                return !string.IsNullOrEmpty(tolerance) && tolerance.Trim().Contains("H7");
             }
             catch (Exception) { return false; }
         }
