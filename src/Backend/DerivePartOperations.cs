@@ -66,10 +66,10 @@ namespace BrareTro.Backend
                 }
 
                 var parts = references.DerivedPartComponents;
-                var definition2 = parts.CreateDefinition(sourcePath);
-                definition2.IncludeAll();
+                var partDefinition = parts.CreateDefinition(sourcePath);
+                partDefinition.IncludeAll();
 
-                return OperationResult<string>.Success(SafeName(parts.Add((DerivedPartDefinition)definition2)), UiLanguage.F("Derived part added: {0}", Path.GetFileName(sourcePath)));
+                return OperationResult<string>.Success(SafeName(parts.Add((DerivedPartDefinition)partDefinition)), UiLanguage.F("Derived part added: {0}", Path.GetFileName(sourcePath)));
             }
             catch (Exception ex)
             {
