@@ -204,9 +204,9 @@ namespace BrareTro.Backend
                     if (!string.IsNullOrEmpty(modelPath))
                     {
                         // Count every placement, including repeats.
-                        int seen2;
-                        counts[modelPath] = counts.TryGetValue(modelPath, out seen2)
-                            ? seen2 + 1
+                        int placements;
+                        counts[modelPath] = counts.TryGetValue(modelPath, out placements)
+                            ? placements + 1
                             : 1;
 
                         // The same model sits in many placements; emit one item for it.
