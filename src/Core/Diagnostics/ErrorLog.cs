@@ -113,8 +113,8 @@ namespace BrareTro.Diagnostics
             Directory.CreateDirectory(folder);
             SweepOldFiles(folder);
 
-            var file2 = TodaysFile;
-            if (new FileInfo(file2).Exists && new FileInfo(file2).Length > MaxBytes) { return; }
+            var logFile = TodaysFile;
+            if (new FileInfo(logFile).Exists && new FileInfo(logFile).Length > MaxBytes) { return; }
 
             var sb = new StringBuilder();
             sb.Append(DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
@@ -150,7 +150,7 @@ namespace BrareTro.Diagnostics
 
             lock (Gate)
             {
-                File.AppendAllText(file2, sb.ToString(), Encoding.UTF8);
+                File.AppendAllText(logFile, sb.ToString(), Encoding.UTF8);
             }
         }
 
