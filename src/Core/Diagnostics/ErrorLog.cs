@@ -78,7 +78,7 @@ namespace BrareTro.Diagnostics
             line.Append(DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
             line.Append("  · ").Append(outcome).Append("  ");
             if (!string.IsNullOrEmpty(where)) { line.Append('[').Append(where).Append("] "); }
-            line.Append(Collapse_(message));
+            line.Append(OneLine(message));
             if (swallowed > 0)
             {
                 line.Append("  (+").Append(swallowed).Append(" identical)");
@@ -91,7 +91,7 @@ namespace BrareTro.Diagnostics
             }
         }
 
-        private static string Collapse_(string message)
+        private static string OneLine(string message)
         {
             var m = message.Replace("\r", " ").Replace("\n", " ");
             while (m.Contains("  ")) { m = m.Replace("  ", " "); }
