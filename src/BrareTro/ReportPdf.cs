@@ -205,16 +205,16 @@ namespace BrareTro.Report
 
         /// <summary>Draws the column header for a table whose ruled top edge is at <paramref name="top"/>;
         /// returns the y that rows continue from.</summary>
-        private static double WriteTableHeader(SimplePdfWriter pdf, double top, double colSeverity, double colTitle)
+        private static double WriteTableHeader(SimplePdfWriter pdf, double top, double colTitle, double colDetail)
         {
             double headerTop = top - RowHeight;
             pdf.Rect(ContentLeft, headerTop, ContentWidth, RowHeight, HeaderBand, true, 0.75);
             pdf.Text(ContentLeft + 5, headerTop + 5, "SEVERITY", 8, true, Ink);
-            pdf.Text(colSeverity + 5, headerTop + 5, "ISSUE", 8, true, Ink);
-            pdf.Text(colTitle + 5, headerTop + 5, "DETAIL", 8, true, Ink);
+            pdf.Text(colTitle + 5, headerTop + 5, "ISSUE", 8, true, Ink);
+            pdf.Text(colDetail + 5, headerTop + 5, "DETAIL", 8, true, Ink);
             pdf.Line(ContentLeft, headerTop, ContentRight, headerTop, 0.7, Rule);
-            pdf.Line(colSeverity, headerTop, colSeverity, top, 0.4, Rule);
             pdf.Line(colTitle, headerTop, colTitle, top, 0.4, Rule);
+            pdf.Line(colDetail, headerTop, colDetail, top, 0.4, Rule);
             pdf.Line(ContentLeft, headerTop, ContentLeft, top, 0.4, Rule);
             pdf.Line(ContentRight, headerTop, ContentRight, top, 0.4, Rule);
             return headerTop;
