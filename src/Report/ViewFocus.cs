@@ -80,7 +80,7 @@ namespace BrareTro.Report
             RestoreIsolation();
             if (keep == null || keep.Count == 0) return;
 
-            HashSet<string> keepPaths = new HashSet<string>(keep.Select(SafeName), StringComparer.OrdinalIgnoreCase);
+            HashSet<string> keepNames = new HashSet<string>(keep.Select(SafeName), StringComparer.OrdinalIgnoreCase);
             AssemblyDocument doc = _application.ActiveDocument as AssemblyDocument;
             if (doc == null) return;
 
@@ -90,7 +90,7 @@ namespace BrareTro.Report
                 {
                     try
                     {
-                        if (keepPaths.Contains(SafeName(occurrence))) continue;
+                        if (keepNames.Contains(SafeName(occurrence))) continue;
                         if (!occurrence.Visible) continue;
                         _isolationBackup.Add(new KeyValuePair<ComponentOccurrence, bool>(occurrence, occurrence.Visible));
                         occurrence.Visible = false;
