@@ -569,8 +569,8 @@ namespace BrareTro.Backend
                 {
                     if (!GeneratedComponents.IsDesignAccelerator(referenced)) { continue; }
 
-                    string exampleName = Path.GetFileName(SafeFullFileName(referenced));
-                    accelerators[SafeFullFileName(referenced)] = exampleName;
+                    string acceleratorName = Path.GetFileName(SafeFullFileName(referenced));
+                    accelerators[SafeFullFileName(referenced)] = acceleratorName;
 
                     if (referenced.DocumentType == DocumentTypeEnum.kAssemblyDocumentObject)
                     {
@@ -579,7 +579,7 @@ namespace BrareTro.Backend
                             string part = SafeFullFileName((Document)built);
                             if (!accelerators.ContainsKey(part))
                             {
-                                accelerators[part] = "part of " + exampleName;
+                                accelerators[part] = "part of " + acceleratorName;
                             }
                         }
                     }
