@@ -423,7 +423,7 @@ namespace BrareTro.Backend
                 {
                     // kFlushConstraintObject. Reading these can fail on a
                     // constraint pair it can't resolve; that one is just skipped.
-                    if ((int)constraint.Type != (int)Inventor.ObjectTypeEnum.kFlushConstraintObject)
+                    if (constraint.Type != Inventor.ObjectTypeEnum.kFlushConstraintObject)
                         continue;
                     string first;
                     string second;
