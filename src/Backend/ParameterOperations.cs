@@ -55,7 +55,7 @@ namespace BrareTro.Backend
                     if (info != null) collected.Add(info);
                 }
                 return OperationResult<IReadOnlyList<ParameterInfo>>.Success(
-                    collected.OrderBy(i => (int)i.Kind).ToList());
+                    collected.OrderBy(i => i.Kind).ToList());
             }
             catch (Exception exc) { return OperationResult<IReadOnlyList<ParameterInfo>>.FromError(exc); }
         }
