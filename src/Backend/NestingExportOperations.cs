@@ -51,7 +51,7 @@ namespace BrareTro.Backend
         /// </summary>
         public OperationResult<NestingReport> Run(Document active, string outputRoot, IProgressSink progress = null)
         {
-            using (var silent = SilentSession.For(_application))
+            using (SilentSession.For(_application))
             {
                 return RunCore(active, outputRoot, progress);
             }
@@ -94,7 +94,7 @@ namespace BrareTro.Backend
             var measured = new List<NestingPart>();
             int index = 0;
 
-            using (var silent = SilentSession.For(_application))
+            using (SilentSession.For(_application))
             {
                 foreach (var entry in quantities)
                 {
