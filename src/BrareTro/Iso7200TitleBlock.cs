@@ -17,9 +17,9 @@ namespace BrareTro.Report
         public const double Mm = 72.0 / 25.4;
 
         public static readonly double FrameLeft   = 20.0 * Mm;
-        public static readonly double FrameRight  = 595.0 - 10.0 * Mm;
+        public static readonly double FrameRight  = SimplePdfWriter.PageWidth - 10.0 * Mm;
         public static readonly double FrameBottom = 10.0 * Mm;
-        public static readonly double FrameTop    = 842.0 - 10.0 * Mm;
+        public static readonly double FrameTop    = SimplePdfWriter.PageHeight - 10.0 * Mm;
 
         private const double TitleBandHeight = 30.0;   // TITLE row
         private const double FieldBandHeight = 18.0;   // every line below the title: caption over value

@@ -81,7 +81,7 @@ namespace BrareTro.Report
                 double isoW = ContentWidth;
                 double isoH = isoW * iso.Height / Math.Max(1.0, iso.Width);
                 if (isoH > isoMaxHeight) { isoH = isoMaxHeight; isoW = isoH * iso.Width / Math.Max(1.0, iso.Height); }
-                double isoLeft = (595.0 - isoW) / 2.0;
+                double isoLeft = (SimplePdfWriter.PageWidth - isoW) / 2.0;
                 pdf.Image(iso, isoLeft, top - isoH, isoW, isoH);
                 pdf.Rect(isoLeft, top - isoH, isoW, isoH, Rule, false, 0.5);
                 top -= isoH + 28.0;
@@ -116,7 +116,7 @@ namespace BrareTro.Report
             double labelWidth = 150.0;
             double rowH = 19.0;
             double tableHeight = rowH * (rows.Count + 1);
-            double left = (595.0 - tableWidth) / 2.0;
+            double left = (SimplePdfWriter.PageWidth - tableWidth) / 2.0;
             double bottom = top - tableHeight;
 
             pdf.Rect(left, top - rowH, tableWidth, rowH, HeaderBand, true, 0.75);
