@@ -480,7 +480,7 @@ namespace BrareTro.Settings {
             settings.LaserBendLines = ini.GetBool(SectionLaser, "BendLines", true);
             settings.PackSkipStandard = ini.GetBool(SectionLaser, "PackSkipStandard", false);
             // A file on an older Rules version is re-saved at the end of Load.
-            bool upgradeRules = ini.GetInt(SectionDrawing, "Rules", 1) < 3;
+            bool upgradeRules = ini.GetInt(SectionDrawing, "Rules", 1) < DrawingRules;
 
             settings.TitleBlock = TitleBlockInfo.Deserialize(
                 ini.GetString(SectionTitleBlock, "Fields", string.Empty));
