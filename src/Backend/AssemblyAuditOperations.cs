@@ -532,7 +532,7 @@ namespace BrareTro.Backend
         /// </summary>
         public OperationResult<AuditResult> CheckMachining(int wastePercent)
         {
-            if (wastePercent < 1 || wastePercent > 99) wastePercent = 70;
+            if (wastePercent < 1 || wastePercent > 99) wastePercent = Settings.ShellSettings.DefaultMachiningWastePercent;
             double threshold = wastePercent / 100.0;
 
             int machined = 0;

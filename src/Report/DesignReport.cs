@@ -85,7 +85,7 @@ namespace BrareTro.Report
         private readonly List<IDesignCheck> _checks;
 
         /// <summary>wastePercent is the threshold handed to the machining-waste check.</summary>
-        public DesignReportEngine(Inventor.Application application, int wastePercent = 70)
+        public DesignReportEngine(Inventor.Application application, int wastePercent = Settings.ShellSettings.DefaultMachiningWastePercent)
         {
             if (application == null)
                 throw new ArgumentNullException("application");
