@@ -17,7 +17,7 @@ namespace BrareTro.Backend
     /// <summary>
     /// Writes the manufacturing files for the current assembly: each component's step, each
     /// drawing's PDF and each sheet-metal part's DXF / DWG, every one into a sub-folder named after
-    /// the command that produced it, under one common folder next to the assembly (§8.3).
+    /// the command that produced it, under one common folder next to the assembly.
     /// </summary>
     public sealed class ManufacturingExportOperations
     {
@@ -48,7 +48,7 @@ namespace BrareTro.Backend
                     if (!string.IsNullOrEmpty(dir)) return Path.Combine(dir, "Manufacturing");
                 }
 
-                // An unsaved assembly still knows where its components live (§8.3).
+                // An unsaved assembly still knows where its components live.
                 try
                 {
                     ComponentOccurrences occurrences = (active as AssemblyDocument)?.ComponentDefinition?.Occurrences;
