@@ -221,8 +221,8 @@ namespace BrareTro.Ui
             {
                 // ReadOnly means a status line, not an editor.
                 TextBoxBase box = c as TextBoxBase;
-                bool show = box != null && box.ReadOnly;
-                Set(c, show ? p.Tile : p.Field, p.Text, a);
+                bool readOnly = box != null && box.ReadOnly;
+                Set(c, readOnly ? p.Tile : p.Field, p.Text, a);
 
                 TreeView tree = c as TreeView;
                 if (tree != null) { tree.LineColor = p.FieldLine; }
