@@ -41,7 +41,7 @@ namespace BrareTro.Panels.Home
             LoadFont();
             LoadLanguage();
             LoadTheme();
-            numericTooltipDelay.Value = Clamp(_settings.TooltipDelayMs, 50, 5000);
+            numericTooltipDelay.Value = Clamp(_settings.TooltipDelayMs, RichToolTip.MinDelayMs, RichToolTip.MaxDelayMs);
             RichToolTip.HoverDelayMs = _settings.TooltipDelayMs;
             Theme.Changed += FollowThemeChange;
             Disposed += delegate { Theme.Changed -= FollowThemeChange; };
