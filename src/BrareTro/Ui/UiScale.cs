@@ -82,17 +82,17 @@ namespace BrareTro.Ui
 
                 // Fonts before controls, so the scaling pass measures against the face the
                 // controls will actually be drawn in.
-                var fonts_ = new List<Font>();
-                ScaleFonts(root, factor, fonts_);
+                var createdFonts = new List<Font>();
+                ScaleFonts(root, factor, createdFonts);
 
                 if (scales)
                 {
                     root.Scale(new SizeF(factor, factor));
                 }
 
-                if (fonts_.Count > 0)
+                if (createdFonts.Count > 0)
                 {
-                    DisposeFontsWith(root, fonts_);
+                    DisposeFontsWith(root, createdFonts);
                 }
 
             }
