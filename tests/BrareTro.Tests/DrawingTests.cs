@@ -186,23 +186,6 @@ namespace BrareTro.Tests
             Assert.False(drawings.ClearDimensions(_app.Documents.Open(In("Plate.ipt"))).Ok);
         }
 
-        // Bent parts whose holes show in another view than the bend profile.
-
-        [Fact]
-        public void Create_ABentPartWithHolesInItsWalls_KeepsTheViewThatShowsThem()
-        {
-            // The U channel with a Ø10 hole across both walls: the side view shows the profile, the top view the hole.
-            string model = UChannel();
-            File.AppendAllLines(model, new[] { 0, 3, 57, 60 }.Select((y, i) => $"curve.{100 + i}=circle 100 {y} 20 5 0 1 0|hole"));
-
-            OperationResult<AutoDrawingReport> result = new AutoDrawingOperations(_app).Create(_app.Documents.Open(model), _options);
-
-            Assert.True(result.Ok, result.Message);
-            var views = ((Inventor.DrawingDocument)_app.Documents.Open(In("UChannel.idw"))).Sheets[1].DrawingViews;
-            Assert.Contains(views.Cast<Inventor.DrawingView>(), v => v.get_DrawingCurves(Type.Missing).Cast<Inventor.DrawingCurve>()
-                .Any(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kCircleCurve2d));
-        }
-
         [Fact]
         public void Completeness_AHoleDimensionedOnOneAxisOnly_CountsAsNotLocated()
         {
@@ -221,6 +204,23 @@ namespace BrareTro.Tests
                 Inventor.DimensionTypeEnum.kHorizontalDimensionType);
 
             Assert.StartsWith("2 hole(s)", DrawingCompleteness.Measure(sheet, DrawingKind.Plate).Single(f => f.Rule == "DIM-28").Message);
+        }
+
+        // Bent parts whose holes show in another view than the bend profile.
+
+        [Fact]
+        public void Create_ABentPartWithHolesInItsWalls_KeepsTheViewThatShowsThem()
+        {
+            // The U channel with a Ø10 hole across both walls: the side view shows the profile, the top view the hole.
+            string model = UChannel();
+            File.AppendAllLines(model, new[] { 0, 3, 57, 60 }.Select((y, i) => $"curve.{100 + i}=circle 100 {y} 20 5 0 1 0|hole"));
+
+            OperationResult<AutoDrawingReport> result = new AutoDrawingOperations(_app).Create(_app.Documents.Open(model), _options);
+
+            Assert.True(result.Ok, result.Message);
+            var views = ((Inventor.DrawingDocument)_app.Documents.Open(In("UChannel.idw"))).Sheets[1].DrawingViews;
+            Assert.Contains(views.Cast<Inventor.DrawingView>(), v => v.get_DrawingCurves(Type.Missing).Cast<Inventor.DrawingCurve>()
+                .Any(c => c.ProjectedCurveType == Inventor.Curve2dTypeEnum.kCircleCurve2d));
         }
 
         // --- Balloons beside the parts list ---------------------------------------------
