@@ -106,11 +106,11 @@ namespace BrareTro.Backend.AutoDrawing
             {
                 if (!IsLaserPlateShape(part)) return false;
                 var box = part.ComponentDefinition.RangeBox;
-                var raw = new[] { box.MinPoint.X, box.MinPoint.Y, box.MinPoint.Z };
-                var via = new[] { box.MaxPoint.X, box.MaxPoint.Y, box.MaxPoint.Z };
+                var min = new[] { box.MinPoint.X, box.MinPoint.Y, box.MinPoint.Z };
+                var max = new[] { box.MaxPoint.X, box.MaxPoint.Y, box.MaxPoint.Z };
                 var thinAxis = 0;
                 for (var i = 1; i < 3; i++)
-                    if (via[i] - raw[i] < via[thinAxis] - raw[thinAxis]) thinAxis = i;
+                    if (max[i] - min[i] < max[thinAxis] - min[thinAxis]) thinAxis = i;
                 foreach (SurfaceBody body in part.ComponentDefinition.SurfaceBodies)
                     foreach (Face face in body.Faces)
                         switch (face.SurfaceType)
@@ -127,7 +127,7 @@ namespace BrareTro.Backend.AutoDrawing
                                 if (!(Math.Abs(axis[thinAxis]) < 0.999))
                                 {
                                     var rootArr = new[] { plane.RootPoint.X, plane.RootPoint.Y, plane.RootPoint.Z };
-                                    if (rootArr[thinAxis] > raw[thinAxis] + 1e-3 && rootArr[thinAxis] < via[thinAxis] - 1e-3)
+                                    if (rootArr[thinAxis] > min[thinAxis] + 1e-3 && rootArr[thinAxis] < max[thinAxis] - 1e-3)
                                         return false;               // a recess
                                 }
                                 break;
@@ -566,12 +566,12 @@ namespace BrareTro.Backend.AutoDrawing
                 var camera = view.Camera;
                 double cx = camera.Target.X - camera.Eye.X, cy = camera.Target.Y - camera.Eye.Y,
                     cz = camera.Target.Z - camera.Eye.Z;
-                var half = Math.Sqrt(cx * cx + cy * cy + cz * cz);
-                if (half < 1e-9) return false;
+                var length = Math.Sqrt(cx * cx + cy * cy + cz * cz);
+                if (length < 1e-9) return false;
                 foreach (Bend bend in smcd.Bends)
                 {
                     var axis = ((Cylinder)bend.FrontFaces[1].Geometry).AxisVector;
-                    if (Math.Abs(cx * axis.X + cy * axis.Y + cz * axis.Z) / half < 0.99) return false;
+                    if (Math.Abs(cx * axis.X + cy * axis.Y + cz * axis.Z) / length < 0.99) return false;
                 }
                 return true;
             }

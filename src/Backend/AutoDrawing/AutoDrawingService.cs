@@ -70,9 +70,9 @@ namespace BrareTro.Backend.AutoDrawing
         if (active.SelectSet.Count == 0)
             return (Inventor.Document)active;
 
-        var selectionType = active.SelectSet[1];
+        var selected = active.SelectSet[1];
 
-        if (selectionType is ComponentOccurrence oc) {
+        if (selected is ComponentOccurrence oc) {
             try {
                 return (Inventor.Document)oc.Definition.Document;
             } catch (Exception ex) {
@@ -95,16 +95,14 @@ namespace BrareTro.Backend.AutoDrawing
             return false;
         }
 
-        string useTemplate = templatePath;
-
         switch (selectedDoc.DocumentType) {
             case DocumentTypeEnum.kPartDocumentObject:
-                return HandlePartDrawing((PartDocument)selectedDoc, useTemplate, log, kind);
+                return HandlePartDrawing((PartDocument)selectedDoc, templatePath, log, kind);
 
             case DocumentTypeEnum.kAssemblyDocumentObject:
                 if (kind != null) kind(DrawingKind.Assembly, null);
                 return AssemblyDrawingBuilder.CreateAssemblyDrawing(
-                    DrawingApp.Current, (Inventor.AssemblyDocument)selectedDoc, useTemplate, log);
+                    DrawingApp.Current, (Inventor.AssemblyDocument)selectedDoc, templatePath, log);
 
             default:
                 if (log != null) log(UiLanguage.T("Only a part or an assembly can be drawn."));
@@ -730,15 +728,15 @@ namespace BrareTro.Backend.AutoDrawing
         double colIso    = sheet.Width  / 3.7125;
         double colBack   = sheet.Width  / 1.916129;
         double rowTop   = sheet.Height / 2.625;
-        double col1Front = sheet.Height / 1.44827;
-        double rowFront = Math.Min(col1Front * frontRowFactor, sheet.Height * 0.78);
+        double rowFrontBase = sheet.Height / 1.44827;
+        double rowFront = Math.Min(rowFrontBase * frontRowFactor, sheet.Height * 0.78);
 
         return new SheetGrid {
             Front = tg.CreatePoint2d(colRight, rowFront),
             Right = tg.CreatePoint2d(colBack , rowFront),
             Top   = tg.CreatePoint2d(colRight, rowTop),
             Iso   = tg.CreatePoint2d(colIso * 3, rowTop),
-            Flat  = tg.CreatePoint2d(colIso * 3, col1Front)
+            Flat  = tg.CreatePoint2d(colIso * 3, rowFrontBase)
         };
     }
 

@@ -78,7 +78,7 @@ namespace BrareTro.Diagnostics
             line.Append(DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
             line.Append("  · ").Append(outcome).Append("  ");
             if (!string.IsNullOrEmpty(where)) { line.Append('[').Append(where).Append("] "); }
-            line.Append(Collapse_(message));
+            line.Append(OneLine(message));
             if (swallowed > 0)
             {
                 line.Append("  (+").Append(swallowed).Append(" identical)");
@@ -91,7 +91,7 @@ namespace BrareTro.Diagnostics
             }
         }
 
-        private static string Collapse_(string message)
+        private static string OneLine(string message)
         {
             var m = message.Replace("\r", " ").Replace("\n", " ");
             while (m.Contains("  ")) { m = m.Replace("  ", " "); }
@@ -113,8 +113,8 @@ namespace BrareTro.Diagnostics
             Directory.CreateDirectory(folder);
             SweepOldFiles(folder);
 
-            var file2 = TodaysFile;
-            if (new FileInfo(file2).Exists && new FileInfo(file2).Length > MaxBytes) { return; }
+            var logFile = TodaysFile;
+            if (new FileInfo(logFile).Exists && new FileInfo(logFile).Length > MaxBytes) { return; }
 
             var sb = new StringBuilder();
             sb.Append(DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
@@ -150,7 +150,7 @@ namespace BrareTro.Diagnostics
 
             lock (Gate)
             {
-                File.AppendAllText(file2, sb.ToString(), Encoding.UTF8);
+                File.AppendAllText(logFile, sb.ToString(), Encoding.UTF8);
             }
         }
 
