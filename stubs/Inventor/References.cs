@@ -173,20 +173,11 @@ namespace Inventor
             get
             {
                 var files = new List<File>();
-                Collect(_document, files, new HashSet<string>(StringComparer.OrdinalIgnoreCase) { _document.FullFileName ?? string.Empty });
-                return files;
-            }
-        }
-
-        private static void Collect(_Document document, List<File> files, HashSet<string> seen)
-        {
-            foreach (FileLink link in Distinct(document))
-            {
-                if (link.Target != null && seen.Add(link.FullFileName))
+                foreach (Document document in _document.AllReferencedDocuments)
                 {
-                    files.Add(link.Target.File);
-                    Collect(link.Target, files, seen);
+                    files.Add(document.File);
                 }
+                return files;
             }
         }
 
